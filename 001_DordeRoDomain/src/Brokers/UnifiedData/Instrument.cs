@@ -1,0 +1,4 @@
+namespace DordeRo.Domain.Brokers.UnifiedData
+{
+
+}
