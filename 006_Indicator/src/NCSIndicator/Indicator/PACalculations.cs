@@ -531,12 +531,13 @@ namespace NCSIndicator.Indicator
         /// <summary>
         /// Central gate for every pattern. A filter of No drops the signal here even when the
         /// pattern test passed, so the per-pattern checks can stay simple. Any other filter value
-        /// adds one entry.
+        /// adds one entry. isLong follows isLongCandle (Close below Open, a bearish candle), so
+        /// IsBullish is its negation.
         /// </summary>
         private void Signal(string shortName, string name, global::Indicator.NCS.NCSEnums.CandleSignal candleSignal, bool isLong, NCSEnums.FilterType enabled)
         {
             if (enabled == NCSEnums.FilterType.No) return;
-            signalsList.Add(new NCSIndicatorValue(shortName, name, candleSignal, isLong));
+            signalsList.Add(new NCSIndicatorValue(shortName, name, candleSignal, !isLong));
         }
 
 

@@ -95,7 +95,7 @@ namespace EvvaVex.BB.TA
 					summedRange[index] = summedRange[index - 1];
 				}
 			}
-			Alignment.AddHoles(summedRange, holeIndexList);
+			summedRange = Alignment.AddHoles(summedRange, holeIndexList);
 
 			TimeSeries firstGeneration = Indicator.WMAvg(summedRange, FIRST_LOOK_BACK);
 			TimeSeries secondGeneration = Indicator.WMAvg(firstGeneration, LOOK_BACK);

@@ -1,4 +1,3 @@
-using EXPichBreakInterfaces;
 using EvvaVex.BB.Util;
 using System.Collections.Generic;
 
