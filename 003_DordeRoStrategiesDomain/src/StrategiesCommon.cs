@@ -44,15 +44,15 @@ namespace DordeRo.StrategiesDomain {
             if (data != null) {
 
                 var newBoxExits = false;
-                var dBar0Index = dBar0.BarIndex;
+                var dBar0Index = GetBarBack(data, 0).BarIndex;
 
-                // Walks back from the current daily bar's index until two neighbouring TASBox
+                // Walks back from the index of the current tf bar until two neighbouring TASBox
                 // values differ. It stops at index 0 without a result, so it returns false when no
                 // box change is found.
                 while (!newBoxExits) {
                     if (dBar0Index > 0) {
-                        var ifePlusOne = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index, Indicators.TASBox));
-                        var ife = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index - 1, Indicators.TASBox));
+                        var ifePlusOne = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index, Indicators.TASBoxes));
+                        var ife = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index - 1, Indicators.TASBoxes));
 
                         if (ifePlusOne.Top != ife.Top || ifePlusOne.Bot != ife.Bot) {
                             newBoxExits = true;
@@ -80,13 +80,13 @@ namespace DordeRo.StrategiesDomain {
             if (data != null) {
 
                 var newBoxExits = false;
-                var dBar0Index = dBar0.BarIndex;
+                var dBar0Index = GetBarBack(data, 0).BarIndex;
 
                 while (!newBoxExits) {
                     // Index 0 has no earlier bar to compare with, so the search ends there.
                     if (dBar0Index > 0) {
-                        var ifePlusOne = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index, Indicators.TASBox));
-                        var ife = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index - 1, Indicators.TASBox));
+                        var ifePlusOne = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index, Indicators.TASBoxes));
+                        var ife = IndicatorTASBox.Parse(TA.GetIndicator(data, dBar0Index - 1, Indicators.TASBoxes));
 
                         if (ifePlusOne.Top != ife.Top || ifePlusOne.Bot != ife.Bot) {
                             newBoxExits = true;
@@ -117,7 +117,7 @@ namespace DordeRo.StrategiesDomain {
 
             double moneyRisk = Instrument.PricePerPoint * pricePlaceForOnePoint;
             double unitSize = 0;
-            var balanceMinusNonTradeableAmount = Account.Balance - Account.NonTradeableMarginBalance;
+            var balanceMinusNonTradeableAmount = (double)Account.Balance - Account.NonTradeableMarginBalance;
             // A negative tradeable balance returns null, so callers can tell "no funds" apart from
             // a size of zero.
             if (balanceMinusNonTradeableAmount < 0) {
@@ -142,7 +142,7 @@ namespace DordeRo.StrategiesDomain {
         }
 
         public OHLCEntry GetDailyBarsBack(int barsBack) {
-            var data = Instrument.DataLists.SingleOrDefault(x => x.Timeframe == Timeframes.D1);
+            var data = Instrument.DataLists.SingleOrDefault(x => x.Timeframe == Timeframes.D);
             if (data != null) {
                 // Takes the last bar dated at or before the current main-timeframe bar, which is
                 // the daily bar containing it. The indexing below treats BarIndex as that bar's
@@ -191,7 +191,7 @@ namespace DordeRo.StrategiesDomain {
         }
 
         public OHLCEntry GetWeeklyBarsBack(int barsBack) {
-            var data = Instrument.DataLists.SingleOrDefault(x => x.Timeframe == Timeframes.W1);
+            var data = Instrument.DataLists.SingleOrDefault(x => x.Timeframe == Timeframes.W);
             if (data != null) {
                 // Takes the weekly bar dated at or before the current main bar. Any bars past it
                 // are never returned.

@@ -10,5 +10,6 @@ namespace MaterialDesignThemes.Wpf
 {
     public class Card : ContentControl
     {
+        public double UniformCornerRadius { get; set; }
     }
 }

@@ -21,6 +21,5 @@ namespace System.Windows.Controls
         public string ValueMemberPath { get; set; }
         public AutoCompleteFilterPredicate<object> ItemFilter { get; set; }
         public object SelectedItem { get; set; }
-        public string Text { get; set; }
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using DordeRo.Domain.Data;
 using AmCharts.Windows.Column;
 using DordeRo.Domain.Helpers;
-using static DordeRo.Domain.Analysis.BacktestAnalysisIndicators;
+using DordeRo.Domain.Analysis.BacktestAnalysisIndicators;
 using MoreLinq;
 
 namespace DordeRo.Domain.Analysis
@@ -340,7 +340,7 @@ namespace DordeRo.Domain.Analysis
 
                 if (System.Linq.Enumerable.Any(trades))
                 {
-                    var firtTrade = MoreLinq.MoreEnumerable.MinBy(trades, t => t.CloseDate); 
+                    var firtTrade = MoreLinq.MoreEnumerable.MinBy(trades, t => t.CloseDate).First(); 
                     decimal plAccount = initialAccSize;
                         // The starting point is dated one day before the earliest trade's
                         // execution date and carries the initial account size, so the curve always

@@ -431,7 +431,7 @@ namespace DordeRo.Domain.Analysis
                     this.AvgMonthlyReturns = BacktestAnalysis.Returns.AverageMonthlyReturns(this.MonthlyReturns);
 
                     // --- Monthly Returns Standard Deviation ---
-                    this.MonthlyReturnsStandardDeviation = Math.Round(BacktestAnalysis.Mathematical.PopulationStandardDeviation(this.MonthlyReturns.SelectMany(x => x.Months).Select(x => x.Value.Value).ToList()), 2);
+                    this.MonthlyReturnsStandardDeviation = Math.Round(BacktestAnalysis.Mathematical.PopulationStandardDeviation(this.MonthlyReturns.SelectMany(x => x.Months).Where(x => x.Value.HasValue).Select(x => x.Value.Value).ToList()), 2);
 
                     // --- R-Squared Growth ---
                     this.RSquaredGrowth = BacktestAnalysis.Misc.RSquared(this.PLData, this.EstimatedGrowthChart);

@@ -53,7 +53,7 @@ namespace DordeRo.Domain.Analysis
         {
             if (trade.ClosedPL.HasValue && R.HasValue)
             {
-                RMultiple = trade.ClosedPL.Value / R.Value;
+                RMultiple = (double)trade.ClosedPL.Value / R.Value;
             }
         }
 
@@ -88,9 +88,9 @@ namespace DordeRo.Domain.Analysis
 
         private void CalculateMaxExcursions(BacktesterTrade trade, OHLCEntry bar)
         {
-            // Excursions are only sampled while the state is Pending and an execution price is
+            // Excursions are only sampled while the state is Open and an execution price is
             // set; any other state leaves the list unchanged.
-            if (trade.State == TradeStates.Pending && trade.ExecutionPrice.HasValue)
+            if (trade.State == TradeStates.Open && trade.ExecutionPrice.HasValue)
             {
                 double mfe = 0.0;
                 double mae = 0.0;
@@ -160,7 +160,7 @@ namespace DordeRo.Domain.Analysis
                 {
                     lock (Excursions)
                     {
-                        var latestExcursion = Excursions.MaxBy(x => x.Index);
+                        var latestExcursion = Excursions.MaxBy(x => x.Index).First();
                         mfe = latestExcursion.MFE;
                         mae = latestExcursion.MAE;
                         currentIndex = latestExcursion.Index + 1;

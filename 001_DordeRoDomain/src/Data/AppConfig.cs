@@ -10,5 +10,9 @@ namespace DordeRo.Domain.Data
         public string LoggedInUser { get; set; }
         public string PermissionTags { get; set; }
         public int MaxPortfolioSize { get; set; }
+        /// <summary>
+        /// Root address of the DordeRo login and versions server; without it no login is made.
+        /// </summary>
+        public string DSAPIAddress { get; set; }
     }
 }

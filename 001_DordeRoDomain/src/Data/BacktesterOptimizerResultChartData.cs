@@ -1,4 +1,3 @@
-using DordeRo.Domain.Refractions;
 using System.Collections.Generic;
 
 namespace DordeRo.Domain.Data

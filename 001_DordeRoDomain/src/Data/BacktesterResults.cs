@@ -17,7 +17,7 @@ namespace DordeRo.Domain.Data
         /// Filtered again on every read into a new list, so adding to it does not change AllTrades.
         /// Throws if AllTrades is null.
         /// </summary>
-        public List<BacktesterTrade> ActiveTrades { get { return AllTrades.Where(x => x.State == TradeStates.Active || x.State == TradeStates.PendingExecution).ToList(); } }
+        public List<BacktesterTrade> ActiveTrades { get { return AllTrades.Where(x => x.State == TradeStates.Open || x.State == TradeStates.PendingExecution).ToList(); } }
         /// <summary>
         /// Stop and target exits count as closed. A state in neither set appears in neither list.
         /// </summary>

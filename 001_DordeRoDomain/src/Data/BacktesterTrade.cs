@@ -5,7 +5,6 @@ using DordeRo.Domain.Inheritance;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DordeRo.Domain.Extensions;
 
 namespace DordeRo.Domain.Data
 {

@@ -79,7 +79,7 @@ namespace DordeRo.Domain.Data
                 if (this.Data != null && this.Data.Count > 0)
                 {
 
-                    entry = this.Data.MaxBy(x => x.Date);
+                    entry = this.Data.MaxBy(x => x.Date).First();
 
                 }
                 else

@@ -76,6 +76,23 @@ namespace DordeRo.Domain.Data
                 Indicators.TryAdd(ind.UniqueId, ind);
             }
         }
+        /// <summary>
+        /// A copy of the bar's prices, volume, index and symbol fields, without its indicators,
+        /// so a tick can update the copy while the stored bar stays as it was.
+        /// </summary>
+        public static OHLCEntry PrepareFromRecentBar(OHLCEntry bar)
+        {
+            var entry = new OHLCEntry();
+            entry.Initialize(bar.Date, bar.Open, bar.High, bar.Low, bar.Close, bar.Volume);
+            entry.Bid = bar.Bid;
+            entry.Ask = bar.Ask;
+            entry.BarIndex = bar.BarIndex;
+            entry.Symbol = bar.Symbol;
+            entry.Exchange = bar.Exchange;
+            entry.Currency = bar.Currency;
+            return entry;
+        }
+
         public void AddIndicator(TAIndicator indicator)
         {
             // Indicators can be null after deserialization skipped it, so it is recreated before

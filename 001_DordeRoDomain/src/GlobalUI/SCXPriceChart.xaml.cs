@@ -9,7 +9,6 @@ using DordeRo.Domain.Data;
 using System;
 using M4.Common;
 using M4.Common.Classes;
-using DordeRo.Domain.Analysis.Backtesting;
 
 namespace DordeRo.Domain.GlobalUI
 {

@@ -4,6 +4,7 @@ using DordeRo.Domain.Enums;
 using MoreLinq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -51,15 +52,51 @@ namespace DordeRo.Domain.Helpers
                 var matches = files.Where(x => x.Split('_')[0] == symbol &&
                                             x.Split('_')[1] == timeframe.ToString());
 
-                // With several matches the most recently written file wins; with none, MaxBy
-                // yields no name and the path step fails.
-                string latest = matches.MaxBy(x => DateTime.ParseExact(x.Split('_')[4], "yyyy-MM-dd HH'-'mm'-'ss", null));
+                // With several matches the most recently written file wins; with none, First
+                // throws.
+                string latest = matches.MaxBy(x => DateTime.ParseExact(x.Split('_')[4], "yyyy-MM-dd HH'-'mm'-'ss", null)).First();
                 string path = Path.Combine(brokerFolder, latest);
                 // The price cache is read as semicolon-separated text.
                 return FileReader.ReadCacheCsv(path, true, ';');
             }
             else
                 return null;
+        }
+
+        /// <summary>
+        /// Writes the bars as the file IsCached and LoadCachedHistoricalData look for:
+        /// symbol_timeframe_from_to_cachedAt, from and to being the first and last bar dates. The
+        /// content is ';'-separated text with a header row, one bar per row as date, open, high,
+        /// low, close, volume, which FileReader.ReadCacheCsv reads back. No bars, no file.
+        /// </summary>
+        internal static void CacheHistoricalData(Inheritance.Broker broker, List<OHLCEntry> data, string symbol, Enums.Timeframes timeframe)
+        {
+            if (data == null || data.Count == 0)
+            {
+                return;
+            }
+
+            var f = data.Min(x => x.Date).ToString("yyyy-MM-dd HH'-'mm'-'ss");
+            var t = data.Max(x => x.Date).ToString("yyyy-MM-dd HH'-'mm'-'ss");
+            var cachedAt = DateTime.Now.ToString("yyyy-MM-dd HH'-'mm'-'ss");
+            var filename = string.Format("{0}_{1}_{2}_{3}_{4}", symbol, timeframe, f, t, cachedAt);
+            string brokerFolder = Path.Combine(Constants.Paths.DataCachingFolder, broker.DisplayName);
+            Directory.CreateDirectory(brokerFolder);
+
+            using (var writer = new StreamWriter(Path.Combine(brokerFolder, filename)))
+            {
+                writer.WriteLine("Date;Open;High;Low;Close;Volume");
+                foreach (OHLCEntry bar in data)
+                {
+                    writer.WriteLine(string.Join(";",
+                        bar.Date.ToString("yyyy-MM-dd HH':'mm':'ss", CultureInfo.InvariantCulture),
+                        bar.Open.ToString("R", CultureInfo.InvariantCulture),
+                        bar.High.ToString("R", CultureInfo.InvariantCulture),
+                        bar.Low.ToString("R", CultureInfo.InvariantCulture),
+                        bar.Close.ToString("R", CultureInfo.InvariantCulture),
+                        bar.Volume.ToString(CultureInfo.InvariantCulture)));
+                }
+            }
         }
 
         public static List<PortfolioCacheFile> GetPortfolioCacheFiles(Inheritance.Broker broker, Inheritance.Portfolio portfolio)

@@ -1,4 +1,3 @@
-using CSharpAPI_x64;
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
@@ -709,9 +708,9 @@ namespace DordeRo.Domain.Helpers
                 {
                     foreach (DataRow row in table.Rows)
                     {
-                        // The Broker column must hold a BrokerIds name. Any other value throws,
-                        // and that exception is not caught here.
-                        BrokerIds broker = (BrokerIds)Enum.Parse(typeof(BrokerIds), row["Broker"].ToString());
+                        // Backtester portfolios that AddInstrumentToPortfolio created hold the
+                        // broker 'File', which is no BrokerIds name; they keep the default broker.
+                        Enum.TryParse(row["Broker"].ToString(), out BrokerIds broker);
                         string name = row["PortfolioName"].ToString();
                         // The portfolio name also serves as its id.
                         string id = row["PortfolioName"].ToString();
@@ -827,13 +826,14 @@ namespace DordeRo.Domain.Helpers
         {
             List<int> results = new List<int>();
 
-            // Only a portfolio flagged as a backtester under this broker matches. Other portfolios
+            // Only a portfolio flagged as a backtester matches, found by name as
+            // AddInstrumentToPortfolio finds it (its broker may be 'File'). Other portfolios
             // return an empty list.
             string sql = $@"SELECT Id FROM Instruments
                             WHERE Id IN 
                                 (SELECT InstrumentId FROM PortfolioInstruments
                                         WHERE PortfolioId = 
-                                            (SELECT Id FROM Portfolios WHERE PortfolioName = @PortfolioName AND Broker = '{portfolio.Broker}' AND IsBacktester = 'true'))";
+                                            (SELECT Id FROM Portfolios WHERE PortfolioName = @PortfolioName AND IsBacktester = 'true'))";
 
             DataTable table = new DataTable();
             using (SqlCommand command = connection.CreateCommand())

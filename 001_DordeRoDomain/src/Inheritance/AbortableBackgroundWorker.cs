@@ -27,6 +27,11 @@ namespace DordeRo.Domain.Inheritance
                 // Resetting lets the worker finish normally, with Cancel set.
                 Thread.ResetAbort(); // cancel ThreadAbortException
             }
+            finally
+            {
+                // The pool thread goes back to other work; a later Abort must not reach it.
+                this.workerThread = null;
+            }
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace DordeRo.Domain.Inheritance
         public ConcurrentDictionary<string, HistoricalDataRequest> DataRequests;
         public bool InitialRequestDone { get; set; } = false;
 
-        public abstract void Initialize(object[] properties);
+        public abstract void Initialize(params object[] properties);
 
         public abstract List<Instrument> GetInstruments();
 
@@ -39,11 +39,11 @@ namespace DordeRo.Domain.Inheritance
         public abstract Task<ExecutorAccount> GetAccInfo(ExecutorAccount account);
         public abstract Task<string> GetTrades(ExecutorAccount account, List<Instrument> additionalInstruments);
 
-        public abstract Task<ExecutorTrade> OrderMarketLong(ExecutorAccount account, Instrument instrument, double volume, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop);
+        public abstract Task<ExecutorTrade> OrderMarketLong(ExecutorAccount account, Instrument instrument, double volume, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false);
 
         public abstract Task<ExecutorTrade> OrderMarketShort(ExecutorAccount account, Instrument instrument, double volume, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop);
 
-        public abstract Task<ExecutorTrade> OrderBuyLimit(ExecutorAccount account, Instrument instrument, double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop);
+        public abstract Task<ExecutorTrade> OrderBuyLimit(ExecutorAccount account, Instrument instrument, double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false);
 
         public abstract Task<ExecutorTrade> OrderSellLimit(ExecutorAccount account, Instrument instrument, double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop);
 
@@ -109,5 +109,13 @@ namespace DordeRo.Domain.Inheritance
         public abstract void ReconnectRealtimeUpdate(HistoricalDataRequest req);
 
         public abstract void UnsubscribePnL();
+
+        /// <summary>
+        /// A realtime tick for the request reqId: type is the broker's tick field, value the price
+        /// or size. Brokers that build bars from ticks override this; the base does nothing.
+        /// </summary>
+        public virtual void ReceiveTickData(int reqId, int type, double value)
+        {
+        }
     }
 }

@@ -187,7 +187,7 @@ namespace DordeRo.Domain.Inheritance
         }
 
         [Index(19)]
-        public virtual List<TAIndicators.TAIndicator> AvailableIndicators { get; set; }
+        public virtual List<TAIndicator> AvailableIndicators { get; set; }
 
         internal bool IsFirstData = false;
         internal bool NewCandle = false;
@@ -395,7 +395,7 @@ namespace DordeRo.Domain.Inheritance
                         }
                     }
                    
-                    return MainTFData.Data.MaxBy(x => x.Date);
+                    return MainTFData.Data.MaxBy(x => x.Date).First();
                 }
 
                 return null;
@@ -420,7 +420,7 @@ namespace DordeRo.Domain.Inheritance
                         }
                     }
 
-                    return data.Data.MaxBy(x => x.Date);
+                    return data.Data.MaxBy(x => x.Date).First();
                 }
 
                 return null;
@@ -436,7 +436,7 @@ namespace DordeRo.Domain.Inheritance
         {
             if (AvailableIndicators == null)
             {
-                AvailableIndicators = new List<TAIndicators.TAIndicator>();
+                AvailableIndicators = new List<TAIndicator>();
             }
 
             if (AvailableIndicators.Any())
@@ -523,7 +523,7 @@ namespace DordeRo.Domain.Inheritance
 
                     foreach (var del in toDelete)
                     {
-                        TAIndicators.TAIndicator dummy;
+                        TAIndicator dummy;
                         bar.Indicators.TryRemove(del, out dummy);
                     }
                 }
@@ -546,8 +546,8 @@ namespace DordeRo.Domain.Inheritance
                 }
                 else
                 {
-                    var dlLast = dataList.Data.MaxBy(x => x.Date);
-                    var mainLast = MainTFData.Data.MaxBy(x => x.Date);
+                    var dlLast = dataList.Data.MaxBy(x => x.Date).First();
+                    var mainLast = MainTFData.Data.MaxBy(x => x.Date).First();
 
                     if (dlLast.Date > mainLast.Date)
                     {

@@ -1,6 +1,5 @@
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Enums;
-using DordeRo.Domain.Inheritance.Actions;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -1,4 +1,4 @@
-using DordeRo.Domain.Brokers.APIConnectors.APIConnector;
+using static DordeRo.Domain.Brokers.APIConnectors.APIConnector;
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;

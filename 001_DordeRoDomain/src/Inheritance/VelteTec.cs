@@ -57,7 +57,7 @@ namespace DordeRo.Domain.Inheritance
                     try
                     {
                         if (AllOpenTrades.Any())
-                            activeTrade = AllOpenTrades.MaxBy(x=> x.ExecutionDate);
+                            activeTrade = AllOpenTrades.MaxBy(x=> x.ExecutionDate).First();
                         loaded = true;
                     } 
                     catch (Exception)

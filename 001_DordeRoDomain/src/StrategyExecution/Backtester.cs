@@ -32,7 +32,7 @@ namespace DordeRo.Domain.StrategyExecution
         public override decimal Balance => Settings.AccountSize;
 
         public override List<ITrade> ActiveTrades =>
-            AllTrades.Where(x => x.Value.State == TradeStates.Filled || x.Value.State == TradeStates.PendingExecution)
+            AllTrades.Where(x => x.Value.State == TradeStates.Open || x.Value.State == TradeStates.PendingExecution)
                 .OrderBy(x => x.Value.LimitEntryPrice).Select(x => x.Value).ToList();
 
         public override List<ITrade> ClosedTrades => AllTrades.Where(x =>
@@ -440,6 +440,7 @@ namespace DordeRo.Domain.StrategyExecution
                 foreach (Instrument dataSet in dataSets)
                 {
                     dataSet.MainTFData.Data.RemoveAll(x => x.Date < youngestDate);
+                    dataSet.IndexBars(dataSet.MainTFData);
                 }
             }
 
@@ -648,7 +649,7 @@ namespace DordeRo.Domain.StrategyExecution
                                     DordeRo.Domain.StrategyExecution.Results
                                         .DiamondResultClose;
                             BacktesterTrade activeTradeToClose = this.ActiveTrades.SingleOrDefault(x =>
-                                x.Id == closeResult.TradeId) as BacktesterTrade;
+                                Equals(x.Id, closeResult.TradeId)) as BacktesterTrade;
                             if (activeTradeToClose != null)
                             {
                                 if (closeResult.CustomStrategyProps != null &&
@@ -672,7 +673,7 @@ namespace DordeRo.Domain.StrategyExecution
                                     DordeRo.Domain.StrategyExecution.Results
                                         .DiamondResultClosePartial;
                             BacktesterTrade activeTradeToPartialClose = this.ActiveTrades.SingleOrDefault(x =>
-                                x.Id == partialCloseResult.TradeId) as BacktesterTrade;
+                                Equals(x.Id, partialCloseResult.TradeId)) as BacktesterTrade;
                             if (activeTradeToPartialClose != null)
                             {
                                 if (partialCloseResult.CustomStrategyProps != null &&
@@ -702,7 +703,7 @@ namespace DordeRo.Domain.StrategyExecution
                                     DordeRo.Domain.StrategyExecution.Results
                                         .DiamondResultModify;
                             BacktesterTrade activeTradeToModify = this.ActiveTrades.SingleOrDefault(x =>
-                                x.Id == modifyResult.TradeId) as BacktesterTrade;
+                                Equals(x.Id, modifyResult.TradeId)) as BacktesterTrade;
                             if (activeTradeToModify != null)
                             {
                                 if (modifyResult.CustomStrategyProps != null &&
@@ -732,7 +733,7 @@ namespace DordeRo.Domain.StrategyExecution
                                     DordeRo.Domain.StrategyExecution.Results
                                         .DiamondResultCancel;
                             BacktesterTrade activeTradeToCancel = this.ActiveTrades.SingleOrDefault(x =>
-                                x.Id == cancelResult.TradeId) as BacktesterTrade;
+                                Equals(x.Id, cancelResult.TradeId)) as BacktesterTrade;
                             if (activeTradeToCancel != null)
                             {
                                 if (cancelResult.CustomStrategyProps != null &&

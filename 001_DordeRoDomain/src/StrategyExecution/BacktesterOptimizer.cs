@@ -170,7 +170,7 @@ namespace DordeRo.Domain.StrategyExecution
 
                         List<VelteTecResult> signals = new List<VelteTecResult>();
 
-                        await settingsClone.StrategyVendor.IntradayMonitorSignals(this, settingsClone);
+                        signals.AddRange(await settingsClone.StrategyVendor.IntradayMonitorSignals(threadBacktester, settingsClone));
                         threadBacktester.ExecuteTrades(signals, settingsClone, messages);
 
                         foreach (BacktesterTrade activeTrade in threadBacktester.ActiveTrades)

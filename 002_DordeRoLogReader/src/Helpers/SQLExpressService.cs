@@ -1,5 +1,5 @@
 using DordeRo.Domain.Helpers;
-using DordeRo.Domain.Helpers.SQLService;
+using static DordeRo.Domain.Helpers.SQLService;
 using DordeRo.LogReader.Data;
 using System;
 using System.Collections.Generic;

@@ -50,11 +50,15 @@ namespace DordeRo.LogReader.Views
                 logDayStrs.Add(day.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            // Newest day first, so index 0 selects the most recent log day. With no logged days,
-            // SelectedItem stays null and the parse below throws.
+            // Newest day first, so index 0 selects the most recent log day. With no logged days
+            // nothing is selected and there are no symbols to list.
             logDayStrs = logDayStrs.OrderByDescending(x => DateTime.ParseExact(x, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)).ToList();
             CbxDates.ItemsSource = logDayStrs;
             CbxDates.SelectedIndex = 0;
+            if (CbxDates.SelectedItem == null)
+            {
+                return;
+            }
 
             var lst = Database.GetSymbols(DateTime.ParseExact(CbxDates.SelectedItem.ToString(), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
             lst.Sort();
@@ -116,6 +120,11 @@ namespace DordeRo.LogReader.Views
 
         private void CbxDates_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (CbxDates.SelectedItem == null)
+            {
+                return;
+            }
+
             var date = DateTime.ParseExact(CbxDates.SelectedItem.ToString(), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var strats = Database.GetStrategies(date);
             CbxStrategies.ItemsSource = strats;

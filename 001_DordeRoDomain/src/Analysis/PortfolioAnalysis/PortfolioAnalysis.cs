@@ -29,7 +29,7 @@ namespace DordeRo.Domain.Analysis.PortfolioAnalysis
         {
             public static void Weighted(Portfolio portfolio, Timeframes timeframe)
             {
-                var MP = Weighted(portfolio.Instruments.ToList(), timeframe);
+                var MP = Weighted(portfolio.Instruments.ToList<IInstrument>(), timeframe);
                 portfolio.AddPortfolioIndicator(MP);
             }
             public static PIndicatorMPBreadth Weighted(List<IInstrument> portfolioInstruments,

@@ -16,7 +16,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
     public static partial class TA
     {
 
-        public static TAIndicator GetIndicator(OHLCDataList data, int barIndex, Indicators type, object[] settings)
+        public static TAIndicator GetIndicator(OHLCDataList data, int barIndex, Indicators type, params object[] settings)
         {
             // Returns null when there is no bar at the index or the bar has no indicator map. In
             // that case nothing is calculated.

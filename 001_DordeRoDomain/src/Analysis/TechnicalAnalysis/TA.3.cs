@@ -54,7 +54,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                             Type = Enums.Indicators.RobinhoodPopularityCorrelation,
                             ValueColors = new List<Color>() { settings.MA50Color },
                             Settings = new List<object>() { symbol },
-                            Values = new List<object>() { output[counter], entry.Date },
+                            Values = new List<object>() { counter >= outBeg ? output[counter - outBeg] : 0, entry.Date },
                             PaintLocation = IndicatorLocations.BelowChartNoRange
                         };
                         entry.AddIndicator(tempIndicator);
@@ -548,7 +548,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                         if (i >= 0 && i < data.Data.Count)
                         {
                             var renkoEntry = new OHLCEntry();
-                            renkoEntry.Initialize(initialDate, renkoLow, renkoHigh, renkoLow, renkoHigh, 0L);
+                            renkoEntry.Initialize(initialDate, renkoHigh, renkoHigh, renkoLow, renkoLow, 0L);
                             renkoData.Add(renkoEntry);
                             // Brick dates are synthetic: one day apart, starting from the first
                             // bar's date, unrelated to when the price moved.
@@ -564,7 +564,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                         if (i >= 0 && i < data.Data.Count)
                         {
                             var renkoEntry = new OHLCEntry();
-                            renkoEntry.Initialize(initialDate, renkoHigh, renkoLow, renkoHigh, renkoLow, 0L);
+                            renkoEntry.Initialize(initialDate, renkoLow, renkoHigh, renkoLow, renkoHigh, 0L);
                             renkoData.Add(renkoEntry);
                             initialDate = initialDate.AddDays(1);
                             barsCount++;
@@ -580,11 +580,6 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
         }
         public static partial class SupportResistance
         {
-            class ZigZagReturn
-            {
-                public List<OHLCEntry> ZigZagLows { get; set; }
-                public List<OHLCEntry> ZigZagHighs { get; set; }
-            }
             /// <summary>
             /// Highs and lows alternate. A pivot is recorded only once the move away from it
             /// reaches swingPercent, so the final swing in the series, which is not yet confirmed,

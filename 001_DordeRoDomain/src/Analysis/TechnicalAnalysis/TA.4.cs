@@ -1,9 +1,6 @@
-using DordeRo.Domain.Analysis.Chart;
-using DordeRo.Domain.Analysis.TechnicalAnalysis.Patterns;
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
-using DordeRo.Domain.Extensions;
 using DordeRo.Domain.Helpers;
 using M4.TASDK;
 using MoreLinq;

@@ -1,4 +1,3 @@
-using NCSStandard;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,14 +27,14 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                     ohlcV2.Add(newBar);
                 }
 
-                List<JalraRix.Data.TASBox> taBoxes = JalraRix.TASBoxes.Calculate(ohlcV2);
+                List<JalraRix.Data.DRANOVANBox> taBoxes = JalraRix.DRANOVANBoxes.Calculate(ohlcV2);
 
                 PriceChartSettings priceSettings = new PriceChartSettings();
                 if (taBoxes != null)
                 {
                     for (int i = 0; i < data.Data.Count; i++)
                     {
-                        JalraRix.Data.TASBox tasBox = taBoxes[i];
+                        JalraRix.Data.DRANOVANBox tasBox = taBoxes[i];
                         TAIndicator taBoxTAS = new TAIndicator
                         {
                             Type = Indicators.TASBoxes,

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DordeRo.Common;
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;

@@ -6,7 +6,6 @@ using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
 using DordeRo.Domain.Helpers;
-using Indicator.NCS.Data;
 
 namespace DordeRo.Domain.Analysis.TechnicalAnalysis
 {

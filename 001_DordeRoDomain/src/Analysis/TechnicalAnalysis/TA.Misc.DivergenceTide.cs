@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DordeRo.Common;
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;

@@ -35,7 +35,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                     case MATypes.Exponential: BBMA = EvvaVex.BB.TA.Indicator.MAType.Exponential; break;
                     case MATypes.Smooth: BBMA = EvvaVex.BB.TA.Indicator.MAType.Smoothed; break;
                 }
-                var result = EvvaVex.BB.TA.Indicator.Stochastics(HIGH, LOW, CLOSE, periodK, BBMA, periodD, BBMA, slowing);
+                var result = EvvaVex.BB.TA.Indicator.Stochastics(HIGH, LOW, CLOSE, periodK, BBMA, periodD, BBMA, slowing, EvvaVex.BB.TA.Stochastics.AlgorithmType.MovAvgOfRatio);
                 var settings = new PriceChartSettings();
                 // Results are written back by position, so result index i must line up with
                 // data.Data[i]; this holds because the series were built from data.Data in the

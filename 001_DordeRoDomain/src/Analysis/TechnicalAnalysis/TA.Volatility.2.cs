@@ -187,8 +187,8 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 double[] output = new double[high.Length];
 
                 // Sar fills output from index 0 for outNbElement values, and those values start at
-                // bar outBegIdx. The loop below writes output[i] to bar i without offsetting by
-                // outBegIdx, and it ignores retCode.
+                // bar outBegIdx. The loop below writes output[i - outBegIdx] to bar i (0 before
+                // outBegIdx), and it ignores retCode.
                 var retCode = TicTacTec.TA.Library.Core.Sar(0, (high.Length - 1), high, low, step, max, out outBegIdx, out outNbElement, output);
 
                 PriceChartSettings config = new PriceChartSettings();
@@ -205,7 +205,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                             Type = Indicators.ParabolicSAR,
                             ValueColors = new List<Color>() { config.MA50Color },
                             Settings = new List<object>() { step, max },
-                            Values = new List<object>() { output[i], point.Date },
+                            Values = new List<object>() { i >= outBegIdx ? output[i - outBegIdx] : 0, point.Date },
                             PaintLocation = IndicatorLocations.MainChart,
                         };
 

@@ -1,7 +1,6 @@
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
-using DordeRo.Domain.TechnicalAnalysis;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -577,7 +576,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
         /// returns null when no bar is on or before the requested date, which includes an empty
         /// data list.
         /// </summary>
-        public static TAIndicator GetIndicator(OHLCDataList data, DateTime barDate, Indicators type, object[] settings)
+        public static TAIndicator GetIndicator(OHLCDataList data, DateTime barDate, Indicators type, params object[] settings)
         {
             // An exact date match wins. SingleOrDefault throws InvalidOperationException if two
             // bars share the same Date, so dates within the data are expected to be unique.

@@ -291,7 +291,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 {
                     // In each group only the most recently updated trade survives. All keys of the
                     // group are removed first, then that one is added back under its own key.
-                    var lastUpdated = t.MaxBy(x => x.Value.LastUpdateDate).Value;
+                    var lastUpdated = t.MaxBy(x => x.Value.LastUpdateDate).First().Value;
                     foreach (var pair in t)
                     {
                         trades.TryRemove(pair.Key, out _);
@@ -404,7 +404,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             {
                 // Both the PnL and the account summary subscriptions are cancelled here, using the
                 // last ids this instance stored.
-                Client.CancelAccountInfoSubscription(pnlRequestId);
+                Client.CancelPnL(pnlRequestId);
                 Client.CancelAccountInfoSubscription(accSummaryReqId);
             }
 

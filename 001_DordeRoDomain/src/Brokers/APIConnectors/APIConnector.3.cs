@@ -41,7 +41,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                 };
 
                 // The closing order takes the opposite side of the open trade.
-                string action = (trade.Side == ETradeSide.Buy) ? "SELL" : "BUY";
+                string action = (trade.Side == TradeSides.Long) ? "SELL" : "BUY";
                 var msg = "\r\n";
 
                 // SMART routing needs PrimaryExch to tell listings with the same symbol apart.
@@ -200,7 +200,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                 };
 
                 //Create side
-                string action = (trade.Side == ETradeSide.Buy) ? "SELL" : "BUY";
+                string action = (trade.Side == TradeSides.Long) ? "SELL" : "BUY";
                 // This gives the log line and the OcaGroup name a value when the trade has no id
                 // yet.
                 if (trade.Id == null) trade.Id = "undefined";
@@ -211,7 +211,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                 {
                     // SingleOrDefault throws if two stops share the id, and returns null when none
                     // match, in which case nothing is sent.
-                    var stop = trade.StopOrders.SingleOrDefault(x => x.Id == newStop.Id);
+                    var stop = trade.StopOrders.SingleOrDefault(x => Equals(x.Id, newStop.Id));
                     if (stop != null)
                     {
                         var orderStop = new IBApi.Order()
@@ -234,16 +234,16 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                         msg = msg + $"Adjusting stop order id {orderStop.OrderId.ToString()} limit price to {orderStop.AuxPrice.ToString()}\r\n";
                     }
                 } else if (closeOrdersIfNull) {
-                    if (trade.StopOrders.Any(x => x.Id == newStop.Id)) {
-                        Client.CancelOrder((int)newStop.Id);
-                        msg = msg + $"Canceling Stop Order ID {newStop.Id.ToString()}\r\n";
+                    foreach (var stop in trade.StopOrders) {
+                        Client.CancelOrder((int)stop.Id);
+                        msg = msg + $"Canceling Stop Order ID {stop.Id.ToString()}\r\n";
                     }
                 }
 
                 //Create order target
                 if (newTarget != null)
                 {
-                    var target = trade.TargetOrders.SingleOrDefault(x => x.Id == newTarget.Id);
+                    var target = trade.TargetOrders.SingleOrDefault(x => Equals(x.Id, newTarget.Id));
                     if (target != null) {
                         var orderTarget = new IBApi.Order() {
                             OrderId = (int)newTarget.Id,
@@ -264,9 +264,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                         msg = msg + $"Adjusting target order id {orderTarget.OrderId.ToString()} limit price to {orderTarget.LmtPrice.ToString()}\r\n";
                     }
                 } else if (closeOrdersIfNull) {
-                    if (trade.TargetOrders.Any(x => x.Id == newTarget.Id)) {
-                        Client.CancelOrder((int)newTarget.Id);
-                        msg = msg + $"Canceling Target Order ID {newStop.Id.ToString()}\r\n";
+                    foreach (var target in trade.TargetOrders) {
+                        Client.CancelOrder((int)target.Id);
+                        msg = msg + $"Canceling Target Order ID {target.Id.ToString()}\r\n";
                     }
                 }
 
@@ -348,7 +348,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                                 RealtimeSubscriptions.Add(req);
                             }
                         } else LogMessenger.AppendError($"Cannot subscribe realtime data while historical data download not finished: {req.Contract.Symbol}");
-                    else LogMessenger.AppendError($"Request with ID: {req.RequestId} became null");
+                    else LogMessenger.AppendError("Request to subscribe became null");
 
                 }
             }
@@ -530,7 +530,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 
                     // The bar with the latest date is taken as the one that the update either
                     // continues or follows.
-                    var lastBar = currentReq.Candles[currentReq.Candles.Keys.MaxBy(x => x.Date)];
+                    var lastBar = currentReq.Candles[currentReq.Candles.Keys.Max()];
                     var isNew = false;
                     switch (currentReq.Timeframe) {
                         case Timeframes.m1:
@@ -567,7 +567,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                         existingOld.ForEach(x => currentReq.Candles.TryRemove(x, out var d));
                         currentReq.Candles.OrderBy(x => x.Key);
                     }
-                    else currentReq.Candles.TryAdd(lastBar.Date, lastBar);
+                    currentReq.Candles.TryAdd(entry.Date, entry);
 
                 }
                 else LogMessenger.AppendError($"Request with ID: {historicalDataMessage.RequestId} became null");
@@ -581,14 +581,14 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
             }
             private void OnTickPrice(TickPriceMessage msg)
             {
-                ProcessTick(msg.RequestId, msg.Field, msg.Price);
+                ReceiveTickData(msg.RequestId, msg.Field, msg.Price);
             }
             private void OnTickSize(TickSizeMessage msg)
             {
-                ProcessTick(msg.RequestId, msg.Field, msg.Size);
+                ReceiveTickData(msg.RequestId, msg.Field, msg.Size);
             }
             /// <summary>
-            /// Field numbers follow the TWS tick types. Only 4, 5 and 8 change candles; all other
+            /// Field numbers follow the TWS tick types. Only 4 and 8 change candles; all other
             /// fields are ignored.
             /// </summary>
             private void ProcessTick(int reqId, int type, object value)
@@ -620,22 +620,15 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                             dr.Value.Candles.AddOrUpdate(newCandle.Date, newCandle, ((x, y) => { y.Close = (double)value; y.High = (double)value; return y; }));
                             break;
                         case 5:
-                            var candidate1 = dr.Value.Candles.LastOrDefault();
-                            var newCandle1 = OHLCEntry.PrepareFromRecentBar(candidate1.Value);
-
-                            newCandle1.Close = (double)value;
-                            newCandle1.Low = (double)value;
-                            // When a candle with that date already exists, only Close and Low are
-                            // overwritten in place.
-                            dr.Value.Candles.AddOrUpdate(newCandle1.Date, newCandle1, ((x, y) => { y.Close = (double)value; y.Low = (double)value; return y; }));
-                            break;
+                            // The last trade's size, not a price: no bar value follows from it.
+                            return;
                         case 8:
                             var candidate2 = dr.Value.Candles.LastOrDefault();
                             var newCandle2 = OHLCEntry.PrepareFromRecentBar(candidate2.Value);
-                            newCandle2.Volume = (double)value;
+                            newCandle2.Volume = Convert.ToInt64(value);
                             // When a candle with that date already exists, only Volume is
                             // overwritten.
-                            dr.Value.Candles.AddOrUpdate(newCandle2.Date, newCandle2, ((x, y) => { y.Volume = (double)value; return y; }));
+                            dr.Value.Candles.AddOrUpdate(newCandle2.Date, newCandle2, ((x, y) => { y.Volume = Convert.ToInt64(value); return y; }));
                             break;
                         default:
                             return;

@@ -3,20 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using DordeRo.Domain.Brokers.InteractiveBrokers.Messages;
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
 using DordeRo.Domain.StrategyExecution;
-using DordeRo.DomainHelpers;
 using DordeRo.FundManager.Code.Domain.Brokers.InteractiveBrokers;
-using ReqIdManager = DordeRo.Domain.Brokers.InteractiveBrokers.Config.ReqIdManager;
-using DordeRo.Domain.Models.Brokers.InteractiveBrokers.Config;
 using Instrument = DordeRo.Domain.Brokers.UnifiedData.Instrument;
-using Order = DordeRo.Domain.Brokers.UnifiedData.Order;
-using Contract = DordeRo.Domain.Brokers.InteractiveBrokers.Messages.Contract;
 using Thread = System.Threading.Thread;
 using DordeRo.Domain.Brokers.InteractiveBrokers.Config;
 
@@ -82,7 +76,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 								// SingleOrDefault throws if two opened opposite-side trades exist
 								// for the symbol, so at most one such trade is assumed per symbol
 								// and type.
-								trade = executorsPendingOpenedTrades.SingleOrDefault(x => x.State == TradeStates.Opened && x.Side != orderSide); ;
+								trade = executorsPendingOpenedTrades.SingleOrDefault(x => x.State == TradeStates.Open && x.Side != orderSide); ;
 							}
 							if (trade == null)
 							{
@@ -99,7 +93,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     {
 						// A parentless order is taken as a close for the one opened opposite-side
 						// trade; with no such trade it is treated as a new entry.
-						trade = executorsPendingOpenedTrades.SingleOrDefault(x => x.State == TradeStates.Opened && x.Side != orderSide);
+						trade = executorsPendingOpenedTrades.SingleOrDefault(x => x.State == TradeStates.Open && x.Side != orderSide);
 						if (trade == null)
                         {
 							appendTrade = true;
@@ -117,8 +111,8 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 						// execution price is kept.
 						if (message.OrderState.Status == "PendingCancel" || message.OrderState.Status == "Canceled" || message.OrderState.Status == "ApiCancelled" || message.OrderState.Status == "Filled" || message.OrderState.Status == "Inactive")
 						{
-							trade.StopOrders.RemoveAll(x => (int)x.Id == message.OrderId);
-							trade.TargetOrders.RemoveAll(x => (int)x.Id == message.OrderId);
+							trade.RemoveStopById(message.OrderId);
+							trade.RemoveTargetById(message.OrderId);
 
 							Database.UpdateTrade(trade, message.Order.Account);
 							return true;

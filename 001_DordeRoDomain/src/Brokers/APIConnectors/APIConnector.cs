@@ -3,7 +3,6 @@ using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
-using M4.Common.RequestLimiter.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -16,8 +15,6 @@ using System.Threading.Tasks;
 using System.Web;
 
 namespace DordeRo.Domain.Brokers.APIConnectors {
-	using static DordeRo.Domain.Brokers.Models.AccountDataModels;
-
 	public static partial class APIConnector {
 
 		public partial class Kraken : BrokerAPI, IMsgSubscriber {
@@ -101,9 +98,8 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 					return string.Empty;
 				}
 
+				error = Common.JSONSafeJToken(json, "error") as JArray;
 				var results = Common.JSONSafeJToken(json, "result") as JObject;
-				// The error array checked here is still the one from the Balance reply; this
-				// reply's own error field is not read.
 				if(error.Count > 0 ||results==null) {
 					if (error.Count > 0)
 					{
@@ -256,20 +252,19 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 					newTrade.Side = side == "buy" ? TradeSides.Long : side == "sell" ? TradeSides.Short : TradeSides.Undefined;
 
 					// SingleOrDefault throws when two assets share an InnerSymbol. When none
-					// matches, the next line that reads Instrument.Symbol throws before the null
-					// fallback below is reached.
+					// matches, the null fallback runs before Instrument.Symbol is read.
 					newTrade.Instrument= Assets.SingleOrDefault(x => x.InnerSymbol == symbol);
 					newTrade.State = TradeStates.PendingExecution;
 					newTrade.IsMargin = marginTrade;
+					if (newTrade.Instrument == null && newTrade.IsMargin) {
+						newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
+					}
 					newTrade.Symbol = newTrade.Instrument.Symbol;
 					newTrade.AccountId = account.AccId;
 					newTrade = LoadTradePropsFromDB(newTrade);
 					newTrade.InitialOrderId = "";
 					if (ClosedTradesIds.Contains(newTrade.Id)) {
 						newTrade.CloseButtonEnabled = false;
-					}
-					if (newTrade.Instrument == null && newTrade.IsMargin) {
-						newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
 					}
 
 					// 1. Check for TP
@@ -395,15 +390,15 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 						newTrade.Instrument = Assets.SingleOrDefault(x => x.InnerSymbol == symbol);
 						newTrade.State = TradeStates.PendingExecution;
 						newTrade.IsMargin = marginTrade;
+						if (newTrade.Instrument == null && newTrade.IsMargin) {
+							newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
+						}
 						newTrade.Symbol = newTrade.Instrument.Symbol;
 						newTrade.AccountId = account.AccId;
 						newTrade = LoadTradePropsFromDB(newTrade);
 						newTrade.InitialOrderId = "";
 						if (ClosedTradesIds.Contains(newTrade.Id)) {
 							newTrade.CloseButtonEnabled = false;
-						}
-						if (newTrade.Instrument == null && newTrade.IsMargin) {
-							newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
 						}
 
 
@@ -489,6 +484,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 							newTrade.Instrument = Assets.SingleOrDefault(x => x.InnerSymbol == symbol);
 							newTrade.State = TradeStates.PendingExecution;
 							newTrade.IsMargin = marginTrade;
+							if (newTrade.Instrument == null && newTrade.IsMargin) {
+								newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
+							}
 							newTrade.Symbol = newTrade.Instrument.Symbol;
 							newTrade.AccountId = account.AccId;
 							newTrade.InitialOrderId = "";
@@ -496,9 +494,6 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 
 							if (ClosedTradesIds.Contains(newTrade.Id)) {
 								newTrade.CloseButtonEnabled = false;
-							}
-							if (newTrade.Instrument == null && newTrade.IsMargin) {
-								newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
 							}
 
 							OpenTrades.Add(account.ExecutorId, newTrade);

@@ -115,7 +115,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                                         // An option with no known instrument gets one cloned from
                                         // the instrument with the same symbol, using the
                                         // contract's expiry, right and strike.
-                                        if (position.Contract.SecType == "OPT" && localTrade.Instrument == null)
+                                        if (position.Contract.SecType == "OPT" && newTrade.Instrument == null)
                                         {
                                             var baseInstrument = Instruments.SingleOrDefault(x => x.Value.Symbol == position.Contract.Symbol).Value;
                                             var cloned = baseInstrument.Clone();

@@ -1,13 +1,8 @@
-using CAPIChart;
-using CSharpAPI;
 using DordeRo.Domain.Brokers.InteractiveBrokers.Config;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
-using DordeRo.Domain.Interfaces;
-using DordeRo.Domain.TechnicalAnalysis;
-using DordeRo.Models;
 using MoreLinq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -55,7 +50,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                                     // The newest bar is chosen by date rather than by insertion
                                     // order, so bars appended out of order still resolve to the
                                     // latest one.
-                                    var lastBar = currentRequest.Candles[currentRequest.Candles.Keys.MaxBy(x => x.Date)];
+                                    var lastBar = currentRequest.Candles[currentRequest.Candles.Keys.Max()];
                                     // A price tick (types 4, 6 or 7) is accepted when it is the
                                     // first one (previous price -1), when it moved under 3% from
                                     // the previous price, during the first three minutes after

@@ -102,7 +102,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 // nest the order fields inside that object.
                 string data = serializer.Serialize(new { order = orderVal });
 
-                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", "Bearer NEED A LIVE TOKEN HERE" } };
+                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", $"Bearer {APIKey}" } };
 
                 // Get Reaults
                 string response = PostRequest(LogMessenger, requestUrl, headers, data, "application/json");
@@ -240,7 +240,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 string data = serializer.Serialize(new { order = orderVal });
 
-                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", "Bearer NEED A LIVE TOKEN HERE" } };
+                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", $"Bearer {APIKey}" } };
 
                 // Get Reaults
                 string response = PostRequest(LogMessenger, requestUrl, headers, data, "application/json");
@@ -372,7 +372,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 string data = serializer.Serialize(new { order = orderVal });
 
-                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", "Bearer NEED A LIVE TOKEN HERE" } };
+                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", $"Bearer {APIKey}" } };
 
                 // Get Reaults
                 string response = PostRequest(LogMessenger, requestUrl, headers, data, "application/json");
@@ -509,7 +509,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 string data = serializer.Serialize(new { order = orderVal });
 
-                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", "Bearer NEED A LIVE TOKEN HERE" } };
+                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", $"Bearer {APIKey}" } };
 
                 // Get Reaults
                 string response = PostRequest(LogMessenger, requestUrl, headers, data, "application/json");
@@ -640,7 +640,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 // The close body uses the same "order" wrapper as the order requests.
                 string data = serializer.Serialize(new { order = orderVal });
 
-                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", "Bearer NEED A LIVE TOKEN HERE" } };
+                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", $"Bearer {APIKey}" } };
 
                 // Get Reaults
                 string response = PutRequest(LogMessenger, requestUrl, headers, data);
@@ -732,7 +732,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 string data = serializer.Serialize(new { order = orderVal });
 
-                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", "Bearer NEED A LIVE TOKEN HERE" } };
+                WebHeaderCollection headers = new WebHeaderCollection { { "Authorization", $"Bearer {APIKey}" } };
 
                 // Get Reaults
                 string response = PutRequest(LogMessenger, requestUrl, headers, data);

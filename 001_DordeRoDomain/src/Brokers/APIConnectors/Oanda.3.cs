@@ -1,9 +1,7 @@
-using DordeRo.Domain.Analysis.FundamentalAnalysis;
 using DordeRo.Domain.Brokers.Oanda;
 using DordeRo.Domain.Brokers.Oanda.Responses;
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
-using DordeRo.Domain.Data.Events;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
@@ -18,8 +16,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Script.Serialization;
-using static DordeRo.Domain.EconomicReleases.EconomicNewsProvider.NewsEvent;
-using AmCharts.Windows.QuickCharts;
 using DordeRo.Domain.Brokers.InteractiveBrokers.Config;
 
 namespace DordeRo.Domain.Brokers.APIConnectors
@@ -67,7 +63,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
                 var headers = new WebHeaderCollection
                 {
-                    {"Authorization", "Bearer NEED A LIVE TOKEN HERE"}
+                    {"Authorization", $"Bearer {APIKey}"}
                 };
 
                 string response = PutRequest(LogMessenger, requestUrl, headers, data);
@@ -84,14 +80,13 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
                 if (orderResponse.stopLossOrderTransaction != null)
                 {
-                    // This reads orderFillTransaction.units, so it depends on a fill transaction
-                    // being present whenever a stop transaction comes back.
-                    trade.AddStop(new Data.LimitClose(orderResponse.stopLossOrderTransaction.price, orderResponse.orderFillTransaction.units));
+                    // A modify reply carries no fill, so the stop covers the trade's volume.
+                    trade.AddStop(new Data.LimitClose(orderResponse.stopLossOrderTransaction.price, trade.Volume));
                     trade.InfoMessage = "Trade succesfully modified. \r\n" + trade.ToString();
                 }
                 if (orderResponse.takeProfitOrderTransaction != null)
                 {
-                    trade.AddTarget(new Data.LimitClose(orderResponse.takeProfitOrderTransaction.price, orderResponse.orderFillTransaction.units));
+                    trade.AddTarget(new Data.LimitClose(orderResponse.takeProfitOrderTransaction.price, trade.Volume));
                     // This appends, so when both a stop and a target are returned the success text
                     // appears twice.
                     trade.InfoMessage += ("Trade succesfully modified. \r\n" + trade.ToString());
@@ -114,7 +109,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
                 var headers = new WebHeaderCollection
                 {
-                    {"Authorization", "Bearer NEED A LIVE TOKEN HERE"}
+                    {"Authorization", $"Bearer {APIKey}"}
                 };
 
                 string response = GetRequest(LogMessenger, requestUrl, headers);
@@ -150,7 +145,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
                 var headers = new WebHeaderCollection
                 {
-                    {"Authorization", "Bearer NEED A LIVE TOKEN HERE"}
+                    {"Authorization", $"Bearer {APIKey}"}
                 };
 
                 string response = GetRequest(LogMessenger, requestUrl, headers);
@@ -184,6 +179,30 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             public override async Task<ExecutorTrade> CancelLimitOrder(ExecutorAccount account, ExecutorTrade trade)
             {
                 return trade;
+            }
+
+            /// <summary>
+            /// Sends a PUT to cancel one pending order of the account; true when the reply holds
+            /// the cancel transaction.
+            /// </summary>
+            public override async Task<bool> CancelOrder(ExecutorAccount account, string orderId)
+            {
+                string api = string.Format("accounts/{0}/orders/{1}/cancel", account.AccId, orderId);
+                string requestUrl = string.Format("{0}/{1}", APIRoot, api);
+
+                var headers = new WebHeaderCollection
+                {
+                    {"Authorization", $"Bearer {APIKey}"}
+                };
+
+                string response = PutRequest(LogMessenger, requestUrl, headers, string.Empty);
+                if (response == null)
+                {
+                    return false;
+                }
+
+                var orderResponse = new JavaScriptSerializer().Deserialize<Brokers.Oanda.Responses.NewOrderResponse>(response);
+                return orderResponse.orderCancelTransaction != null;
             }
 
             public override void TryAddDataRequest(string id, HistoricalDataRequest req)

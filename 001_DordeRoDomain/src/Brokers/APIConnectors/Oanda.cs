@@ -3,8 +3,6 @@ using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
-using DordeRo.Domain.Interfaces;
-using DordeRo.Models;
 using MoreLinq;
 using Newtonsoft.Json;
 using System;
@@ -48,7 +46,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     return instruments;
                 }
             }
-            private const string APIRoot = "https://api-fxtrade.oanda.com/v1/";
+            private const string APIRoot = "https://api-fxtrade.oanda.com/v3";
             private string AccountId = "YOUR_ACCOUNT_ID";
             private const string APIKey = "NEED A LIVE TOKEN HERE";
 
@@ -61,24 +59,23 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             }
 
             /// <summary>
-            /// The first property must be the account id string. An optional second property is
-            /// used as the database when it is an SQLService, and is left null otherwise.
+            /// The first property must be the account id string; the second is the executor
+            /// settings, which are not used. An optional third property is used as the database
+            /// when it is an SQLService, and is left null otherwise.
             /// </summary>
             public override void Initialize(object[] properties)
             {
                 string accountId = (string)properties[0];
                 this.AccountId = accountId;
-                if (properties.Length > 1)
+                if (properties.Length > 2)
                 {
-                    this.Database = properties[1] as SQLService;
+                    this.Database = properties[2] as SQLService;
                 }
             }
 
             internal List<Brokers.Oanda.DataTypes.Account> GetAccounts()
             {
                 string api = "accounts/";
-                // The root already ends with a slash, so the resulting URL contains a double
-                // slash.
                 string requestUrl = $"{APIRoot}/{api}";
                 WebHeaderCollection headers = new WebHeaderCollection()
                 {

@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Inheritance;
-using DordeRo.Domain.EconomicReleases;
 
 namespace DordeRo.Domain.Brokers.APIConnectors
 {

@@ -1,7 +1,6 @@
 using DordeRo.Domain.Helpers;
 using Tweetinvi;
 using Tweetinvi.Models;
-using Tweetinvi.Parameters;
 using System;
 using System.Threading.Tasks;
 

@@ -5,9 +5,6 @@ using DordeRo.Domain.Brokers.Oanda.DataTypes;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Inheritance;
 using DordeRo.Domain.Enums;
-using DordeRo.Domain.Components.CommonComponents.ListExtender;
-using DordeRo.Domain.Components.CommonComponents;
-using DordeRo.Domain.Utils;
 
 namespace DordeRo.Domain.Brokers.UnifiedData
 {

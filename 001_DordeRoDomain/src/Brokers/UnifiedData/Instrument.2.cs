@@ -1,16 +1,8 @@
-using DordeRo.Domain.Brokers.IB.IBExecution;
-using DordeRo.Domain.Brokers.IB.IBHist;
 using DordeRo.Domain.Brokers.Oanda.Config;
 using DordeRo.Domain.Brokers.Oanda.DataTypes;
-using DordeRo.Domain.Components.CommonComponents;
-using DordeRo.Domain.Components.CommonComponents.ListExtender;
 using DordeRo.Domain.Data;
-using DordeRo.Domain.DBConfig;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Inheritance;
-using DordeRo.Domain.Utils;
-using DordeRo.Domain.Utils.DateUtils;
-using EvvaVex.Analysis.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,5 +1,4 @@
 using System;
-using MaterialDesignThemes.Wpf.Transitions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;

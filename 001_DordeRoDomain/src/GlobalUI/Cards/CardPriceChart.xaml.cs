@@ -7,13 +7,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using DordeRo.Domain.Analysis.TechnicalAnalysis;
 using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators;
-using DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators.IndicatorTrendlines;
+using static DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators.IndicatorTrendlines;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
-using DordeRo.Domain.Helpers.Constants;
+using static DordeRo.Domain.Helpers.Constants;
 using DordeRo.Domain.Inheritance;
-using DordeRo.Domain.Trading;
 using JackLeitch.RateGate;
 using MaterialDesignThemes.Wpf;
 using M4.StockChartX;
@@ -848,7 +847,7 @@ namespace DordeRo.Domain.GlobalUI.Cards
         private void BtnText_OnClick(object sender, RoutedEventArgs e)
         {
             // The text shown in the new label is this fixed placeholder string.
-            SCXPriceChart.InitializePaintingObject(LineStudy.StudyTypeEnum.StaticText, "TODO: implement me");
+            SCXPriceChart.InitializePaintingObject(LineStudy.StudyTypeEnum.StaticText, new object[] { "TODO: implement me" });
         }
 
         private void BtnUp_OnClick(object sender, RoutedEventArgs e)
@@ -918,7 +917,7 @@ namespace DordeRo.Domain.GlobalUI.Cards
             // changes add or remove series.
             if (ckb.IsChecked != null)
             {
-                // The Tag is bound to the item's value, which is always a TAIndicator in the lists
+                // The Tag is bound to the item's Tag, which is always a TAIndicator in the lists
                 // built by RenderChart.
                 var indi = (TAIndicator)ckb.Tag;
                 RemoveIndicator(indi);

@@ -1,5 +1,4 @@
 using Fleck;
-using M4.Common;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Security.Cryptography;
 using DordeRo.Domain.Enums;
-using DordeRo.Domain.General;
 using DordeRo.Domain.Inheritance;
 
 namespace DordeRo.Domain.StrategyExecution.Results

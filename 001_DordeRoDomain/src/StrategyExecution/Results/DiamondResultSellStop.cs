@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
-using DordeRo.Domain.Enums.Options;
 using DordeRo.Domain.Inheritance;
 
 namespace DordeRo.Domain.StrategyExecution.Results

@@ -860,7 +860,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators
                     // The value must be a boxed int. 1 maps to up, -1 to down, and any other
                     // number to range.
                     int trend = (int)indi.Values[0];
-                    parsedIndi.Trend = (trend == 1 ? TrendTypes.UpTrend : trend == -1 ? TrendTypes.DownTrend : TrendTypes.Range);
+                    parsedIndi.Trend = (trend == 1 ? TrendTypes.Uptrend : trend == -1 ? TrendTypes.Downtrend : TrendTypes.Flat);
                 }
 
                 if (indi.Settings.Count == 1)
@@ -991,7 +991,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators
                 if (indi.Values.Count == 2)
                 {
                     int trend = (int)indi.Values[0];
-                    parsedIndi.Trend = (trend == 1 ? TrendTypes.UpTrend : trend == -1 ? TrendTypes.DownTrend : TrendTypes.Range);
+                    parsedIndi.Trend = (trend == 1 ? TrendTypes.Uptrend : trend == -1 ? TrendTypes.Downtrend : TrendTypes.Flat);
                     parsedIndi.TrendBreakPrice = (double)indi.Values[1];
                 }
             }

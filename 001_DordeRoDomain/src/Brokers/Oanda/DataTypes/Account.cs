@@ -1,4 +1,3 @@
-using DordeRo.Domain.Brokers.Oanda.Connection;
 using DordeRo.Domain.Brokers.Oanda.Responses;
 using System.Collections.Generic;
 

@@ -23,6 +23,69 @@ namespace Microsoft.Office.Interop.Word
         wdContentControlRepeatingSection = 9,
     }
 
+    [Guid("00020970-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface Application
+    {
+        [DispId(6)]
+        Documents Documents
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(6)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+    }
+
+    [Guid("0002096B-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface Document
+    {
+        [DispId(20)]
+        Characters Characters
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(20)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        [DispId(34)]
+        Window ActiveWindow
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(34)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        [DispId(29)]
+        StoryRanges StoryRanges
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(29)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(1105)]
+        void Close([In][Optional][MarshalAs(UnmanagedType.Struct)] ref object SaveChanges, [In][Optional][MarshalAs(UnmanagedType.Struct)] ref object OriginalFormat, [In][Optional][MarshalAs(UnmanagedType.Struct)] ref object RouteDocument);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(552)]
+        void ExportAsFixedFormat([In][MarshalAs(UnmanagedType.BStr)] string OutputFileName, [In] WdExportFormat ExportFormat, [In] bool OpenAfterExport, [In] WdExportOptimizeFor OptimizeFor, [In] WdExportRange Range, [In] int From, [In] int To, [In] WdExportItem Item, [In] bool IncludeDocProps, [In] bool KeepIRM, [In] WdExportCreateBookmarks CreateBookmarks, [In] bool DocStructureTags, [In] bool BitmapMissingFonts, [In] bool UseISO19005_1);
+    }
+
+    [Guid("000209A8-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface InlineShape
+    {
+    }
+
     [Guid("0002096C-0000-0000-C000-000000000046")]
     [DefaultMember("Item")]
     [TypeIdentifier]
