@@ -14,14 +14,12 @@ namespace DordeRo.UX.Views
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media;
-    using DordeRo.Domain.Brokers.APIConnectors.APIConnector;
+    using static DordeRo.Domain.Brokers.APIConnectors.APIConnector;
     using DordeRo.Domain.Data;
     using DordeRo.Domain.Enums;
     using DordeRo.Domain.Helpers;
-    using DordeRo.Domain.Helpers.Constants;
-    using DordeRo.Domain.Helpers.TechAnalysis.Statistics;
+    using static DordeRo.Domain.Helpers.Constants;
     using DordeRo.Domain.Inheritance;
-    using DordeRo.Domain.StrategyGraphing;
     using DordeRo.UX.CustomControls.Cards;
     using DordeRo.UX.Domain;
     using DordeRo.UX.Helpers;
@@ -85,7 +83,7 @@ namespace DordeRo.UX.Views
             this.DateFrom.SelectedDate = new DateTime(2012, 1, 1);
 
             this.CbxTimeframe.ItemsSource = Common.GetSupportedBacktestingTimeframesList();
-            this.CbxTimeframe.SelectedValue = Timeframes.DAILY;
+            this.CbxTimeframe.SelectedValue = Timeframes.D;
 
             this.TbxOutputLocation.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), $@"DordeRo\Optimizations");
 
@@ -357,7 +355,7 @@ namespace DordeRo.UX.Views
 
         private BacktesterOptimizerSettings CollectSettings()
         {
-            Timeframes tf = Timeframes.DAILY;
+            Timeframes tf = Timeframes.D;
             if (this.CbxTimeframe.SelectedItem != null)
             {
                 tf = (Timeframes)this.CbxTimeframe.SelectedItem;

@@ -63,7 +63,7 @@ namespace DordeRo.UX.Views
             DateFrom.SelectedDate = new DateTime(2012, 1, 1);
 
             CbxTimeframe.ItemsSource = Common.GetSupportedBacktestingTimeframesList();
-            CbxTimeframe.SelectedValue = Timeframes.D1;
+            CbxTimeframe.SelectedValue = Timeframes.D;
 
             TbxOutputLocation.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), @"DordeRo\Backtests");
             TryEnableStart();
@@ -349,9 +349,9 @@ namespace DordeRo.UX.Views
 
         private BacktesterSettings CollectSettings()
         {
-            // With no timeframe selected, the run falls back to D1, the same default Initialize
+            // With no timeframe selected, the run falls back to D, the same default Initialize
             // selects.
-            var tf = CbxTimeframe.SelectedItem != null ? (Timeframes)CbxTimeframe.SelectedItem : Timeframes.D1;
+            var tf = CbxTimeframe.SelectedItem != null ? (Timeframes)CbxTimeframe.SelectedItem : Timeframes.D;
             // Casts the selected Guid directly. This requires a portfolio to be selected, which
             // PopulatePortfolios ensures whenever any portfolio exists.
             var selectedPortfolio = (Portfolio)windowManipulator.GetPortfolioById((Guid)CbxPortfolio.SelectedValue);
@@ -760,14 +760,14 @@ namespace DordeRo.UX.Views
                 Timeframes selectedTimeframe = (Timeframes)CbxTimeframe.SelectedItem;
                 switch (selectedTimeframe)
                 {
-                    case Timeframes.M1:
-                        // M1 moves the start to 14 days back and M5 to two years back. Setting
+                    case Timeframes.m1:
+                        // m1 moves the start to 14 days back and m5 to two years back. Setting
                         // DisplayDateStart also keeps the calendar from showing earlier days.
                         // Other timeframes leave the dates unchanged.
                         DateFrom.DisplayDateStart = DateTime.Today.AddDays(-14);
                         DateFrom.SelectedDate = DateTime.Today.AddDays(-14);
                         break;
-                    case Timeframes.M5:
+                    case Timeframes.m5:
                         DateFrom.DisplayDateStart = DateTime.Today.AddYears(-2);
                         DateFrom.SelectedDate = DateTime.Today.AddYears(-2);
                         break;

@@ -144,7 +144,7 @@ namespace DordeRo.UX.Views {
 
         /// <summary>
         /// With a broker, four timeframes are fetched one after another (2000 candles each, ending
-        /// now) and stored on the instrument, and the chart opens on H1, the first in the list.
+        /// now) and stored on the instrument, and the chart opens on h1, the first in the list.
         /// Without a broker, the chart uses the instrument's main timeframe and shows only trades
         /// whose instrument Id matches.
         /// </summary>
@@ -157,7 +157,7 @@ namespace DordeRo.UX.Views {
 
                 if(Broker != null) {
 
-                    List<Timeframes> tfs = new List<Timeframes>{ Timeframes.H1, Timeframes.H4, Timeframes.D1, Timeframes.W1 };
+                    List<Timeframes> tfs = new List<Timeframes>{ Timeframes.h1, Timeframes.h4, Timeframes.D, Timeframes.W };
 
 
                     foreach(var tf in tfs) {

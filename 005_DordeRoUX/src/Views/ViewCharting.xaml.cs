@@ -20,7 +20,7 @@ namespace DordeRo.UX.Views {
         public void Initialize() {
 
             MainWindowManipulator assistant = new MainWindowManipulator();
-            List<Domain.Inheritance.Broker> brokers = assistant.GetSupportedBrokers();
+            List<DordeRo.Domain.Inheritance.Broker> brokers = assistant.GetSupportedBrokers();
 
             Backtester.Initialize(assistant.GetLog());
            

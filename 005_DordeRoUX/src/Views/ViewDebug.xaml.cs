@@ -112,7 +112,7 @@ namespace DordeRo.UX.Views
 
 			// Only IB brokers get broker-specific settings here. Any other broker keeps whatever
 			// state its APIInterface already has.
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				ExecutorAccount.AccId = Settings.AccountId;
 				BrokerSettingsIB brokerSettings = new BrokerSettingsIB(Settings.AccountId!, Executor!);
@@ -134,7 +134,7 @@ namespace DordeRo.UX.Views
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				ExecutorAccount.AccId = Settings.AccountId;
 				BrokerSettingsIB brokerSettings = new BrokerSettingsIB(Settings.AccountId!, Executor!);
@@ -156,7 +156,7 @@ namespace DordeRo.UX.Views
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				ExecutorAccount.AccId = Settings.AccountId;
 				// A new Executor is built for the broker settings here, instead of reusing the
@@ -202,11 +202,11 @@ namespace DordeRo.UX.Views
 						
 		}
 
-		private void BtnTestKrakenGetCandles_Click (object sender, RoutedEventArgs e)
+		private async void BtnTestKrakenGetCandles_Click (object sender, RoutedEventArgs e)
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				// IB initializes with the account id, while Kraken uses the key and secret
 				// overload below.
@@ -221,13 +221,13 @@ namespace DordeRo.UX.Views
 			List<Instrument> instruments = Settings.Broker.APIInterface.GetInstruments();
 			Instrument instrument = instruments.SingleOrDefault(x => x.Symbol == "XXBT")!;
 			// Daily candles start 300 days before the local current time.
-			List<Candle> candles = Settings.Broker.APIInterface.GetCandles(instrument, Timeframes.D1, DateTime.Now.AddDays(-300));
+			List<OHLCEntry> candles = await Settings.Broker.APIInterface.GetCandles(instrument, Timeframes.D, DateTime.Now.AddDays(-300), DateTime.Now);
 		}
 		private void BtnKrakenGetBalance_Click (object sender, RoutedEventArgs e)
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
 			}
@@ -247,7 +247,7 @@ namespace DordeRo.UX.Views
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
 			}
@@ -265,7 +265,7 @@ namespace DordeRo.UX.Views
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
 			}
@@ -282,7 +282,7 @@ namespace DordeRo.UX.Views
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			if(Settings.Broker.BrokerId == BrokerIds.IBPaper || Settings.Broker.BrokerId == BrokerIds.IBLive)
+			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
 				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
 			}
@@ -300,10 +300,10 @@ namespace DordeRo.UX.Views
 			trade.Instrument = instrument;
 			trade.Symbol = instrument.Symbol;
 			trade.Volume = volume;
-			trade.Side = TradeSides.BUY;
+			trade.Side = TradeSides.Long;
 			// The trade is built locally as already open, so ModifyTrade acts on existing broker
 			// orders without placing an entry.
-			trade.State = TradeStates.ENTRY_OPENED;
+			trade.State = TradeStates.Open;
 			trade.Id = "OZALIP-23J7Z-2QWRK5";
 			trade.LimitEntryPrice = 10;
 			LimitClose target = new LimitClose(20, volume);		target.Id = "OU6OMT-WNFDC-RFFSQX";
@@ -332,7 +332,7 @@ namespace DordeRo.UX.Views
 			contractOption.Initialize("AAPL", "AAPL191206C00277500", "AAPL opt", 1, 0.01M, 1M, 2, "SMART", "OPT", "USD", 1, 1, 0, 1, 1);
 			// 15-minute candles are requested from one day before the local current time. The
 			// result is discarded.
-			_ = Settings.Broker.APIInterface.GetCandles(contractOption, Timeframes.M15, DateTime.Now.AddDays(-1));
+			_ = Settings.Broker.APIInterface.GetCandles(contractOption, Timeframes.m15, DateTime.Now.AddDays(-1), DateTime.Now);
 		}
 	}
 }

@@ -65,7 +65,7 @@ namespace DordeRo.UX.Views
 
             //Populate timeframes
             this.CbxTimeframes.ItemsSource = Common.GetSupportedTimeframesList();
-            this.CbxTimeframes.SelectedItem = Timeframes.Day1;
+            this.CbxTimeframes.SelectedItem = Timeframes.D;
 
             // Vendors are populated before the start check. By that point, broker selection has
             // already filled the portfolio list that TryEnableStartButton checks.
@@ -268,7 +268,7 @@ namespace DordeRo.UX.Views
             PopulatePortfolios();
             switch (activeBroker.BrokerId)
             {
-                case BrokerIds.Oanda:
+                case BrokerIds.OANDA:
                     // Selecting Oanda or Interactive Brokers overwrites the account field with a
                     // format placeholder. Initialize restores the saved account afterwards.
                     this.TbxAccountId.Text = "U1234567";

@@ -88,7 +88,7 @@ namespace DordeRo.UX.Views
             // Only deposits and withdrawals dated strictly before the first trade count; a deposit
             // 1000 and a withdrawal 300 before it give 700, while later ones are ignored.
             if (transactions.Count() > 0)
-                accountSize = transactions.Where(x => x.Date < firstTrade).Sum(x => (x.Type == Domain.Enums.TransactionTypes.Deposit) ? x.Amount : -x.Amount);
+                accountSize = transactions.Where(x => x.Date < firstTrade).Sum(x => (x.Type == DordeRo.Domain.Enums.TransactionTypes.Deposit) ? x.Amount : -x.Amount);
             else
                 accountSize = 0;
 

@@ -271,7 +271,7 @@ namespace DordeRo.UX.Views
                             await Broker.APIInterface.FullClose(ExecutorAccount, item);
                         }
 
-                        if (((ITrade)item).State == TradeStates.Pending)
+                        if (((ITrade)item).State == TradeStates.PendingExecution)
                         {
                             await Broker.APIInterface.CancelLimitOrder(ExecutorAccount, item);
                         }

@@ -1,11 +1,9 @@
 using DordeRo.UX.CustomControls.Cards;
 using log4net;
-using DordeRo.UX.Classes;
 using System.Windows;
 using System.Windows.Controls;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.StrategyExecution;
-using DordeRo.Domain.Classes;
 
 namespace DordeRo.UX.Views
 {

@@ -6,7 +6,6 @@ using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.UX.CustomControls.Cards;
-using DordeRo.UX.Models;
 
 namespace DordeRo.UX.Views
 {

@@ -13,12 +13,10 @@ using System.Windows.Media;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
-using DordeRo.Domain.Helpers.Constants;
+using static DordeRo.Domain.Helpers.Constants;
 using DordeRo.Domain.Inheritance;
-using DordeRo.UX.Core;
 using DordeRo.UX.Domain;
 using DordeRo.UX.Helpers;
-using DordeRo.UX.ViewModels;
 using Colors = DordeRo.Domain.Helpers.Constants.Colors;
 
 #endregion
@@ -74,7 +72,7 @@ namespace DordeRo.UX.Views
             DateFrom.SelectedDate = new DateTime(2012, 1, 1);
 
             CbxTimeframe.ItemsSource = Common.GetSupportedBacktestingTimeframesList();
-            CbxTimeframe.SelectedValue = Timeframes.Minute30;
+            CbxTimeframe.SelectedValue = Timeframes.m30;
 
             // Runs once here because the balance boxes have no default text and KeyUp has not
             // fired yet. With empty balances this leaves Start disabled, as the XAML declares it.
@@ -214,7 +212,7 @@ namespace DordeRo.UX.Views
             // Falls back to 30 minutes, the same default Initialize selects.
             var timeframe = CbxTimeframe.SelectedItem != null
                 ? (Timeframes)CbxTimeframe.SelectedItem
-                : Timeframes.Minute30;
+                : Timeframes.m30;
 
             //
             // Collect portfolio copy cuz we gonna be modifying it, and it will effectively affect all subsequent backtests.

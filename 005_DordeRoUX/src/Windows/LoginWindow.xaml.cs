@@ -1,8 +1,7 @@
-using DordeRo.Domain.Brokers.APIConnectors.APIConnector;
+using static DordeRo.Domain.Brokers.APIConnectors.APIConnector;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Helpers;
 using DordeRo.FundManager;
-using Dragablz.Core;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Diagnostics;

@@ -1,6 +1,5 @@
 using DordeRo.Domain.Brokers.APIConnectors;
 using DordeRo.Domain.Data;
-using DordeRo.Domain.DataObjects;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
@@ -388,7 +387,7 @@ namespace DordeRo.UX.Windows
 			// SingleOrDefault, so it must be present exactly once.
 			SupportedBrokers.Add(new Broker(BrokerIds.InteractiveBrokers, "Interactive Brokers", new APIConnector.InteractiveBrokers(new MainWindowManipulator())));
 			SupportedBrokers.Add(new Broker(BrokerIds.Kraken, "Kraken", new APIConnector.Kraken(new MainWindowManipulator())));
-			SupportedBrokers.Add(new Broker(BrokerIds.Oanda, "OANDA", 
+			SupportedBrokers.Add(new Broker(BrokerIds.OANDA, "OANDA", 
 				new APIConnector.Oanda(new MainWindowManipulator())));
 
 			#endregion

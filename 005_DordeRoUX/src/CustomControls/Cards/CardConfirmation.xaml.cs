@@ -40,7 +40,7 @@ namespace DordeRo.UX.CustomControls.Cards
         /// Always a YES/NO dialog; either callback may be null, and both buttons still close the
         /// dialog through the command.
         /// </summary>
-        public CardConfirmation(string header, string info, Action yesCallback, Action noCallback)
+        public CardConfirmation(string header, string info, Action yesCallback, Action noCallback = null)
         {
             InitializeComponent();
 

@@ -12,7 +12,7 @@ namespace DordeRo.UX.CustomControls.Cards
         /// </summary>
         /// <param name="info">info to display</param>
         /// <param name="okCallback">action to run when OK is clicked</param>
-        public CardInformation(string info, Action okCallback)
+        public CardInformation(string info, Action okCallback = null)
         {
             InitializeComponent();
             this.LblInfo.Text = info;

@@ -7,7 +7,6 @@ using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Inheritance;
-using DordeRo.Domain.ReportData;
 using MaterialDesignThemes.Wpf;
 
 namespace DordeRo.UX.CustomControls.Cards
@@ -67,7 +66,7 @@ namespace DordeRo.UX.CustomControls.Cards
             if (Investor.Transactions != null)
             {
                 LblTotalInvested.Text = Investor.Transactions.Where(x => x.Type == TransactionTypes.Deposit).Sum(x => x.Amount).ToString();
-                LblTotalWithdrawn.Text = Investor.Transactions.Where(x => x.Type == TransactionTypes.Payout).Sum(x => x.Amount).ToString();
+                LblTotalWithdrawn.Text = Investor.Transactions.Where(x => x.Type == TransactionTypes.Withdrawal).Sum(x => x.Amount).ToString();
             }
             else
             {

@@ -47,7 +47,7 @@ namespace DordeRo.UX.CustomControls.Cards
                 {
                     if (trade.State == TradeStates.Open)
                         await BrokerAPI.APIInterface.FullClose(Account, trade);
-                    if (trade.State == TradeStates.Pending)
+                    if (trade.State == TradeStates.PendingExecution)
                         await BrokerAPI.APIInterface.CancelLimitOrder(Account, trade);
                 });
                 t.Start();

@@ -13,7 +13,7 @@ namespace DordeRo.UX.CustomControls.Cards
     /// <summary>
     /// Interaction logic for CardPositionMonitor.xaml
     /// </summary>
-    public partial class CardPositionMonitor : Domain.Inheritance.ExecutorPositionsControl
+    public partial class CardPositionMonitor : DordeRo.Domain.Inheritance.ExecutorPositionsControl
     {
         /// <summary>
         /// Account and MainWindow are set only in Initialize. Update and UpdatePositions both read
@@ -58,12 +58,12 @@ namespace DordeRo.UX.CustomControls.Cards
             // exception is logged as an error.
             try
             { 
-                var pendingBuy = Account.AllTrades.Where(x => x.Value.Side == TradeSides.BUY && x.Value.State == TradeStates.PENDING).Select(x => x.Value).ToList();
-                var executedBuy = Account.AllTrades.Where(x => x.Value.Side == TradeSides.BUY && x.Value.State == TradeStates.EXECUTED).Select(x => x.Value).ToList();
-                var pendingSell = Account.AllTrades.Where(x => x.Value.Side == TradeSides.SELL && x.Value.State == TradeStates.PENDING).Select(x => x.Value).ToList();
-                var executedSell = Account.AllTrades.Where(x => x.Value.Side == TradeSides.SELL && x.Value.State == TradeStates.EXECUTED).Select(x => x.Value).ToList();
-                var pending = Account.AllTrades.Where(x => x.Value.State == TradeStates.PENDING).Select(x => x.Value).ToList();
-                var executed = Account.AllTrades.Where(x => x.Value.State == TradeStates.EXECUTED).Select(x => x.Value).ToList();
+                var pendingBuy = Account.AllTrades.Where(x => x.Value.Side == TradeSides.Long && x.Value.State == TradeStates.PendingExecution).Select(x => x.Value).ToList();
+                var executedBuy = Account.AllTrades.Where(x => x.Value.Side == TradeSides.Long && x.Value.State == TradeStates.Open).Select(x => x.Value).ToList();
+                var pendingSell = Account.AllTrades.Where(x => x.Value.Side == TradeSides.Short && x.Value.State == TradeStates.PendingExecution).Select(x => x.Value).ToList();
+                var executedSell = Account.AllTrades.Where(x => x.Value.Side == TradeSides.Short && x.Value.State == TradeStates.Open).Select(x => x.Value).ToList();
+                var pending = Account.AllTrades.Where(x => x.Value.State == TradeStates.PendingExecution).Select(x => x.Value).ToList();
+                var executed = Account.AllTrades.Where(x => x.Value.State == TradeStates.Open).Select(x => x.Value).ToList();
 
                 // Pending trades go to DGOpenPositions, which the layout puts in row 1. Executed
                 // trades go to DGPendingPositions, in row 0.
@@ -101,7 +101,7 @@ namespace DordeRo.UX.CustomControls.Cards
                 MainWindow.GetLog().AppendError(ec.ToString());
             }
         }
-        public override void InitWatchlist(List<Domain.Brokers.UnifiedData.Instrument> additionalData, Portfolio portf, BrokerAPI brokerAPI)
+        public override void InitWatchlist(List<DordeRo.Domain.Brokers.UnifiedData.Instrument> additionalData, Portfolio portf, BrokerAPI brokerAPI)
         {
             DGWatchlist.Initialize(additionalData, portf, brokerAPI);
         }
@@ -114,12 +114,12 @@ namespace DordeRo.UX.CustomControls.Cards
         {
 
 
-            var pendingBuy = allTrades.Where(x => x.Side == TradeSides.BUY && x.State == TradeStates.PENDING).ToList();
-            var executedBuy = allTrades.Where(x => x.Side == TradeSides.BUY && x.State == TradeStates.EXECUTED).ToList();
-            var pendingSell = allTrades.Where(x => x.Side == TradeSides.SELL && x.State == TradeStates.PENDING).ToList();
-            var executedSell = allTrades.Where(x => x.Side == TradeSides.SELL && x.State == TradeStates.EXECUTED).ToList();
-            var pending = allTrades.Where(x => x.State == TradeStates.PENDING).ToList();
-            var executed = allTrades.Where(x => x.State == TradeStates.EXECUTED).ToList();
+            var pendingBuy = allTrades.Where(x => x.Side == TradeSides.Long && x.State == TradeStates.PendingExecution).ToList();
+            var executedBuy = allTrades.Where(x => x.Side == TradeSides.Long && x.State == TradeStates.Open).ToList();
+            var pendingSell = allTrades.Where(x => x.Side == TradeSides.Short && x.State == TradeStates.PendingExecution).ToList();
+            var executedSell = allTrades.Where(x => x.Side == TradeSides.Short && x.State == TradeStates.Open).ToList();
+            var pending = allTrades.Where(x => x.State == TradeStates.PendingExecution).ToList();
+            var executed = allTrades.Where(x => x.State == TradeStates.Open).ToList();
             DGOpenPositions.DGPositions.ItemsSource = pending;
 
             DGPendingPositions.DGPositions.ItemsSource = executed;

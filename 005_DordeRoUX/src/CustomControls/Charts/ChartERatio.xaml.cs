@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DordeRo.Domain.Analysis;
 using DordeRo.Domain.Analysis.BacktestAnalysisIndicators;
-using DordeRo.Domain.Analysis.Data;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.GlobalUI;
 using DordeRo.Domain.Helpers;
@@ -115,7 +114,7 @@ namespace DordeRo.UX.CustomControls.Charts
                 SCXERatioChart.StockChartX.RemoveSeries(seriesName);
             }
 
-            var avgData = Domain.Analysis.BacktestAnalysis.ChartAnalysis.AverageValueLine(dataList);
+            var avgData = DordeRo.Domain.Analysis.BacktestAnalysis.ChartAnalysis.AverageValueLine(dataList);
             this.SCXERatioChart.StockChartX.Freeze();
 
             M4.StockChartX.Series series = SCXERatioChart.StockChartX.AddSeries(seriesName, 0);

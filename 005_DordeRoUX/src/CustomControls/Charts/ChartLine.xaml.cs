@@ -63,7 +63,7 @@ namespace DordeRo.UX.CustomControls.Charts
             }
 
             // The average spans all of ChartData, with no trimming to a visible range.
-            var avgData = Domain.Analysis.BacktestAnalysis.ChartAnalysis.AverageValueLine(ChartData);
+            var avgData = DordeRo.Domain.Analysis.BacktestAnalysis.ChartAnalysis.AverageValueLine(ChartData);
             // Freeze and Melt bracket the appends, and Update then redraws the chart.
             this.SCXLineChart.StockChartX.Freeze();
 

@@ -49,11 +49,11 @@ namespace DordeRo.UX.CustomControls.Charts
             BarGraphProfitable.ValueMemberPath = "Value";
             BarGraphProfitable.SeriesIDMemberPath = "SeriesID";
 
-            BarGraphLosing.ValueAxis = GraphValueAxes.LeftAxis;
+            BarGraphLosing.ValueAxis = GraphValueAxes.Left;
             BarGraphLosing.DataItemsSource = LosingData;
             BarGraphLosing.ValueMemberPath = "Value";
             BarGraphLosing.SeriesIDMemberPath = "SeriesID";
-            BarGraphLosing.ValueAxis = GraphValueAxes.RightAxis;
+            BarGraphLosing.ValueAxis = GraphValueAxes.Right;
 
             //
             // PERCENT LINE GRAPHS
@@ -61,12 +61,12 @@ namespace DordeRo.UX.CustomControls.Charts
             LineGraphLosingPer.DataItemsSource = LosingDataPer;
             LineGraphLosingPer.ValueMemberPath = "Value";
             LineGraphLosingPer.SeriesIDMemberPath = "SeriesID";
-            LineGraphLosingPer.ValueAxis = GraphValueAxes.LeftAxis;
+            LineGraphLosingPer.ValueAxis = GraphValueAxes.Left;
 
             LineGraphProfitablePer.DataItemsSource = ProfitableDataPer;
             LineGraphProfitablePer.ValueMemberPath = "Value";
             LineGraphProfitablePer.SeriesIDMemberPath = "SeriesID";
-            LineGraphProfitablePer.ValueAxis = GraphValueAxes.RightAxis;
+            LineGraphProfitablePer.ValueAxis = GraphValueAxes.Right;
 
             var allData = new List<ColumnDataPoint>();
 

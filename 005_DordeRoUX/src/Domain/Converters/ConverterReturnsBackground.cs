@@ -4,7 +4,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using DordeRo.Domain.Analysis.BacktestAnalysisIndicators;
 using DordeRo.Domain.Helpers;
-using DordeRo.Domain.Helpers.Constants;
+using static DordeRo.Domain.Helpers.Constants;
 
 
 

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DordeRo.Domain;
-using DordeRo.UX.CustomControls.Wizards.Configure;
 using DordeRo.UX.Helpers;
 
 namespace DordeRo.UX.CustomControls.Wizards.FundsAdd

@@ -40,7 +40,7 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
             CbxDelimiter.Items.Add(new ComboBoxItem { Content = ";", Tag = ';' });
             CbxDelimiter.SelectedIndex = 2;
 
-            CbxIndicatorType.Items.Add(new ComboBoxItem { Content = "TAS MarketProfileBreadth", Tag = Indicators.MarketProfile_Breadth });
+            CbxIndicatorType.Items.Add(new ComboBoxItem { Content = "TAS MarketProfileBreadth", Tag = Indicators.TASBreadth });
             // Fires CbxIndicatorType_OnSelectionChanged, which runs SetViewBreadth before
             // ParentWizard is assigned.
             CbxIndicatorType.SelectedIndex = 0;
@@ -93,7 +93,7 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
             {
                 switch (indicatorType)
                 {
-                    case Indicators.MarketProfile_Breadth:
+                    case Indicators.TASBreadth:
                         ParentWizard.Slide2.ReadBreadthCsv();
                         break;
                 }
@@ -145,7 +145,7 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
             {
                 switch (indicatorType)
                 {
-                    case Indicators.MarketProfile_Breadth:
+                    case Indicators.TASBreadth:
                         SetViewBreadth();
                         break;
                 }

@@ -26,13 +26,13 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
         }
 
         /// <summary>
-        /// Only MarketProfile_Breadth is handled; other types do nothing.
+        /// Only TASBreadth is handled; other types do nothing.
         /// </summary>
         internal void ReadDataCsv(Indicators type)
         {
             switch (type)
             {
-                case Indicators.MarketProfile_Breadth:
+                case Indicators.TASBreadth:
                     ReadBreadthCsv();
                     break;
             }
@@ -40,7 +40,7 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
 
         /// <summary>
         /// Reads the breadth CSV with the settings collected on Slide1, then removes
-        /// MarketProfile_Breadth indicators from every bar of the instrument's main timeframe.
+        /// TASBreadth indicators from every bar of the instrument's main timeframe.
         /// Finish is enabled only on success.
         /// </summary>
         internal void ReadBreadthCsv()
@@ -67,7 +67,7 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
 
                     foreach (OHLCEntry entry in ((IInstrument)updatedInstrument).MainTFData.Data)
                     {
-                        var indicatorsToBeRemoved = entry.Indicators.Where(x => x.Value.Type == Indicators.MarketProfile_Breadth).Select(y => y.Key);
+                        var indicatorsToBeRemoved = entry.Indicators.Where(x => x.Value.Type == Indicators.TASBreadth).Select(y => y.Key);
                         foreach (string key in indicatorsToBeRemoved)
                         {
                             TAIndicator indicatorToBeRemoved;

@@ -1,4 +1,3 @@
-using DordeRo.Domain.Modules.Importer;
 using DordeRo.UX.CustomControls.Wizards.NewDataset.Views;
 using DordeRo.UX.Domain.Inheritance;
 using System.Windows;

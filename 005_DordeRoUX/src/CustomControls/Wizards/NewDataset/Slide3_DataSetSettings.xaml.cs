@@ -28,7 +28,7 @@ namespace DordeRo.UX.CustomControls.Wizards.NewDataset
             TbxPricePerPoint.Text = "0.01";
             TbxLeverage.Text = "1";
             CbxTimeframe.ItemsSource = Common.GetSupportedTimeframesList();
-            CbxTimeframe.SelectedValue = Timeframes.M1;
+            CbxTimeframe.SelectedValue = Timeframes.m1;
             CbxBaseCurrency.ItemsSource = Common.GetCurrenciesList();
             CbxBaseCurrency.SelectedValue = Currencies.USD;
             CbxTimezone.ItemsSource = Common.GetTimezonesCbxItems();

@@ -55,9 +55,9 @@ namespace DordeRo.UX.CustomControls.Wizards.NewPortfolio
                     {
                         portfolio.Initialize(settings.Broker.BrokerId, settings.Name, label, DordeRo.Domain.Brokers.Oanda.Config.CommonContracts.Indices.SPX);
                     }
-                    if (settings.Broker.BrokerId == DordeRo.Domain.Enums.BrokerIds.AlpacaBrokerAPI)
+                    if (settings.Broker.BrokerId == DordeRo.Domain.Enums.BrokerIds.Kraken)
                     {
-                        // Alpaca gets no default contract.
+                        // Kraken gets no default contract.
                         portfolio.Initialize(settings.Broker.BrokerId, settings.Name, label);
                     }
                 }

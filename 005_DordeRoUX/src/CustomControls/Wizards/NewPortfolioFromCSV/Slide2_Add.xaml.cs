@@ -51,18 +51,18 @@ namespace DordeRo.UX.CustomControls.Wizards.NewPortfolioFromCSV
 
 
             // With a broker, the display id is "Name (BrokerDisplayName)". IB and OANDA portfolios
-            // get a default contract, and Backtester gets none.
+            // get a default contract, and Kraken gets none.
             if (ParentWizard.TargetBroker != null) {
 
                 // prepare portfolio
                 var dId = $"{settings.PortfolioName} ({ParentWizard.TargetBroker.DisplayName})";
                 p = new Portfolio();
 
-                if (ParentWizard.TargetBroker.BrokerId == BrokerIds.IB)
+                if (ParentWizard.TargetBroker.BrokerId == BrokerIds.InteractiveBrokers)
                     p.Initialize(ParentWizard.TargetBroker.BrokerId, settings.PortfolioName, dId, IbContracts.ETFs.SPY);
                 if (ParentWizard.TargetBroker.BrokerId == BrokerIds.OANDA)
                     p.Initialize(ParentWizard.TargetBroker.BrokerId, settings.PortfolioName, dId, OandaContracts.Indices.SPX);
-                if (ParentWizard.TargetBroker.BrokerId == BrokerIds.Backtester)
+                if (ParentWizard.TargetBroker.BrokerId == BrokerIds.Kraken)
                     p.Initialize(ParentWizard.TargetBroker.BrokerId, settings.PortfolioName, dId);
             } else {
 

@@ -1,11 +1,7 @@
 using DordeRo.Domain.Data;
-using DordeRo.Domain.Data.Enums;
-using DordeRo.Domain.Exceptions;
-using DordeRo.Domain.Extensions;
 using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
 using DordeRo.UX.Domain.Inheritance;
-using DordeRo.UX.Domain.Models;
 using System;
 using System.Collections.Generic;
 using System.Windows;
