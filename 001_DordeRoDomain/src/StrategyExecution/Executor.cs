@@ -180,6 +180,7 @@ namespace DordeRo.Domain.StrategyExecution
                 Log.AppendInfo($"Execution started on {Portfolio.Instruments.Count} instruments.");
 
                 DateTime lastRun = DateTime.MinValue;
+                DateTime lastSync = DateTime.Now;
                 DateTime lastGivenTimeRun = DateTime.MinValue;
                 DateTime lastOpenActions = DateTime.MinValue;
                 DateTime lastCloseActions = DateTime.MinValue;
@@ -244,7 +245,14 @@ namespace DordeRo.Domain.StrategyExecution
                         ExecuteStrategies(now);
                     }
 
-                    await SyncTrades();
+                    // Private broker calls are rate limited, so trades are synced after each
+                    // execution and otherwise every 30 seconds.
+                    if (execute || (now - lastSync).TotalSeconds >= 30)
+                    {
+                        lastSync = now;
+                        await SyncTrades();
+                    }
+
                     await Task.Delay(1000, token);
                 }
             }
