@@ -74,8 +74,6 @@ namespace DordeRo.UX.Views
             this.windowManipulator = new MainWindowManipulator();
             this.ParentView = parent;
 
-            // Portfolios and vendors must be filled before CollectSettings runs below. It casts
-            // the portfolio SelectedValue to Guid and reads the selected vendor.
             this.PopulatePortfolios();
             this.PopulateStrategyVendors();
 
@@ -92,9 +90,15 @@ namespace DordeRo.UX.Views
             this.BtnStop.Visibility = Visibility.Hidden;
             this.windowManipulator.ObserverMainData(this);
 
-            // Defaults are read from the controls after they are populated, so any value missing
-            // from the saved config falls back to what the UI just showed.
-            BacktesterOptimizerSettings defaults = this.CollectSettings();
+            // Defaults are the dates and folder the UI just showed, and zeros for the empty number
+            // boxes; CollectSettings cannot run here, as those boxes are still empty and there may
+            // be no portfolio.
+            BacktesterOptimizerSettings defaults = new BacktesterOptimizerSettings()
+            {
+                OutputDir = this.TbxOutputLocation.Text,
+                StartDate = (DateTime)this.DateFrom.SelectedDate,
+                EndDate = (DateTime)this.DateTo.SelectedDate
+            };
             BacktesterOptimizerSettings settings = SettingsService.LoadSettingsConfig<BacktesterOptimizerSettings>("optimizer", defaults);
 
             // Loaded settings overwrite the dates and fields set above. Portfolio, strategies and

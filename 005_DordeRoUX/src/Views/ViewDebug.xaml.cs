@@ -77,7 +77,7 @@ namespace DordeRo.UX.Views
 		private void BtnCreateTrlStp_Click (object sender, RoutedEventArgs e)
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
-			Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+			Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
 			Instrument appl = new Instrument(); appl.Initialize("AAPL", "Apple", 1, 0.01M, 2, "NYSE", "STK", "USD");
 			int vol = 10; LimitClose[] trailings = new LimitClose[] { new LimitClose(210, vol) }; LimitClose[] stops = new LimitClose[] { new LimitClose(190, vol) };
@@ -99,10 +99,16 @@ namespace DordeRo.UX.Views
 		}
 		private void BtnGetAssets_Click (object sender, RoutedEventArgs e)
 		{
-			// Unlike the order buttons, this handler initializes with the account id for every
-			// broker, without checking the broker type.
+			// Unlike the order buttons, this handler serves every broker: each gets the settings its
+			// Initialize takes, as Executor.InitializeBroker gives them.
 			Settings = ExecutorSettingsView.CollectSettings(Log);
-			Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+			object brokerSettings = Settings.Broker.BrokerId switch
+			{
+				BrokerIds.InteractiveBrokers => new BrokerSettingsIB(Settings.AccountId!, Executor!),
+				BrokerIds.Kraken => new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!),
+				_ => Settings.AccountId!
+			};
+			Settings.Broker.APIInterface.Initialize(brokerSettings, Settings, Database);
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
 			Settings.Broker.APIInterface.GetInstruments();
 		}
@@ -164,11 +170,9 @@ namespace DordeRo.UX.Views
 				BrokerSettingsIB brokerSettings = new BrokerSettingsIB(Settings.AccountId!, new Executor(ExecutorSettingsView));
 				Settings.Broker.APIInterface.Initialize(brokerSettings, Settings, Database);
 			}
-			// Kraken is initialized with the account id overload, not with key and secret as the
-			// other Kraken buttons do.
 			if(Settings.Broker.BrokerId == BrokerIds.Kraken)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!), Settings, Database);
 			}
 			Instrument appl = new Instrument(); appl.Initialize("AAPL", "Apple", 1, 0.01M, 2, "NYSE", "STK", "USD");
 			int vol = 10; LimitClose[] trailings = new LimitClose[] { new LimitClose(3000, vol) }; LimitClose[] stops = new LimitClose[] { new LimitClose(1, vol) };
@@ -208,14 +212,12 @@ namespace DordeRo.UX.Views
 
 			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
-				// IB initializes with the account id, while Kraken uses the key and secret
-				// overload below.
-				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 
 			}
 			if(Settings.Broker.BrokerId == BrokerIds.Kraken)
 			{				
-				Settings.Broker.APIInterface.Initialize(Settings.APIKey!, Settings.APISecret!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!), Settings, Database);
 			}
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
 			List<Instrument> instruments = Settings.Broker.APIInterface.GetInstruments();
@@ -229,11 +231,11 @@ namespace DordeRo.UX.Views
 
 			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 			}
 			if(Settings.Broker.BrokerId == BrokerIds.Kraken)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.APIKey!, Settings.APISecret!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!), Settings, Database);
 			}
 
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
@@ -249,11 +251,11 @@ namespace DordeRo.UX.Views
 
 			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 			}
 			if(Settings.Broker.BrokerId == BrokerIds.Kraken)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.APIKey!, Settings.APISecret!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!), Settings, Database);
 			}
 
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
@@ -267,11 +269,11 @@ namespace DordeRo.UX.Views
 
 			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 			}
 			if(Settings.Broker.BrokerId == BrokerIds.Kraken)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.APIKey!, Settings.APISecret!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!), Settings, Database);
 			}
 
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
@@ -284,11 +286,11 @@ namespace DordeRo.UX.Views
 
 			if(Settings.Broker.BrokerId == BrokerIds.InteractiveBrokers)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 			}
 			if(Settings.Broker.BrokerId == BrokerIds.Kraken)
 			{
-				Settings.Broker.APIInterface.Initialize(Settings.APIKey!, Settings.APISecret!, Settings, Database);
+				Settings.Broker.APIInterface.Initialize(new BrokerSettingsKraken(Settings.APIKey!, Settings.APISecret!, Executor!), Settings, Database);
 			}
 
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
@@ -323,7 +325,7 @@ namespace DordeRo.UX.Views
 		{
 			Settings = ExecutorSettingsView.CollectSettings(Log);
 
-			Settings.Broker.APIInterface.Initialize(Settings.AccountId!, Settings, Database);
+			Settings.Broker.APIInterface.Initialize(new BrokerSettingsIB(Settings.AccountId!, Executor!), Settings, Database);
 			ExecutorAccount = new ExecutorAccount(Log, Guid.NewGuid().ToString());
 
 			Instrument contractOption = new Instrument(); contractOption.Initialize("AAPL", "Apple", 1, 0.01M, 2, "NYSE", "OPT", "USD");

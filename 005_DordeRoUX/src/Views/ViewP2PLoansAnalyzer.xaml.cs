@@ -25,10 +25,8 @@ namespace DordeRo.UX.Views
         internal void Initialize(ViewP2PLoans parentView)
         {
             this.ParentView = parentView;
-            // Each platform item must expose a DisplayName property for its text to show.
-            CbxLoanPlatform.DisplayMemberPath = "DisplayName";
             CbxLoanPlatform.ItemsSource = Common.GetSupportedP2PLoanPlatforms();
-            CbxLoanPlatform.SelectedIndex = 1;
+            CbxLoanPlatform.SelectedIndex = 0;
             // The data file box starts empty, so Start stays disabled until a file is picked.
             TryEnableStartButton();
             BtnStop.Visibility = Visibility.Hidden;

@@ -749,7 +749,7 @@ namespace DordeRo.UX.Views
 
         private async void ShowDialogAddDataset()
         {
-            var cardNewDataset = new CardNewDataset();
+            var cardNewDataset = new CardNewDataset(windowManipulator.GetLog());
             await DialogHost.Show(cardNewDataset, "RootDialog");
         }
 

@@ -346,6 +346,10 @@ namespace DordeRo.UX.Windows
 					App.SplashScreen.AddMessage("Initializing UI - Executor");
 					ViewExecutor.Initialize(1);
 
+					// The DEBUG and KRAKEN DEBUG tabs read the first executor's settings.
+					ViewDebug.Initialize(Log, ViewExecutor.ViewSettings);
+					ViewKrakenDebug.Initialize(Log, ViewExecutor.ViewSettings);
+
 					ViewP2P.Initialize();
 
 					ViewStrategyManager.Initialize();

@@ -92,7 +92,7 @@ namespace DordeRo.UX.CustomControls.Cards
             this.LblBaseCurrency.Text = this.Instrument.BaseCurrency.ToString();
             this.TbxPointSize.Text = this.Instrument.PointSize.ToString();
             this.TbxPricePerPoint.Text = this.Instrument.PricePerPoint.ToString();
-            this.TbxLotSize.Text = this.Instrument.BaseCurrency.ToString();
+            this.TbxLotSize.Text = this.Instrument.FullLotSize.ToString();
             this.TbxLeverage.Text = this.Instrument.MaxBuyLeverage.ToString();
             this.LblLeverage.Text = this.Instrument.MaxBuyLeverage.ToString();
         }

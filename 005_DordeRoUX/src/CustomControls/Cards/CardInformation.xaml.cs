@@ -16,7 +16,7 @@ namespace DordeRo.UX.CustomControls.Cards
         {
             InitializeComponent();
             this.LblInfo.Text = info;
-            // A null callback is allowed; clicking OK then does nothing.
+            // A null callback is allowed; clicking OK then only closes the dialog.
             this.OkCB = okCallback;
         }
 

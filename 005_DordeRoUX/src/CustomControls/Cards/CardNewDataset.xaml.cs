@@ -1,12 +1,13 @@
 using DordeRo.Domain.GlobalUI;
+using DordeRo.Domain.Helpers;
 
 namespace DordeRo.UX.CustomControls.Cards
 {
     public partial class CardNewDataset
     {
         /// <summary>
-        /// Loads the XAML only. This card has no behaviour of its own.
+        /// Loads the XAML and hands the log to the NewDataset wizard it hosts.
         /// </summary>
-        public CardNewDataset() { InitializeComponent(); }
+        public CardNewDataset(LogMessenger log) { InitializeComponent(); Wizard.Initialize(log); }
     }
 }

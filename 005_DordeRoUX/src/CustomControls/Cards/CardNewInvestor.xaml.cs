@@ -12,7 +12,7 @@ namespace DordeRo.UX.CustomControls.Cards
         /// </summary>
         public CardNewInvestor()
         {
-            // This card has no content or logic beyond loading its XAML.
+            // The NewInvestor wizard in the XAML sets itself up; the card has no logic of its own.
             this.InitializeComponent();
         }
     }

@@ -65,10 +65,10 @@ namespace DordeRo.UX.CustomControls.Cards
                 var pending = Account.AllTrades.Where(x => x.Value.State == TradeStates.PendingExecution).Select(x => x.Value).ToList();
                 var executed = Account.AllTrades.Where(x => x.Value.State == TradeStates.Open).Select(x => x.Value).ToList();
 
-                // Pending trades go to DGOpenPositions, which the layout puts in row 1. Executed
-                // trades go to DGPendingPositions, in row 0.
-                DGOpenPositions.DGPositions.ItemsSource = pending;
-                DGPendingPositions.DGPositions.ItemsSource = executed;
+                // Pending trades go to DGPendingPositions, in row 0. Executed trades go to
+                // DGOpenPositions, in row 1.
+                DGOpenPositions.DGPositions.ItemsSource = executed;
+                DGPendingPositions.DGPositions.ItemsSource = pending;
 
                 string str = string.Empty;
                 string str2 = string.Empty;
@@ -120,9 +120,9 @@ namespace DordeRo.UX.CustomControls.Cards
             var executedSell = allTrades.Where(x => x.Side == TradeSides.Short && x.State == TradeStates.Open).ToList();
             var pending = allTrades.Where(x => x.State == TradeStates.PendingExecution).ToList();
             var executed = allTrades.Where(x => x.State == TradeStates.Open).ToList();
-            DGOpenPositions.DGPositions.ItemsSource = pending;
+            DGOpenPositions.DGPositions.ItemsSource = executed;
 
-            DGPendingPositions.DGPositions.ItemsSource = executed;
+            DGPendingPositions.DGPositions.ItemsSource = pending;
 
             DGOpenPositions.DGPositions.Items.Refresh();
             DGPendingPositions.DGPositions.Items.Refresh();

@@ -55,6 +55,9 @@ namespace DordeRo.FundManager
             if (string.IsNullOrEmpty(existFlag)) CheckForUpdates();
 
 
+            // The login dialog is the only window until the main window opens, so closing it must
+            // not end the program; OnStartUp decides whether to shut down.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
             LoginInfo login = SettingsService.LoadConfig<LoginInfo>("autologin");
             var loggedIn = false;
 
@@ -84,6 +87,7 @@ namespace DordeRo.FundManager
                 Log.AppendInfo("Initializing main window");
                 var gF = new MainWindow(Log, Config);
                 Current.MainWindow = gF;
+                ShutdownMode = ShutdownMode.OnMainWindowClose;
 
                 SettingsService.OverwriteConfig("DSGlobalConfig", Config);
                 if (gF.InitSuccess) gF.Initialize();

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -39,9 +40,9 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
         }
 
         /// <summary>
-        /// Reads the breadth CSV with the settings collected on Slide1, then removes
-        /// TASBreadth indicators from every bar of the instrument's main timeframe.
-        /// Finish is enabled only on success.
+        /// Reads the breadth CSV with the settings collected on Slide1, then replaces the
+        /// TASBreadth indicators on every bar of the instrument's main timeframe with the imported
+        /// one of the same date. Finish is enabled only on success.
         /// </summary>
         internal void ReadBreadthCsv()
         {
@@ -73,6 +74,9 @@ namespace DordeRo.UX.CustomControls.Wizards.ImportIndicator
                             TAIndicator indicatorToBeRemoved;
                             entry.Indicators.TryRemove(key, out indicatorToBeRemoved);
                         }
+                        // Values[3] holds the breadth date, as TASBreadthFromServers matches it.
+                        TAIndicator imported = importedIndicators.FirstOrDefault(x => (DateTime)x.Values[3] == entry.Date);
+                        if (imported != null) entry.AddIndicator(imported);
                     }
 
                     LblInfo.Text = @"Data successfully imported";
