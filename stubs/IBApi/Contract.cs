@@ -50,13 +50,8 @@ namespace IBApi
 
     public class TagValue
     {
-        public string Tag { get; set; }
-        public string Value { get; set; }
-
         public TagValue(string tag, string value)
         {
-            Tag = tag;
-            Value = value;
         }
     }
 }

@@ -9,7 +9,6 @@ namespace IBApi
 {
     public interface EReaderSignal
     {
-        void issueSignal();
         void waitForSignal();
     }
 
@@ -17,15 +16,6 @@ namespace IBApi
     {
         private readonly object monitor = new object();
         private bool open;
-
-        public void issueSignal()
-        {
-            lock (monitor)
-            {
-                open = true;
-                Monitor.PulseAll(monitor);
-            }
-        }
 
         public void waitForSignal()
         {

@@ -3,22 +3,13 @@ using System;
 namespace EXPinchBreakInterfaces
 {
     /// <summary>
-    /// A pinch (narrowing box) found by the breakout engines: its top and bottom, and the time and
-    /// index of its bar.
+    /// A pinch (narrowing box) found by the breakout engines; they only create it, nothing reads
+    /// its top, bottom, time or index.
     /// </summary>
     public class PinchDataItem
     {
         public PinchDataItem(double top, double bottom, DateTime time, int index)
         {
-            Top = top;
-            Bottom = bottom;
-            Time = time;
-            Index = index;
         }
-
-        public double Top { get; }
-        public double Bottom { get; }
-        public DateTime Time { get; }
-        public int Index { get; }
     }
 }

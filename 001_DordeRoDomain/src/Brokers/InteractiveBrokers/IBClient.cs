@@ -79,7 +79,7 @@ namespace DordeRo.Domain.Brokers.InteractiveBrokers
         {
             string duration = durationDays > 365 ? $"{Math.Ceiling(durationDays / 365.0)} Y" : $"{durationDays} D";
             string whatToShow = contract.SecType == "CASH" ? "MIDPOINT" : "TRADES";
-            clientSocket.reqHistoricalData(reqId, contract, end.ToString("yyyyMMdd HH:mm:ss"), duration, barSize, whatToShow, 1, 1, false);
+            clientSocket.reqHistoricalData(reqId, contract, end.ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), duration, barSize, whatToShow, 1, 1, false);
         }
 
         public void ReqPositions()
@@ -207,12 +207,12 @@ namespace DordeRo.Domain.Brokers.InteractiveBrokers
 
         public void accountSummary(int reqId, string account, string tag, string value, string currency)
         {
-            AccountSummary?.Invoke(new AccountSummaryMessage(reqId, account, tag, value, currency));
+            AccountSummary?.Invoke(new AccountSummaryMessage(account, tag, value));
         }
 
         public void accountSummaryEnd(int reqId)
         {
-            AccountSummaryEnd?.Invoke(new AccountSummaryEndMessage(reqId));
+            AccountSummaryEnd?.Invoke(new AccountSummaryEndMessage());
         }
 
         public void historicalData(int reqId, string date, double open, double high, double low, double close, long volume)
@@ -227,7 +227,7 @@ namespace DordeRo.Domain.Brokers.InteractiveBrokers
 
         public void historicalDataEnd(int reqId, string start, string end)
         {
-            HistoricalDataEnd?.Invoke(new HistoricalDataEndMessage(reqId, start, end));
+            HistoricalDataEnd?.Invoke(new HistoricalDataEndMessage(reqId));
         }
 
         public void tickPrice(int tickerId, int field, double price)

@@ -5,11 +5,5 @@ namespace DordeRo.FundManager.Code.Domain.Brokers.InteractiveBrokers
     /// </summary>
     public class AccountSummaryEndMessage
     {
-        public AccountSummaryEndMessage(int requestId)
-        {
-            this.RequestId = requestId;
-        }
-
-        public int RequestId { get; set; }
     }
 }

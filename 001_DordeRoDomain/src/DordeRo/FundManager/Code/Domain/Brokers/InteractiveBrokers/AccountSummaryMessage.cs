@@ -5,19 +5,15 @@ namespace DordeRo.FundManager.Code.Domain.Brokers.InteractiveBrokers
     /// </summary>
     public class AccountSummaryMessage
     {
-        public AccountSummaryMessage(int requestId, string account, string tag, string value, string currency)
+        public AccountSummaryMessage(string account, string tag, string value)
         {
-            this.RequestId = requestId;
             this.Account = account;
             this.Tag = tag;
             this.Value = value;
-            this.Currency = currency;
         }
 
-        public int RequestId { get; set; }
         public string Account { get; set; }
         public string Tag { get; set; }
         public string Value { get; set; }
-        public string Currency { get; set; }
     }
 }
