@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 
 namespace DordeRo.Domain.StrategyExecution
 {
@@ -68,6 +72,7 @@ namespace DordeRo.Domain.StrategyExecution
 
             InitializeBroker();
             SettingsView.WindowManipulator.SetExecutorState(true);
+            SettingsView.WindowManipulator.SetConnectionExecutorColor(new SolidColorBrush(Constants.Colors.LightGreen));
             Positions.InitPositions(ExecutorAccount, Settings.Broker);
             Positions.InitWatchlist(AdditionalInstruments, Portfolio, BrokerAPI);
 
@@ -83,6 +88,7 @@ namespace DordeRo.Domain.StrategyExecution
             {
                 BrokerAPI.UnsubscribePnL();
                 SettingsView.WindowManipulator.SetExecutorState(false);
+                SettingsView.WindowManipulator.SetConnectionExecutorColor(new SolidColorBrush(Constants.Colors.LightRed));
                 Log.AppendInfo("Execution stopped.");
             }
         }
@@ -190,6 +196,7 @@ namespace DordeRo.Domain.StrategyExecution
                 while (!token.IsCancellationRequested)
                 {
                     DateTime now = DateTime.Now;
+                    RefreshData();
                     bool open = Settings.MarketOpen24Hours || Settings.IsMarketOpen;
 
                     if (!Settings.MarketOpen24Hours && open != wasOpen)
@@ -198,15 +205,14 @@ namespace DordeRo.Domain.StrategyExecution
                         wasOpen = open;
                     }
 
-                    if (Settings.AfterMarketOpenActionsEnabled && Settings.MarketOpenTime.HasValue && lastOpenActions.Date != now.Date
-                        && now.TimeOfDay >= Settings.MarketOpenTime.Value.TimeOfDay + Settings.TimeAfterMarketOpenToExecActions)
+                    // Both action times are times of day.
+                    if (Settings.AfterMarketOpenActionsEnabled && lastOpenActions.Date != now.Date && now.TimeOfDay >= Settings.TimeAfterMarketOpenToExecActions)
                     {
                         lastOpenActions = now;
                         RunHook(Settings.StrategyVendor.AfterMarketOpenActions(Settings));
                     }
 
-                    if (Settings.BeforeMarketCloseActionsEnabled && Settings.MarketCloseTime.HasValue && lastCloseActions.Date != now.Date
-                        && now.TimeOfDay >= Settings.MarketCloseTime.Value.TimeOfDay - Settings.TimeBeforeMarketCloseToExecActions)
+                    if (Settings.BeforeMarketCloseActionsEnabled && lastCloseActions.Date != now.Date && now.TimeOfDay >= Settings.TimeBeforeMarketCloseToExecActions)
                     {
                         lastCloseActions = now;
                         RunHook(Settings.StrategyVendor.PreMarketCloseActions(Settings));
@@ -247,7 +253,7 @@ namespace DordeRo.Domain.StrategyExecution
 
                     // Private broker calls are rate limited, so trades are synced after each
                     // execution and otherwise every 30 seconds.
-                    if (execute || (now - lastSync).TotalSeconds >= 30)
+                    if (lastRun == now || (now - lastSync).TotalSeconds >= 30)
                     {
                         lastSync = now;
                         await SyncTrades();
@@ -262,13 +268,17 @@ namespace DordeRo.Domain.StrategyExecution
             catch (Exception e)
             {
                 Log.AppendError("Execution stopped by an error: " + e);
-                SettingsView.Dispatcher.Invoke(() => SettingsView.WindowManipulator.SetExecutorState(false));
+                SettingsView.Dispatcher.Invoke(() =>
+                {
+                    SettingsView.WindowManipulator.SetExecutorState(false);
+                    SettingsView.WindowManipulator.SetConnectionExecutorColor(new SolidColorBrush(Constants.Colors.LightRed));
+                });
             }
         }
 
         /// <summary>
         /// Gets the bars of every timeframe the strategies need, for the portfolio and the
-        /// vendor's additional instruments; the broker keeps the lists current from realtime
+        /// vendor's additional instruments; RefreshData then brings in the broker's realtime
         /// updates.
         /// </summary>
         private async Task LoadData()
@@ -296,6 +306,27 @@ namespace DordeRo.Domain.StrategyExecution
                 }
 
                 Chart.Dispatcher.Invoke(() => Chart.UpdateInstrment(instrument));
+            }
+        }
+
+        /// <summary>
+        /// The broker's realtime updates land in its data requests (one per instrument and
+        /// timeframe); a list whose last bar is no longer the request's latest takes its bars.
+        /// </summary>
+        private void RefreshData()
+        {
+            foreach (Instrument instrument in Portfolio.Instruments.Concat(AdditionalInstruments))
+            {
+                foreach (OHLCDataList dataList in instrument.DataLists.ToList())
+                {
+                    List<OHLCEntry> bars = BrokerAPI.DataRequests.Values.FirstOrDefault(x => x != null && x.DisplayName == instrument.DisplayName && x.Timeframe == dataList.Timeframe)?.Candles.Values.OrderBy(x => x.Date).ToList();
+                    if (bars != null && bars.Any() && bars.Last() != dataList.Data.LastOrDefault())
+                    {
+                        OHLCDataList refreshed = new OHLCDataList();
+                        refreshed.Initialize(dataList.Timeframe, bars, Log);
+                        instrument.AddOrUpdateDataList(refreshed);
+                    }
+                }
             }
         }
 
@@ -332,7 +363,7 @@ namespace DordeRo.Domain.StrategyExecution
                     {
                         symbolLogs.AddRange(results.Select(x => new SymbolLogEntry
                         {
-                            Date = date.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                            Date = date.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
                             Symbol = instrument.Symbol,
                             Strategy = strategy.Id,
                             Message = x.ResultType + " " + x.Log
@@ -393,7 +424,8 @@ namespace DordeRo.Domain.StrategyExecution
                     Log.AppendTrade(title, result.ToString());
                     if (result.ResultType == VelteTecExecResultType.Close || result.ResultType == VelteTecExecResultType.ClosePartial)
                     {
-                        Database.LogTradeClose(trade.Symbol, trade.ClosePrice ?? 0, result.ResultType.ToString(), trade.Instrument.ContractInformation.Type);
+                        // IB and Kraken close at market and get no fill price back, so the last price stands for it.
+                        Database.LogTradeClose(trade.Symbol, trade.ClosePrice ?? ((Instrument)result.Instrument).Last, result.ResultType.ToString(), result.Instrument.ContractInformation.Type);
                     }
                     else if (result.ResultType == VelteTecExecResultType.ModifyPosition || result.ResultType == VelteTecExecResultType.Cancel)
                     {
@@ -443,7 +475,7 @@ namespace DordeRo.Domain.StrategyExecution
                 case DiamondResultErrorFatal r:
                     Log.AppendError(r.Message);
                     Log.AppendError("Execution stopped due to an ERROR above.");
-                    StopExecution();
+                    SettingsView.Dispatcher.Invoke(() => SettingsView.StopButton.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent)));
                     return null;
             }
 

@@ -668,6 +668,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                         trade.Instrument = tradeToClose.Instrument;
                         trade.Symbol = orderResponse.orderFillTransaction.instrument;
                         trade.ExecutionPrice = orderResponse.orderFillTransaction.price;
+                        trade.ClosePrice = orderResponse.orderFillTransaction.price;
                         trade.ExecutionDate = orderResponse.orderFillTransaction.time;
                         // The sizes are the fill units of the closing transaction, not the trade's
                         // original opening size.
@@ -756,6 +757,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                         trade.State = TradeStates.Closed;
                         trade.Symbol = orderResponse.orderFillTransaction.instrument;
                         trade.ExecutionPrice = orderResponse.orderFillTransaction.price;
+                        trade.ClosePrice = orderResponse.orderFillTransaction.price;
                         trade.ExecutionDate = orderResponse.orderFillTransaction.time;
                         // The sizes are the units actually closed by this fill, not what remains
                         // open.
