@@ -692,6 +692,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 //end of bracketOrder
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder);
 
 
 

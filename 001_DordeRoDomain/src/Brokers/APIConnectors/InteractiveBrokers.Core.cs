@@ -248,6 +248,20 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             }
 
             /// <summary>
+            /// PlaceBracketOrder numbers the orders: the trade takes the parent's id, and its
+            /// targets and stops, whose orders follow the parent in that order, take theirs.
+            /// </summary>
+            private void TakePlacedIds(ExecutorTrade trade, List<IBApi.Order> bracketOrder)
+            {
+                trade.Id = bracketOrder[0].OrderId;
+                List<LimitClose> closes = trade.TargetOrders.Concat(trade.StopOrders).ToList();
+                for (int i = 0; i < closes.Count; i++)
+                {
+                    closes[i].Id = bracketOrder[i + 1].OrderId;
+                }
+            }
+
+            /// <summary>
             /// TWS bar sizes; a timeframe TWS has no bar for gives an empty string.
             /// </summary>
             public override string TimeframeToBrokerTF(Timeframes tf)

@@ -25,7 +25,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             /// <summary>
             /// Opens a short position at market through the broker's Adaptive algo and attaches the
             /// given targets and stops as BUY child orders of one bracket. It returns the trade in
-            /// PendingExecution state, and the trade's own Id is not set here.
+            /// PendingExecution state, with the ids its orders were placed under.
             /// </summary>
             public override async Task<ExecutorTrade> OrderMarketShort(ExecutorAccount account, Domain.Brokers.UnifiedData.Instrument instrument, double volume, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false)
             {
@@ -136,8 +136,8 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                             Tif = "GTC"
                         };
 
-                        // The close object keeps the id given to its order here. FullClose later
-                        // cancels by this Id.
+                        // The close takes its order's id once the bracket is placed. FullClose
+                        // later cancels by this Id.
                         target.Id = orderTarget.OrderId;
                         orderTarget.ParentId = order.OrderId;
                         bracketOrder.Add(orderTarget);
@@ -200,14 +200,14 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 // The whole bracket is sent as a single call for one contract. This is why only
                 // one option contract can be used per trade.
                 Client.PlaceBracketOrder(contract, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder);
 
                 return submittedTrade;
             }
 
             /// <summary>
             /// Opens a long position with a GTC limit entry at the given price and attaches SELL
-            /// target and stop children. Unlike the market short, it records the parent's OrderId
-            /// as the trade Id.
+            /// target and stop children.
             /// </summary>
             public override async Task<ExecutorTrade> OrderBuyLimit(ExecutorAccount account, Domain.Brokers.UnifiedData.Instrument instrument, double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false)
             {
@@ -280,8 +280,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     Tif = "GTC"
                 };
 
-                // The trade Id is taken from the parent before submission. Whatever the client
-                // does with ids happens later.
+                // The trade Id becomes the parent's placed id after submission.
                 submittedTrade.Id = order.OrderId;
 
                 bracketOrder.Add(order);
@@ -356,6 +355,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder);
 
                 return submittedTrade;
             }
@@ -503,6 +503,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder);
 
                 return submittedTrade;
             }
@@ -646,6 +647,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder);
 
                 return submittedTrade;
             }
@@ -787,6 +789,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder);
 
                 return submittedTrade;
             }

@@ -322,6 +322,15 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             public override async Task<ExecutorTrade> OrderBuyLimit(ExecutorAccount account, Instrument instrument,
                 double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false)
             {
+                return await OrderBuyPending(account, instrument, volume, price, targets, stops, "LIMIT");
+            }
+
+            /// <summary>
+            /// The buy order that waits at the price: a LIMIT or a STOP order.
+            /// </summary>
+            private async Task<ExecutorTrade> OrderBuyPending(ExecutorAccount account, Instrument instrument,
+                double volume, double price, LimitClose[] targets, LimitClose[] stops, string orderType)
+            {
                 // Request setup
                 var api = string.Format("accounts/{0}/orders", account.AccId);
                 string requestUrl = string.Format("{0}/{1}", APIRoot, api);
@@ -345,7 +354,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     { "units", volume },
                     { "instrument", instrument.Symbol },
                     { "timeInForce", "GTC" },
-                    { "type", "LIMIT" },
+                    { "type", orderType },
                     { "triggerCondition", "DEFAULT" },
                     { "positionFill", "DEFAULT" },
                     { "price", price.ToString("R")}
@@ -459,6 +468,15 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             public override async Task<ExecutorTrade> OrderSellLimit(ExecutorAccount account, Instrument instrument,
                 double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false)
             {
+                return await OrderSellPending(account, instrument, volume, price, targets, stops, "LIMIT");
+            }
+
+            /// <summary>
+            /// The sell order that waits at the price: a LIMIT or a STOP order.
+            /// </summary>
+            private async Task<ExecutorTrade> OrderSellPending(ExecutorAccount account, Instrument instrument,
+                double volume, double price, LimitClose[] targets, LimitClose[] stops, string orderType)
+            {
                 // Request setup
                 var api = string.Format("accounts/{0}/orders", account.AccId);
                 string requestUrl = string.Format("{0}/{1}", APIRoot, api);
@@ -482,7 +500,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     { "units", (volume * -1) },
                     { "instrument", instrument.Symbol },
                     { "timeInForce", "GTC" },
-                    { "type", "LIMIT" },
+                    { "type", orderType },
                     { "triggerCondition", "DEFAULT" },
                     { "positionFill", "DEFAULT" },
                     { "price", price.ToString("R")}
@@ -578,7 +596,6 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
             /// <summary>
             /// Sends a request to place an order using the Oanda API
-            /// NOT IMPLEMENTED
             /// </summary>
             /// <param name="account">Account the trade should be placed in <see cref="ExecutorAccount"/></param>
             /// <param name="instrument">Instrument to be traded <see cref="Instrument"/></param>
@@ -593,13 +610,11 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             public override async Task<ExecutorTrade> OrderSellStop(ExecutorAccount account, Instrument instrument,
                 double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false)
             {
-                // NOT IMPLEMENTED
-                return null;
+                return await OrderSellPending(account, instrument, volume, price, targets, stops, "STOP");
             }
 
             /// <summary>
             /// Sends a request to place an order using the Oanda API
-            /// NOT IMPLEMENTED
             /// </summary>
             /// <param name="account">Account the trade should be placed in <see cref="ExecutorAccount"/></param>
             /// <param name="instrument">Instrument to be traded <see cref="Instrument"/></param>
@@ -614,8 +629,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             public override async Task<ExecutorTrade> OrderBuyStop(ExecutorAccount account, Instrument instrument,
                 double volume, double price, LimitClose[] targets, LimitClose[] stops, bool useTrailingStop = false)
             {
-                // NOT IMPLEMENTED
-                return null;
+                return await OrderBuyPending(account, instrument, volume, price, targets, stops, "STOP");
             }
 
             /// <summary>

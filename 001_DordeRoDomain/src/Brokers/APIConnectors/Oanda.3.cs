@@ -178,6 +178,11 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
             public override async Task<ExecutorTrade> CancelLimitOrder(ExecutorAccount account, ExecutorTrade trade)
             {
+                // A pending trade's Id is the broker's order id.
+                if (trade.State == TradeStates.PendingExecution && await CancelOrder(account, trade.Id.ToString()))
+                {
+                    trade.State = TradeStates.Canceled;
+                }
                 return trade;
             }
 
