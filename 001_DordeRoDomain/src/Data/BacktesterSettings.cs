@@ -1,5 +1,6 @@
 using DordeRo.Domain.Inheritance;
 using DordeRo.Domain.StrategyExecution;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
@@ -7,6 +8,7 @@ namespace DordeRo.Domain.Data
 {
     public class BacktesterSettings : StrategyExecutionSettings
     {
+        [JsonIgnore]
         public Backtester Backtester { get; set; }
         public bool EqualizeDates { get; set; }
         public decimal InitialAccountSize { get; set; }

@@ -18,12 +18,12 @@ namespace DordeRo.Domain.Helpers
 
         public string Name { get; set; }
 
-        public ObservableCollection<LogEntry> LogInfo { get; } = new ObservableCollection<LogEntry>();
-        public ObservableCollection<LogEntry> LogBroker { get; } = new ObservableCollection<LogEntry>();
-        public ObservableCollection<LogEntry> LogErrors { get; } = new ObservableCollection<LogEntry>();
-        public ObservableCollection<LogEntry> LogExecutions { get; } = new ObservableCollection<LogEntry>();
-        public ObservableCollection<LogEntry> LogDataUpdates { get; } = new ObservableCollection<LogEntry>();
-        public ObservableCollection<LogEntry> LogExecsFlow { get; } = new ObservableCollection<LogEntry>();
+        public ObservableCollection<LogEntry> LogInfo { get; set; } = new ObservableCollection<LogEntry>();
+        public ObservableCollection<LogEntry> LogBroker { get; set; } = new ObservableCollection<LogEntry>();
+        public ObservableCollection<LogEntry> LogErrors { get; set; } = new ObservableCollection<LogEntry>();
+        public ObservableCollection<LogEntry> LogExecutions { get; set; } = new ObservableCollection<LogEntry>();
+        public ObservableCollection<LogEntry> LogDataUpdates { get; set; } = new ObservableCollection<LogEntry>();
+        public ObservableCollection<LogEntry> LogExecsFlow { get; set; } = new ObservableCollection<LogEntry>();
 
         public LogMessenger() : this("Main")
         {

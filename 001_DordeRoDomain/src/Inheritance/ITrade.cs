@@ -4,6 +4,7 @@ using DordeRo.Domain.Data;
 using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
 using MoreLinq;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -445,11 +446,13 @@ namespace DordeRo.Domain.Inheritance
                     return null;
             }
         }
+        [JsonIgnore]
         public ITrade ParentTrade { get; set; }
         public TradeTypes Type { get; set; }
         public DateTime? TradeExpiryDate { get; set; }
         public string InitiatorStrategyId { get; set; }
         public string InitiatorSubStrategyType { get; set; }
+        [JsonIgnore]
         public VelteTec InitiatorStrategy { get; set; }
         public bool IsMargin { get; set; }
         public List<object> CustomStrategyProps { get; set; }

@@ -1,6 +1,7 @@
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Enums;
 using ZeroFormatter;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +18,7 @@ namespace DordeRo.Domain.Inheritance
         public virtual Guid Id { get; set; }
         public virtual string Name { get; set; }
         public virtual string Description { get; set; }
+        [JsonIgnore]
         public virtual List<PortfolioIndicator> PortfolioIndicators { get; set; }
         public virtual List<Instrument> Instruments { get; set; }
         /// <summary>
@@ -27,6 +29,10 @@ namespace DordeRo.Domain.Inheritance
 
         public virtual List<Instrument> AdditionalInstruments { get; set; }
 
+        /// <summary>
+        /// Written first in a saved run, so the instruments that point at it refer back to it.
+        /// </summary>
+        [JsonProperty(Order = -2)]
         public virtual Instrument BenchmarkInstrument { get; set; }
         public virtual BrokerIds Broker { get; set; }
         public bool PortfolioBacktester { get; set; } = false;

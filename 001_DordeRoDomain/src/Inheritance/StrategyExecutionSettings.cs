@@ -26,6 +26,7 @@ namespace DordeRo.Domain.Inheritance
         public double MarginMaintenanceBalance { get; set; }
         public LogMessenger Log { get; set; }
         public Enums.Timeframes MainTimeframe { get; set; }
+        [JsonIgnore]
         public ConcurrentDictionary<string, ITrade> AllTrades { get; set; }
 
         public StrategyExecutionSettings Clone()

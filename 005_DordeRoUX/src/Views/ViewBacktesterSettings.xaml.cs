@@ -259,6 +259,7 @@ namespace DordeRo.UX.Views
 
                     var docFact = new DocumentGenerationServiceNew();
                     docFact.GenerateBacktestReport(settings, analysis, card, riskCard, returnCard);
+                    SaveBacktestToFile(settings, results);
 
                     // Result tabs are numbered by Iteration. The first run gives "RESULTS 1".
                     var header = $"RESULTS {Iteration.ToString()}";
@@ -286,9 +287,19 @@ namespace DordeRo.UX.Views
             }));
         }
 
+        /// <summary>
+        /// A saved run holds each object once, so the trades point at the portfolio's
+        /// instruments, and its lists are read back whole.
+        /// </summary>
+        private static readonly JsonSerializerSettings BacktestFileSettings = new JsonSerializerSettings
+        {
+            PreserveReferencesHandling = PreserveReferencesHandling.Objects,
+            ObjectCreationHandling = ObjectCreationHandling.Replace
+        };
+
         private void SaveBacktestToFile(BacktesterSettings settings, BacktesterResults results)
         {
-            var json = JsonConvert.SerializeObject(results);
+            var json = JsonConvert.SerializeObject(results, BacktestFileSettings);
 
             // Builds Vendor\yyyy-MM-dd\yyyy-MM-dd HH-mm-ss\StratA_StratB under OutputDir. The time
             // folder has seconds resolution, so two saves within the same second share a folder.
@@ -340,6 +351,7 @@ namespace DordeRo.UX.Views
             BtnStop.IsEnabled = false;
             LblMessage.Text = @"Backtesting was canceled by user";
             ProgressBar.Value = 0;
+            BacktesterWorker.CancelAsync();
             BacktesterWorker.Abort();
             BacktesterWorker.Dispose();
             BtnStop.Visibility = Visibility.Collapsed;
@@ -670,7 +682,7 @@ namespace DordeRo.UX.Views
                 var text = File.ReadAllText(fileLocation);
                 try
                 {
-                    var results = JsonConvert.DeserializeObject<BacktesterResults>(text);
+                    var results = JsonConvert.DeserializeObject<BacktesterResults>(text, BacktestFileSettings);
 
                     // This handler already runs on the UI thread, so these Invoke calls run
                     // synchronously. The progress steps of 30 and 60 are set in the same pass as
@@ -696,8 +708,10 @@ namespace DordeRo.UX.Views
                         if (results != null)
                         {
                             var resultView = new ViewBacktesterResults();
-                            resultView.Initialize(ParentView.Backtester.Settings.InitialAccountSize,
-                                ParentView.Backtester.Settings.Strategies,
+                            // The strategies themselves are not saved, so an import shows all
+                            // strategies together.
+                            resultView.Initialize(results.SettingsUsed.InitialAccountSize,
+                                results.SettingsUsed.Strategies ?? new List<VelteTec>(),
                                 results,
                                 results.SettingsUsed.Portfolio,
                                 results.SettingsUsed.Log);

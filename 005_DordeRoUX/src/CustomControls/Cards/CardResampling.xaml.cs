@@ -47,8 +47,10 @@ namespace DordeRo.UX.CustomControls.Cards
                 ShuffledLists.Add(new BacktestAnalysisResult(ShuffleList(OriginalAnalysis.ClosedTrades), OriginalAnalysis.StartingBalance, Log));
             }
 
-            // The first run becomes the one charted when Render is pressed.
-            ActiveAnalysis = ShuffledLists.First();
+            // The selector lists the runs by number; the first run becomes the one charted when
+            // Render is pressed.
+            CbxListIndex.ItemsSource = Enumerable.Range(1, amount).ToList();
+            CbxListIndex.SelectedIndex = 0;
             SetValues();
         }
 
@@ -171,6 +173,10 @@ namespace DordeRo.UX.CustomControls.Cards
 
         private void CbxListIndex_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (CbxListIndex.SelectedIndex >= 0)
+            {
+                ActiveAnalysis = ShuffledLists[CbxListIndex.SelectedIndex];
+            }
         }
     }
 }
