@@ -9,8 +9,10 @@ using System.Text;
 using AmCharts.Windows.Column;
 using DordeRo.Domain.Analysis.DSMath;
 using DordeRo.Domain.Brokers.APIConnectors;
+using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
 using DordeRo.Domain.Helpers;
+using DordeRo.Domain.Inheritance;
 using DordeRo.Domain.StrategyExecution;
 using Xunit;
 
@@ -151,6 +153,19 @@ namespace DordeRo.Tests
         private static string Columns(List<ColumnDataPoint> columns)
         {
             return string.Join(";", columns.Select(c => c.Title + "=" + Math.Round(c.Value, 10)));
+        }
+
+        [Fact]
+        public void RemovingADataSetFromAPortfolioDropsItsIdSoTheBacktestNoLongerReadsIt()
+        {
+            var portfolio = new Portfolio { Instruments = new List<Instrument>() };
+            portfolio.AddInstrument(new Instrument { Id = "set-1", IsDataSet = true });
+            portfolio.AddInstrument(new Instrument { Id = "set-2", IsDataSet = true });
+
+            portfolio.RemoveInstrumentById("set-1");
+
+            Assert.Equal(new[] { "set-2" }, portfolio.Instruments.Select(x => x.Id));
+            Assert.Equal(new[] { "set-2" }, portfolio.DataSets);
         }
 
         [Fact]

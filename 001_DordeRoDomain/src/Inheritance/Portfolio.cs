@@ -157,6 +157,7 @@ namespace DordeRo.Domain.Inheritance
         public void RemoveInstrumentById(object id)
         {
             Instruments.RemoveAll(x => Equals(x.Id, id));
+            DataSets.RemoveAll(x => Equals(x, id));
         }
     }
 }

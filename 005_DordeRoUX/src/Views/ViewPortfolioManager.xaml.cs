@@ -42,6 +42,7 @@ namespace DordeRo.UX.Views
       Backtester.Initialize();
 
       ////// we are initializing a pm card everytime this view is created
+      Oanda.Initialize(brokers.SingleOrDefault(x => x.BrokerId == BrokerIds.OANDA));
       InteractiveBrokers.Initialize(brokers.SingleOrDefault(x => x.BrokerId == BrokerIds.InteractiveBrokers));
       // An editor gets null when its broker is unsupported; SingleOrDefault throws if two brokers
       // share a BrokerId.

@@ -518,7 +518,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                     TAIndicator ind = new TAIndicator()
                     {
                         Type = Indicators.PriceOscillator,
-                        Settings = new List<object>() { emaFastSource, emaFastPeriod, emaSlowSource, emaSlowPeriod },
+                        Settings = new List<object>() { emaFastPeriod, emaFastSource, emaSlowPeriod, emaSlowSource },
                         Values = new List<object>() { value },
                         PaintLocation = IndicatorLocations.BelowChartRange_0_100
                     };

@@ -327,14 +327,13 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 }
             });
 
-            // The defaults here are listed as period first, then price source, while
-            // IndicatorSettings lists price source first, then period.
+            // The defaults are in IndicatorSettings order: price source, then period.
             list.Add(new IndicatorContainer()
             {
                 Indicator = new TAIndicator()
                 {
                     Type = Indicators.ExponentialMovingAverage,
-                    Settings = new List<object>() { 20, PriceSource.Close },
+                    Settings = new List<object>() { PriceSource.Close, 20 },
                     PaintLocation = IndicatorLocations.MainChart,
                     ValueColors = new List<System.Windows.Media.Color>()
                                         {
@@ -428,14 +427,14 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 }
             });
 
-            // The defaults are listed as source, period, source, period, while IndicatorSettings
-            // names them as period, source, period, source for the fast and slow EMAs.
+            // The defaults are in IndicatorSettings order: period and price source of the fast EMA,
+            // then of the slow EMA.
             list.Add(new IndicatorContainer()
             {
                 Indicator = new TAIndicator()
                 {
                     Type = Indicators.PriceOscillator,
-                    Settings = new List<object>() { PriceSource.Close, 20, PriceSource.Close, 20 },
+                    Settings = new List<object>() { 20, PriceSource.Close, 20, PriceSource.Close },
                     PaintLocation = IndicatorLocations.MainChart,
                     ValueColors = new List<System.Windows.Media.Color>()
                         {

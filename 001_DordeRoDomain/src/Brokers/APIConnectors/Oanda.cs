@@ -99,6 +99,11 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     { "Authorization", $"Bearer {APIKey}" }
                 };
                     string response = GetRequest(LogMessenger, requestUrl, headers);
+                    // A failed request (no token or account set up) lists no instruments.
+                    if (response == null)
+                    {
+                        return new List<Instrument>();
+                    }
                     System.Web.Script.Serialization.JavaScriptSerializer serializer = new JavaScriptSerializer();
                     Brokers.Oanda.Responses.InstrumentsResponse instrumentsResponse = serializer.Deserialize<Brokers.Oanda.Responses.InstrumentsResponse>(response);
                     List<Instrument> instruments = new List<Instrument>();

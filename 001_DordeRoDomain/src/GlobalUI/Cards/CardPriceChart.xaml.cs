@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -437,7 +438,7 @@ namespace DordeRo.Domain.GlobalUI.Cards
                     // with the value index.
                     foreach (var val in indi.Values)
                     {
-                        if (Common.TryParseDoubleNullable(val.ToString()).HasValue)
+                        if (Common.TryParseDoubleNullable(Convert.ToString(val, CultureInfo.InvariantCulture)).HasValue)
                         {
                             var seriesAdded = SCXPriceChart.StockChartX.AddSeries(indiTitle + (cnt > 0 ? $"_{cnt}" : string.Empty), added_panel_idx);
                             seriesAdded.StrokeThickness = indi.LineThickness;
@@ -519,12 +520,12 @@ namespace DordeRo.Domain.GlobalUI.Cards
                                 if (val.GetType() == typeof(Trendline))
                                 {
                                     var cast = val as Trendline;
-                                    valToAdd = Common.TryParseDoubleNullable(cast.Value.ToString());
+                                    valToAdd = Common.TryParseDoubleNullable(cast.Value.ToString(CultureInfo.InvariantCulture));
                                     updseriesName = indiTitle + "_" + cast.Id;
                                 }
                                 else
                                 {
-                                    valToAdd = Common.TryParseDoubleNullable(val.ToString());
+                                    valToAdd = Common.TryParseDoubleNullable(Convert.ToString(val, CultureInfo.InvariantCulture));
                                 }
 
                                 if (valToAdd.HasValue)

@@ -38,15 +38,15 @@ namespace DordeRo.UX.CustomControls.Cards
         }
 
         /// <summary>
-        /// Backtester portfolios list instruments resolved through the manipulator and shown by
-        /// Title. Other portfolios list their own Instrument objects, shown by FullTitle.
+        /// Backtester portfolios list instruments resolved through the manipulator, other
+        /// portfolios their own Instrument objects; both are shown by FullTitle.
         /// </summary>
         private void PopulateListbox()
         {
             if (Portfolio.PortfolioBacktester)
             {
                 ListDatasets.ItemsSource = Portfolio.GetInstruments(windowManipulator);
-                ListDatasets.DisplayMemberPath = "Title";
+                ListDatasets.DisplayMemberPath = "FullTitle";
                 ListDatasets.SelectedValuePath = "Id";
             }
             else
