@@ -47,8 +47,9 @@ namespace DordeRo.UX.CustomControls.Cards
                 ShuffledLists.Add(new BacktestAnalysisResult(ShuffleList(OriginalAnalysis.ClosedTrades), OriginalAnalysis.StartingBalance, Log));
             }
 
-            // The selector lists the runs by number; the first run becomes the one charted when
-            // Render is pressed.
+            // The first run becomes the one charted when Render is pressed; the selector lists
+            // the runs by number and charts the one picked.
+            ActiveAnalysis = ShuffledLists.First();
             CbxListIndex.ItemsSource = Enumerable.Range(1, amount).ToList();
             CbxListIndex.SelectedIndex = 0;
             SetValues();
