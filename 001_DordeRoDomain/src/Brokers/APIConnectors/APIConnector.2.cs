@@ -692,7 +692,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 //end of bracketOrder
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
-                TakePlacedIds(submittedTrade, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder, targets, stops);
 
 
 

@@ -248,13 +248,13 @@ namespace DordeRo.Domain.Brokers.APIConnectors
             }
 
             /// <summary>
-            /// PlaceBracketOrder numbers the orders: the trade takes the parent's id, and its
+            /// PlaceBracketOrder numbers the orders: the trade takes the parent's id, and the
             /// targets and stops, whose orders follow the parent in that order, take theirs.
             /// </summary>
-            private void TakePlacedIds(ExecutorTrade trade, List<IBApi.Order> bracketOrder)
+            private void TakePlacedIds(ExecutorTrade trade, List<IBApi.Order> bracketOrder, LimitClose[] targets, LimitClose[] stops)
             {
                 trade.Id = bracketOrder[0].OrderId;
-                List<LimitClose> closes = trade.TargetOrders.Concat(trade.StopOrders).ToList();
+                List<LimitClose> closes = (targets ?? new LimitClose[0]).Concat(stops ?? new LimitClose[0]).ToList();
                 for (int i = 0; i < closes.Count; i++)
                 {
                     closes[i].Id = bracketOrder[i + 1].OrderId;

@@ -200,7 +200,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 // The whole bracket is sent as a single call for one contract. This is why only
                 // one option contract can be used per trade.
                 Client.PlaceBracketOrder(contract, bracketOrder);
-                TakePlacedIds(submittedTrade, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder, targets, stops);
 
                 return submittedTrade;
             }
@@ -355,7 +355,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
-                TakePlacedIds(submittedTrade, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder, targets, stops);
 
                 return submittedTrade;
             }
@@ -503,7 +503,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
-                TakePlacedIds(submittedTrade, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder, targets, stops);
 
                 return submittedTrade;
             }
@@ -647,7 +647,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
-                TakePlacedIds(submittedTrade, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder, targets, stops);
 
                 return submittedTrade;
             }
@@ -789,7 +789,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 }
 
                 Client.PlaceBracketOrder(contract, bracketOrder);
-                TakePlacedIds(submittedTrade, bracketOrder);
+                TakePlacedIds(submittedTrade, bracketOrder, targets, stops);
 
                 return submittedTrade;
             }
