@@ -7,13 +7,17 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using AmCharts.Windows.Column;
+using DordeRo.Domain.Analysis;
 using DordeRo.Domain.Analysis.DSMath;
 using DordeRo.Domain.Brokers.APIConnectors;
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Data;
+using DordeRo.Domain.Enums;
 using DordeRo.Domain.Helpers;
+using DordeRo.Domain.Helpers.Websockets;
 using DordeRo.Domain.Inheritance;
 using DordeRo.Domain.StrategyExecution;
+using DordeRo.Domain.StrategyExecution.Results;
 using Xunit;
 
 namespace DordeRo.Tests
@@ -183,6 +187,74 @@ namespace DordeRo.Tests
             SettingsService.OverwriteConfig("DSGlobalConfig", new AppConfig { DSAPIAddress = $"http://127.0.0.1:{port}" });
 
             Assert.Equal("failed", new APIConnector.DSAPI(null).Login("user", "password"));
+        }
+
+        [Fact]
+        public void BacktestStatisticsCountTheFinalDropAndOneMonthReturns()
+        {
+            // Month ends 100, 110, 121, then a fall to 90 on the last day.
+            var pl = new List<LineChartEntry>
+            {
+                new LineChartEntry(new DateTime(2020, 1, 31), 100),
+                new LineChartEntry(new DateTime(2020, 2, 29), 110),
+                new LineChartEntry(new DateTime(2020, 3, 31), 121),
+                new LineChartEntry(new DateTime(2020, 4, 30), 90),
+            };
+
+            // The open drawdown from 121 to 90 at the end is listed: 31, -25.62 %.
+            DrawDown last = BacktestAnalysis.DrawDown.DrawdownsList(pl).Single();
+            Assert.Equal(31, last.Amount, 10);
+            Assert.Equal(-25.62, Math.Round(last.Percentage, 2));
+            // A falling series has no new high; the whole span is the longest drawdown.
+            Assert.Equal(TimeSpan.FromDays(30), BacktestAnalysis.DrawDown.LongestDrawdown(pl.Skip(2).ToList()));
+
+            // Period 1: March is measured from the end of February (121 / 110), April from March.
+            var months = BacktestAnalysis.Returns.RollingMonthlyPeriodPercentage(pl, 1).First(y => y.Year == 2020).Months;
+            Assert.Equal(10, months[2].Value);
+            Assert.Equal(-25.62, months[3].Value);
+
+            // Fit 1, 2, 4 against data 1, 2, 3: residual 1, total (data about its mean 2) 2, so 50 %.
+            var data = new List<LineChartEntry> { new LineChartEntry(new DateTime(2020, 1, 1), 1), new LineChartEntry(new DateTime(2020, 1, 2), 2), new LineChartEntry(new DateTime(2020, 1, 3), 3) };
+            var fit = new List<LineChartEntry> { new LineChartEntry(new DateTime(2020, 1, 1), 1), new LineChartEntry(new DateTime(2020, 1, 2), 2), new LineChartEntry(new DateTime(2020, 1, 3), 4) };
+            Assert.Equal(50, BacktestAnalysis.Misc.RSquared(data, fit));
+        }
+
+        private class ThrowingOrRecordingSubscriber : IMsgSubscriber
+        {
+            public bool Throw;
+            public List<object> Got = new List<object>();
+            public List<Type> SubscribedMsgs => new List<Type> { typeof(string) };
+
+            public void OnMessageReceived(object msg)
+            {
+                Got.Add(msg);
+                if (Throw) throw new InvalidOperationException("bad message");
+            }
+        }
+
+        [Fact]
+        public void ASubscriberThatThrowsDoesNotStopTheOthersFromGettingTheMessages()
+        {
+            var handler = new MessageHandler();
+            var failing = new ThrowingOrRecordingSubscriber { Throw = true };
+            var other = new ThrowingOrRecordingSubscriber();
+            handler.AddSubscriber(failing);
+            handler.AddSubscriber(other);
+
+            handler.NotifySubscribers(new List<object> { "first", "second" });
+
+            Assert.Equal(new object[] { "first", "second" }, other.Got);
+        }
+
+        [Fact]
+        public void StrategyResultsKeepTheirTimeframeAndPrintWithAnEmptyStopSlot()
+        {
+            var close = new DiamondResultClose(Timeframes.h1, null, new Instrument { Symbol = "EURUSD" }, 0, 42, new object[0]);
+            var goLong = new DiamondResultGoLongMarket(Timeframes.h1, null, new Instrument { Symbol = "EURUSD" }, 0, 1,
+                new LimitClose[] { null, new LimitClose { ClosePrice = 1.5, CloseVolume = 1 } }, new LimitClose[0], new object[0]);
+
+            Assert.Equal(Timeframes.h1, close.ExecutionTf);
+            Assert.Contains("OCAGroup: ", goLong.ToString());
         }
     }
 }

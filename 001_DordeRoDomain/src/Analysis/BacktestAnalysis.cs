@@ -32,6 +32,7 @@ namespace DordeRo.Domain.Analysis
                         if (entry.Value > peak.Value || entry == last_entry)
                         {
                             //if entry DD was at least greater than 0,checks to see if last stat is lower
+                            if (entry.Value < valley.Value) valley = entry;
                             double AmountDrawDown = peak.Value - valley.Value;
                             // Percentage is taken against the peak value, then negated so
                             // drawdowns plot below zero. Example: peak 200, valley 150 gives -25.
@@ -88,10 +89,11 @@ namespace DordeRo.Domain.Analysis
 
                         }
                     }
+                    drawdownPeriods.Add(plData.Last().Date.Subtract(peak.Date));
                 }
                 //Displays Longest Drawdown
 
-                TimeSpan longestDrawdown = drawdownPeriods.Max();
+                TimeSpan longestDrawdown = drawdownPeriods.Any() ? drawdownPeriods.Max() : TimeSpan.Zero;
                 return longestDrawdown;
             }
 
@@ -493,12 +495,12 @@ namespace DordeRo.Domain.Analysis
                                 LineChartEntry periodStartDate1 = null;
                                 // Walks back a month at a time until a month with data is found,
                                 // without going before the first data date. Example: period 3 from
-                                // an April end first checks December, since it steps once more
-                                // before looking.
+                                // an April end first checks January, then steps back if it has
+                                // no data.
                                 while (periodStartDate1 == null && periodStartDate > startDate)
                                 {
-                                    periodStartDate = periodStartDate.Date.AddMonths(-1);
                                     periodStartDate1 = plData.LastOrDefault(x => x.Date.Month == periodStartDate.Month && x.Date.Year == periodStartDate.Year);
+                                    periodStartDate = periodStartDate.Date.AddMonths(-1);
                                 }
 
                                 if (periodStartDate1 == null)
@@ -775,7 +777,7 @@ namespace DordeRo.Domain.Analysis
                     LineChartEntry key = benchmarkChart.FirstOrDefault(x => x.Date == entry.Date);
 
                     equity_error.Add(Math.Pow(key.Value - entry.Value, 2));
-                    tot_error.Add(Math.Pow(key.Value - sumY, 2));
+                    tot_error.Add(Math.Pow(entry.Value - sumY, 2));
                 }
 
                 double r_squard = 1.0 - (equity_error.Sum() / tot_error.Sum());
