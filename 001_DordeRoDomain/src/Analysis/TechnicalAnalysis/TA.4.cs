@@ -575,15 +575,16 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 Recordset kd = OscillatorInd.StochasticOscillator(nav, rs, periodK, slowing, periodD, maTypeTAS);
                 Field K = kd.GetField("K");
                 Field D = kd.GetField("D");
-                // Results are matched to bars by position. Result i goes to data.Data[i], so the
-                // result count must not exceed the bar count.
+                // Results are matched to bars by position. The M4 fields are numbered from 1, so
+                // result record i + 1 goes to data.Data[i]; the result count must not exceed the
+                // bar count.
                 for(int i = 0; i < K.RecordCount; i++)
                 {
                     TAIndicator ind = new TAIndicator()
                     {
                         Type = Indicators.StochasticOscillator,
                         Settings = new List<object>() { periodK, periodD, slowing },
-                        Values = new List<object>() { K.Value(i).Value, D.Value(i).Value },
+                        Values = new List<object>() { K.Value(i + 1).Value, D.Value(i + 1).Value },
                         PaintLocation = IndicatorLocations.BelowChartRange_0_100
                     };
                     data.Data[i].AddIndicator(ind);

@@ -92,9 +92,8 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 Field Low_FLD_Position = new Field(data.Data.Count, "Low");
                 Field Close_FLD_Position = new Field(data.Data.Count, "Close");
 
-                // The M4 fields are filled starting at record 1, while the result below is read
-                // from index 0 and written to data.Data[j]. The bar-to-value pairing depends on
-                // how the library numbers records.
+                // The M4 fields are filled starting at record 1, so result record j + 1 is
+                // written to data.Data[j].
                 int i = 1;
                 foreach (var bar in data.Data)
                 {
@@ -164,7 +163,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                     {
                         Type = Indicators.StandardDeviation,
                         Settings = new List<object>() { source, length,  maType },
-                        Values = new List<object>() { ATR_FLD_Position.Value(j).Value },
+                        Values = new List<object>() { ATR_FLD_Position.Value(j + 1).Value },
                         PaintLocation = IndicatorLocations.BelowChartNoRange,
                     };
 
