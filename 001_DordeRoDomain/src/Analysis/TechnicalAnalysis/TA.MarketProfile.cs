@@ -274,6 +274,8 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 string username = "user@mail.example";
                 string password = "<password>";
                 string urlLogin = string.Format(urlAPILogin, username, password);
+                retries = 0;
+                detailsReceived = false;
                 string responseLogin = GetResponse(data.Log, urlLogin, cookieContainer, "POST");
                 if (responseLogin != "failed" && !responseLogin.Contains("Connection failed: Too many connections"))
                 {
@@ -317,6 +319,8 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                         string strLength = string.Format("&ob=date&o=DESC&l={0}", data.Data.Count);
                         string marketname = string.Format("metrics{0}_history_{1}", weekly, timeframe);
                         string urlData = string.Format(urlAPIGetData, marketname, userId, token + strLength);
+                        retries = 0;
+                        detailsReceived = false;
                         string responseData = GetResponse(data.Log, urlData, cookieContainer, "GET");
 
                         List<TAIndicator> allIndicators = new List<TAIndicator>();
@@ -434,11 +438,11 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                             {
                                 while (!detailsReceived && retries < maxRetries)
                                 {
-                                    GetResponse(log, url, cookieContainer, method);
-                                    if (!sr.EndOfStream)
+                                    string retryResponse = GetResponse(log, url, cookieContainer, method);
+                                    if (retryResponse != "failed")
                                     {
                                         detailsReceived = true;
-                                        return responseToString;
+                                        return retryResponse;
                                     }
                                     retries++;
                                     if (retries == maxRetries)
@@ -464,7 +468,11 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                     while (retries < maxRetries)
                     {
                         retries++;
-                        GetResponse(log, url, cookieContainer, method);
+                        string retryResult = GetResponse(log, url, cookieContainer, method);
+                        if (retryResult != "failed")
+                        {
+                            return retryResult;
+                        }
                     }
                     log.AppendError(error.ToString());
                 }
