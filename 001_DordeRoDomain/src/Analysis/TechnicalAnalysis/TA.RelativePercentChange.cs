@@ -179,10 +179,9 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                                 total += (((double)currBar.Close - (double)prevBar.Close) / (double)prevBar.Close * 100);
                             }
                         }
-                        // The divisor is lookBack - length, not lookBack. Example: changes summing
-                        // to 12 with lookBack 5 and length 2 give 12 / 3 = 4. Equal lookBack and
-                        // length divide by zero and give infinity or NaN.
-                        var result = total / (lookBack - length);
+                        // The divisor is lookBack, the number of changes summed. Example: changes
+                        // summing to 12 with lookBack 5 and length 2 give 12 / 5 = 2.4.
+                        var result = total / lookBack;
                         var indicator = new TAIndicator()
                         {
                             Type = Indicators.TASROC,
