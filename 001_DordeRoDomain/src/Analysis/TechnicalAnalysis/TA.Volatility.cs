@@ -86,7 +86,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                     {
                         Type = Indicators.StandardDeviationPercentage,
                         Settings = new List<object> { source, length },
-                        Values = new List<object> { result[i] },
+                        Values = new List<object> { result[i] / closePriceArr[i] * 100 },
                         PaintLocation = IndicatorLocations.BelowChartNoRange
                     };
                     data.Data[i].AddIndicator(indicatorGreed);
