@@ -59,9 +59,9 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis.TAIndicators
                 if (indi.Settings.Count == 4)
                 {
                     parsedIndi.PriceSource = (PriceSource)indi.Settings[0];
-                    // The setting is unboxed as int and then widened to double, so a boxed double
-                    // here throws and lands in the catch.
-                    parsedIndi.Multiplier = (int)indi.Settings[1];
+                    // The setting is converted to double, so a boxed int or a boxed double both
+                    // work here.
+                    parsedIndi.Multiplier = Convert.ToDouble(indi.Settings[1]);
                     parsedIndi.Length = (int)indi.Settings[2];
                     parsedIndi.BarDelay = (int)indi.Settings[3];
                 }
