@@ -54,10 +54,10 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                         contract.LocalSymbol = instrument.ContractInformation.LocalSymbol;
                     }
                     
-                    if (existingReq != null)
+                    if (existingReq != null && !existingReq.ReceivalFinished)
                     {
-                        // This return only runs when existingReq is finished, so its cached
-                        // candles come back as they are and no new request is made.
+                        // A finished request is replaced below, so its cached candles are not
+                        // returned here.
                         return existingReq.Candles.Values.ToList();
                     }
                     
