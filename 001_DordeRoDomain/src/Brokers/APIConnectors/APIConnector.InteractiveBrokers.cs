@@ -56,10 +56,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     {
 						return true;
                     }
-					// Candidates are every tracked trade on the same symbol and security type, not
-					// only those of the matched executor, so a trade from another account on the
-					// same symbol can match.
-					List<ExecutorTrade> executorsPendingOpenedTrades = trades.Values.Where(x =>x.Symbol == message.Contract.Symbol && x.Instrument.ContractInformation.Type == message.Contract.SecType).ToList();
+					// Candidates are the tracked trades of this order's account on the same symbol
+					// and security type.
+					List<ExecutorTrade> executorsPendingOpenedTrades = trades.Values.Where(x =>x.Symbol == message.Contract.Symbol && x.Instrument.ContractInformation.Type == message.Contract.SecType && x.AccountId == message.Order.Account).ToList();
 					TradeSides orderSide = message.Order.Action == "SELL" ? TradeSides.Short : TradeSides.Long;
 					ExecutorTrade trade = null;
 
@@ -104,12 +103,12 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 					{
 						if (message.OrderState.Status == "Filled")
 						{
-							Database.LogTargetStopExecution(trade, message.OrderId, message.Order.AuxPrice);
+							Database.LogTargetStopExecution(trade, message.OrderId, message.Order.OrderType == "LMT" ? message.Order.LmtPrice : message.Order.AuxPrice);
 						}
 						// Terminal states drop the order from both stop and target lists and end
 						// handling, returning true; a fill is logged before removal so the
 						// execution price is kept.
-						if (message.OrderState.Status == "PendingCancel" || message.OrderState.Status == "Canceled" || message.OrderState.Status == "ApiCancelled" || message.OrderState.Status == "Filled" || message.OrderState.Status == "Inactive")
+						if (message.OrderState.Status == "PendingCancel" || message.OrderState.Status == "Canceled" || message.OrderState.Status == "Cancelled" || message.OrderState.Status == "ApiCancelled" || message.OrderState.Status == "Filled" || message.OrderState.Status == "Inactive")
 						{
 							trade.RemoveStopById(message.OrderId);
 							trade.RemoveTargetById(message.OrderId);
@@ -194,7 +193,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 					{
 						// With no matched trade, a cancel removes the pending trade whose Id
 						// equals this order's Id and returns true even if none is found.
-						if (message.OrderState.Status == "PendingCancel" || message.OrderState.Status == "Canceled" || message.OrderState.Status == "ApiCancelled")
+						if (message.OrderState.Status == "PendingCancel" || message.OrderState.Status == "Canceled" || message.OrderState.Status == "Cancelled" || message.OrderState.Status == "ApiCancelled")
 						{
 							var tr = trades.SingleOrDefault(x => x.Value.Id != null && x.Value.Id.ToString() == message.Order.OrderId.ToString()).Value;
 							if (tr != null)
@@ -232,7 +231,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 						}
 						if (newTrade.Instrument == null)
 						{
-							newTrade.Instrument = Instruments.SingleOrDefault(x => x.Value.Symbol == message.Contract.Symbol && x.Value.ContractInformation.Type == message.Contract.SecType).Value;
+							newTrade.Instrument = Instruments.SingleOrDefault(x => x.Value.Symbol == message.Contract.Symbol && x.Value.ContractInformation.Type == message.Contract.SecType && (message.Contract.SecType != "OPT" || (x.Value.ContractInformation.OptionStrike == message.Contract.Strike && x.Value.ContractInformation.OptionExpirationDate == message.Contract.LastTradeDateOrContractMonth && x.Value.ContractInformation.OptionRight == message.Contract.Right))).Value;
 						}
 						// For an option not yet known, the underlying's instrument is cloned and
 						// given the contract's expiry, right and strike. The Id is symbol plus

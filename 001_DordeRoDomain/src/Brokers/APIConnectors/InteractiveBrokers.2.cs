@@ -111,7 +111,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                                         if (newTrade.Instrument == null)
                                             newTrade.Instrument = relatedExecutor.AdditionalInstruments.SingleOrDefault(x => x.Symbol == position.Contract.Symbol && x.ContractInformation.Type == position.Contract.SecType);
                                         if (newTrade.Instrument == null)
-                                            newTrade.Instrument = Instruments.SingleOrDefault(x => x.Value.Symbol == position.Contract.Symbol && x.Value.ContractInformation.Type == position.Contract.SecType).Value;
+                                            newTrade.Instrument = Instruments.SingleOrDefault(x => x.Value.Symbol == position.Contract.Symbol && x.Value.ContractInformation.Type == position.Contract.SecType && (position.Contract.SecType != "OPT" || (x.Value.ContractInformation.OptionStrike == position.Contract.Strike && x.Value.ContractInformation.OptionExpirationDate == position.Contract.LastTradeDateOrContractMonth && x.Value.ContractInformation.OptionRight == position.Contract.Right))).Value;
                                         // An option with no known instrument gets one cloned from
                                         // the instrument with the same symbol, using the
                                         // contract's expiry, right and strike.
@@ -224,7 +224,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                         if (localTrade.Instrument == null)
                             localTrade.Instrument = relatedExecutor.AdditionalInstruments.SingleOrDefault(x => x.Symbol == position.Contract.Symbol && x.ContractInformation.Type == position.Contract.SecType);
                         if (localTrade.Instrument == null)
-                            localTrade.Instrument = Instruments.SingleOrDefault(x => x.Value.Symbol == position.Contract.Symbol && x.Value.ContractInformation.Type == position.Contract.SecType).Value;
+                            localTrade.Instrument = Instruments.SingleOrDefault(x => x.Value.Symbol == position.Contract.Symbol && x.Value.ContractInformation.Type == position.Contract.SecType && (position.Contract.SecType != "OPT" || (x.Value.ContractInformation.OptionStrike == position.Contract.Strike && x.Value.ContractInformation.OptionExpirationDate == position.Contract.LastTradeDateOrContractMonth && x.Value.ContractInformation.OptionRight == position.Contract.Right))).Value;
                         if (position.Contract.SecType == "OPT" && localTrade.Instrument == null)
                         {
                             var baseInstrument = Instruments.SingleOrDefault(x => x.Value.Symbol == position.Contract.Symbol).Value;
