@@ -1,6 +1,7 @@
 using DordeRo.Domain.Brokers.Oanda.Responses;
 using System;
 using System.Net;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -86,7 +87,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     // "R" gives the round-trip representation of the rounded double. The price
                     // goes out as a string so the serializer does not reformat the number. The
                     // take profit is GTC, so it stays active until hit or cancelled.
-                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
 
                 }
                 if (stop != null)
@@ -94,7 +95,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     // This works the same way as the target: the caller's stop is rounded in place
                     // to the pair's decimals before being sent.
                     stop.ClosePrice = Math.Round(stop.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
                 }
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -227,14 +228,14 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     // The caller's target is rounded in place so the stored value matches the
                     // request.
                     target.ClosePrice = Math.Round(target.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
 
                 }
                 if (stop != null)
                 {
                     // The caller's stop is rounded in place to the pair's decimals.
                     stop.ClosePrice = Math.Round(stop.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
                 }
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -357,7 +358,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     { "type", orderType },
                     { "triggerCondition", "DEFAULT" },
                     { "positionFill", "DEFAULT" },
-                    { "price", price.ToString("R")}
+                    { "price", price.ToString("R", CultureInfo.InvariantCulture)}
                 };
 
                 // Only the first element of each array is used. Both arrays must be non-null.
@@ -369,13 +370,13 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     // The caller's target is rounded in place, so the pending order and the
                     // request agree on its price.
                     target.ClosePrice = Math.Round(target.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
 
                 }
                 if (stop != null)
                 {
                     stop.ClosePrice = Math.Round(stop.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
                 }
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -398,9 +399,12 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 {
                     if (orderResponse.orderFillTransaction != null)
                     {
-                        // An immediate limit fill is read as opening a new trade, so only
-                        // tradeOpened is consulted here.
-                        trade.Id = orderResponse.orderFillTransaction.tradeOpened.tradeID;
+                        // An immediate limit fill may open a new trade or reduce an existing
+                        // one; the reduced trade's id wins when present.
+                        if (orderResponse.orderFillTransaction.tradeOpened != null)
+                            trade.Id = orderResponse.orderFillTransaction.tradeOpened.tradeID;
+                        if (orderResponse.orderFillTransaction.tradeReduced != null)
+                            trade.Id = orderResponse.orderFillTransaction.tradeReduced.tradeID;
                         trade.Side = TradeSides.Long;
                         trade.State = TradeStates.Open;
                         trade.Symbol = orderResponse.orderFillTransaction.instrument;
@@ -503,7 +507,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     { "type", orderType },
                     { "triggerCondition", "DEFAULT" },
                     { "positionFill", "DEFAULT" },
-                    { "price", price.ToString("R")}
+                    { "price", price.ToString("R", CultureInfo.InvariantCulture)}
                 };
 
                 // Only the first target and stop are used, and both arrays must be non-null.
@@ -514,14 +518,14 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 {
                     // The caller's target is rounded in place to the pair's decimals.
                     target.ClosePrice = Math.Round(target.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("takeProfitOnFill", new { price = target.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
 
                 }
                 if (stop != null)
                 {
                     // The caller's stop is rounded in place to the pair's decimals.
                     stop.ClosePrice = Math.Round(stop.ClosePrice.Value, instrument.PairDecimals);
-                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                    orderVal.Add("stopLossOnFill", new { price = stop.ClosePrice.Value.ToString("R", CultureInfo.InvariantCulture), timeInForce = "GTC" });
                 }
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -544,8 +548,12 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 {
                     if (orderResponse.orderFillTransaction != null)
                     {
-                        // An immediate fill is read as opening a new short trade.
-                        trade.Id = orderResponse.orderFillTransaction.tradeOpened.tradeID;
+                        // An immediate fill may open a new short trade or reduce an existing
+                        // one; the reduced trade's id wins when present.
+                        if (orderResponse.orderFillTransaction.tradeOpened != null)
+                            trade.Id = orderResponse.orderFillTransaction.tradeOpened.tradeID;
+                        if (orderResponse.orderFillTransaction.tradeReduced != null)
+                            trade.Id = orderResponse.orderFillTransaction.tradeReduced.tradeID;
                         trade.Side = TradeSides.Short;
                         trade.State = TradeStates.Open;
                         trade.Symbol = orderResponse.orderFillTransaction.instrument;
@@ -675,7 +683,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                         // The first entry of tradesClosed is taken as the closed trade. The list
                         // must hold at least one entry when a fill is present.
                         trade.Id = orderResponse.orderFillTransaction.tradesClosed[0].tradeID;
-                        trade.Side = TradeSides.Long;
+                        trade.Side = tradeToClose.Side;
                         trade.State = TradeStates.Closed;
                         // Instrument is copied from the trade being closed, because the response
                         // only carries the symbol.
@@ -741,7 +749,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 // Units are sent as a round-trip string. For example, 25000 becomes "25000".
                 var orderVal = new Dictionary<object, object>
                 {
-                    { "units", volumeToClose.ToString("R") }
+                    { "units", volumeToClose.ToString("R", CultureInfo.InvariantCulture) }
                 };
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -765,10 +773,12 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 {
                     if (orderResponse.orderFillTransaction != null)
                     {
-                        // The first closed trade's id is used as the result's Id.
-                        trade.Id = orderResponse.orderFillTransaction.tradesClosed[0].tradeID;
-                        trade.Side = TradeSides.Long;
-                        trade.State = TradeStates.Closed;
+                        // The reduced trade's id, or else the first closed trade's id, is used
+                        // as the result's Id.
+                        bool reduced = orderResponse.orderFillTransaction.tradeReduced != null;
+                        trade.Id = reduced ? orderResponse.orderFillTransaction.tradeReduced.tradeID : orderResponse.orderFillTransaction.tradesClosed[0].tradeID;
+                        trade.Side = tradeToClose.Side;
+                        trade.State = reduced ? TradeStates.Open : TradeStates.Closed;
                         trade.Symbol = orderResponse.orderFillTransaction.instrument;
                         trade.ExecutionPrice = orderResponse.orderFillTransaction.price;
                         trade.ClosePrice = orderResponse.orderFillTransaction.price;

@@ -50,12 +50,12 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                         // The "R" round-trip format keeps every significant digit of the rounded
                         // price when it is turned into text. GTC keeps the order open until it is
                         // cancelled.
-                        orderVal.Add("stopLoss", new { price = newStop.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                        orderVal.Add("stopLoss", new { price = newStop.ClosePrice.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), timeInForce = "GTC" });
                     }
                     if (newTarget != null)
                     {
                         newTarget.ClosePrice = Math.Round(newTarget.ClosePrice.Value, trade.Instrument.PairDecimals);
-                        orderVal.Add("takeProfit", new { price = newTarget.ClosePrice.Value.ToString("R"), timeInForce = "GTC" });
+                        orderVal.Add("takeProfit", new { price = newTarget.ClosePrice.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), timeInForce = "GTC" });
                     }
                 }
                 var serializer = new JavaScriptSerializer();
