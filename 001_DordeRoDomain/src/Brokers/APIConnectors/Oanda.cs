@@ -154,12 +154,17 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
             public override async Task<List<OHLCEntry>> GetCandles(Instrument instrument, Timeframes timeframe, int barCount, DateTime? to)
             {
-                // The end date is not sent, so the service decides which most recent bars to
-                // return.
+                // When a past end date is given, the bars returned end at that date; otherwise the
+                // service returns the most recent bars.
                 string tf = TimeframeToBrokerTF(timeframe);
                 string api = $"instruments/{instrument.Symbol}/candles";
                 // Requests bid prices only, so the stored OHLC values are bid values.
                 string parameters = $"granularity={tf}&count={barCount}&price=B";
+                if (to.HasValue && to.Value.ToUniversalTime() < DateTime.UtcNow)
+                {
+                    DateTime end = to.Value.ToUniversalTime();
+                    parameters += "&to=" + Uri.EscapeDataString(end.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'", System.Globalization.CultureInfo.InvariantCulture));
+                }
                 string requestUrl = $"{APIRoot}/{api}?{parameters}";
                 WebHeaderCollection headers = new WebHeaderCollection()
                 {
