@@ -130,6 +130,11 @@ namespace DordeRo.Domain.Data
                         // lot of 100000 units going from 1.1000 to 1.1050 gives 500.
                         result = (contractSize * exit) - (contractSize * ExecutionPrice.Value);
 
+                        if (Side == TradeSides.Short)
+                        {
+                            result = -result.Value;
+                        }
+
 
                         result = Math.Round(result.Value, 2);
                     }
@@ -298,10 +303,15 @@ namespace DordeRo.Domain.Data
             ExecutionDate = trade.ExecutionDate;
             LimitEntryPrice = trade.LimitEntryPrice;
 
-            // The parent must have both a profit target and a stop price at this point, because
-            // .Value is read on both.
-            AddTarget(new LimitClose(trade.ProfitTargetPrice.Value, Volume));
-            AddStop(new LimitClose(trade.StopPrice.Value, Volume));
+            // The parent's profit target and stop price are copied only when they are set.
+            if (trade.ProfitTargetPrice.HasValue)
+            {
+                AddTarget(new LimitClose(trade.ProfitTargetPrice.Value, Volume));
+            }
+            if (trade.StopPrice.HasValue)
+            {
+                AddStop(new LimitClose(trade.StopPrice.Value, Volume));
+            }
 
             ClosePrice = closedPrice;
 
