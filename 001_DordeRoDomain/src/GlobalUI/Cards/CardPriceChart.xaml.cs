@@ -130,20 +130,24 @@ namespace DordeRo.Domain.GlobalUI.Cards
                     // instead of skipping one pass.
                     if (entry == null) return;
 
-                    // ref bar count, so if more datasets with timeframes are added it doesnt destroy the order
-                    SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".close",SCXPriceChart.StockChartX.RecordCount-1, entry.Close);
-                    // Each field of the last record is overwritten in place, so the record count
-                    // stays the same and no new bar is appended here.
-                    SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".high", SCXPriceChart.StockChartX.RecordCount-1, entry.High);
-                    SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".low", SCXPriceChart.StockChartX.RecordCount-1, entry.Low);
-                    // The volume series holds doubles, so the bar's volume is cast before it is
-                    // written.
-                    SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".volume", SCXPriceChart.StockChartX.RecordCount-1, (double)entry.Volume);
-
-                    // The chart must be redrawn on the UI thread; Invoke blocks this worker until
+                    // The chart must be edited and redrawn on the UI thread; Invoke blocks this worker until
                     // the redraw is done, so passes cannot overlap.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
+                        // Read again on the UI thread so the bar matches the series currently shown.
+                        var bar = ActiveDataList?.GetLastBar();
+                        if (!IsRendered || ActiveDataSet == null || bar == null) return;
+
+                        // ref bar count, so if more datasets with timeframes are added it doesnt destroy the order
+                        SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".close",SCXPriceChart.StockChartX.RecordCount-1, bar.Close);
+                        // Each field of the last record is overwritten in place, so the record count
+                        // stays the same and no new bar is appended here.
+                        SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".high", SCXPriceChart.StockChartX.RecordCount-1, bar.High);
+                        SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".low", SCXPriceChart.StockChartX.RecordCount-1, bar.Low);
+                        // The volume series holds doubles, so the bar's volume is cast before it is
+                        // written.
+                        SCXPriceChart.StockChartX.EditValueByRecord(ActiveDataSet.Symbol + ".volume", SCXPriceChart.StockChartX.RecordCount-1, (double)bar.Volume);
+
                         SCXPriceChart.StockChartX.Update();
                     });
                 }
@@ -170,12 +174,12 @@ namespace DordeRo.Domain.GlobalUI.Cards
         }
 
         /// <summary>
-        /// Once the user has picked a timeframe, that choice wins over the one passed in, so
-        /// switching instruments keeps the same timeframe.
+        /// Once the user has picked a timeframe, that choice wins over the one passed in when the
+        /// instrument has data for it, so switching instruments keeps the same timeframe.
         /// </summary>
         public void SetData(IInstrument data, Timeframes timeframe, bool addDefaultIndis = false)
         {
-            if (LastTF != Timeframes.Undefined)
+            if (LastTF != Timeframes.Undefined && data.DataLists.Any(x => x.Timeframe == LastTF))
             {
                 timeframe = LastTF;
             }
@@ -185,7 +189,7 @@ namespace DordeRo.Domain.GlobalUI.Cards
 
         public void SetData(IInstrument data, Timeframes timeframe, List<ITrade> tradeList, bool addDefaultIndis = false)
         {
-            if (LastTF != Timeframes.Undefined)
+            if (LastTF != Timeframes.Undefined && data.DataLists.Any(x => x.Timeframe == LastTF))
             {
                 timeframe = LastTF;
             }
@@ -659,6 +663,13 @@ namespace DordeRo.Domain.GlobalUI.Cards
                 // Clears drawn marks, such as arrows and diamonds, that were painted under this
                 // series name.
                 SCXPriceChart.ClearAllObjectsByKey(seriesName);
+            }
+
+            // AddIndicator names trendline series by Id from every bar's values, so the Ids on
+            // every bar are removed, not only those on the indicator's own values.
+            foreach (var trendline in ActiveDataList.Data.SelectMany(x => x.Indicators.Values.Where(y => y.Type == indi.Type && y.Settings.SequenceEqual(indi.Settings))).SelectMany(x => x.Values.OfType<Trendline>()))
+            {
+                SCXPriceChart.StockChartX.RemoveSeries(indiTitle + "_" + trendline.Id);
             }
 
             switch (indi.PaintLocation)
