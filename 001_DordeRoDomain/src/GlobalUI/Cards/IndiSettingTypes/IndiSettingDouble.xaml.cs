@@ -28,7 +28,7 @@ namespace DordeRo.Domain.GlobalUI.Cards.IndiSettingTypes
             }
             catch
             {
-                return 3;
+                return 3.0;
             }
         }
 
