@@ -44,9 +44,9 @@ namespace DordeRo.Domain.Helpers
         {
             /// <summary>
             /// Only the time of day is meaningful here; the date part is a placeholder. Read
-            /// TimeOfDay, which gives 01:13:30, rather than comparing the whole DateTime.
+            /// TimeOfDay, which gives 13:30:00, rather than comparing the whole DateTime.
             /// </summary>
-            public static DateTime MarketOpenTime = new DateTime(2019, 1, 1, 1, 13, 30);
+            public static DateTime MarketOpenTime = new DateTime(2019, 1, 1, 13, 30, 0);
         }
 
         public static class Colors
