@@ -146,7 +146,7 @@ namespace DordeRo.Domain.Helpers
                 // Appends a growing index before the extension until the name is free. For
                 // example, "Signal report X.docx" becomes "Signal report X1.docx", then "Signal
                 // report X2.docx". This keeps File.Copy from failing on an existing file.
-                while (File.Exists(reportPath)) // If the path is already used by another files this will generate a record path/pathx.x with new index
+                while (File.Exists(reportPath) || File.Exists(Path.ChangeExtension(reportPath, "pdf"))) // If the path is already used by another files this will generate a record path/pathx.x with new index
                 {
                     // adding "index"  before the Dot and the extension
                     reportPath = Path.Combine(dir, Path.GetFileNameWithoutExtension(initialReportPath) + fileIndex + Path.GetExtension(initialReportPath));
@@ -160,6 +160,8 @@ namespace DordeRo.Domain.Helpers
                 // It was decided to remove this additional dependency and simply specify that for the Report Writer functionality, users must have
                 // ms-office installed on their machine. A core part of the product is report exports so it is a requirement to have it installed fully anya asay.
                 var word = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+                try
+                {
                 var objects = word.Documents;
                 object objDoc = reportPath;
                 var objNullSortKey = System.Type.Missing;
@@ -464,6 +466,12 @@ namespace DordeRo.Domain.Helpers
 
                 // close the document
                 document.Close(ref objNullSortKey, ref objWNullritePasswordDocument, ref objWNullritePasswordTemplate);
+                }
+                finally
+                {
+                    ((dynamic)word).Quit(false);
+                    Marshal.ReleaseComObject(word);
+                }
 
                 // delete the '.docx' file
                 File.Delete(reportPath);
