@@ -30,8 +30,8 @@ namespace DordeRo.Domain.Helpers
         }
 
         /// <summary>
-        /// Any exception is caught and only closes the document, so a failed report leaves a partly
-        /// filled copy on disk and the caller is not told.
+        /// Any exception closes the document and is written to the settings' log; a failed report
+        /// leaves a partly filled copy on disk.
         /// </summary>
         public void GenerateBacktestReport(BacktesterSettings settings, BacktestAnalysisResult result, UserControl overview, UserControl risk, UserControl returns)
         {
@@ -55,12 +55,10 @@ namespace DordeRo.Domain.Helpers
                 }
 
                 // Adds a counter before the extension, e.g. "Backtest report.docx" becomes
-                // "Backtest report1.docx", then "Backtest report2.docx". The split is on the first
-                // '.', so a dot anywhere earlier in the full path cuts the name at that point.
+                // "Backtest report1.docx", then "Backtest report2.docx".
                 while (File.Exists(filePath))
                 {
-                    var splitted = originalFilePath.Split('.');
-                    filePath = splitted[0] + counter.ToString() + "." + splitted[1];
+                    filePath = Path.Combine(dir, Path.GetFileNameWithoutExtension(originalFilePath) + counter.ToString() + Path.GetExtension(originalFilePath));
                     counter++;
                 }
 
@@ -153,6 +151,7 @@ namespace DordeRo.Domain.Helpers
             catch (Exception ex)
             {
                 if (doc != null) doc.Close();
+                settings.Log.AppendError(ex.ToString());
             }
         }
 
@@ -210,10 +209,9 @@ namespace DordeRo.Domain.Helpers
 
             try
             {
-                // Every '.' in the path is replaced by a space, including any in OutputDir, so a
-                // decimal step such as 0.5 becomes "0 5". The cost is that an OutputDir containing
-                // a dot points to a different folder.
-                var dir = Path.Combine(settings.OutputDir, "Optimization_" + DateTime.Now.ToString("MM-dd HH-mm") + "_" + settings.PropertyToOptimize.PropertyName + "_" + settings.PopertyMinVal + "_" + settings.PopertyMaxVal + "_" + settings.PopertyStepVal).Replace(".", " ");
+                // Every '.' in the folder name is replaced by a space, so a decimal step such as
+                // 0.5 becomes "0 5".
+                var dir = Path.Combine(settings.OutputDir, ("Optimization_" + DateTime.Now.ToString("MM-dd HH-mm") + "_" + settings.PropertyToOptimize.PropertyName + "_" + settings.PopertyMinVal + "_" + settings.PopertyMaxVal + "_" + settings.PopertyStepVal).Replace(".", " "));
                 var filePath = Path.Combine(dir, "Optimization.docx");
 
                 var originalFilePath = filePath;
@@ -227,8 +225,7 @@ namespace DordeRo.Domain.Helpers
 
                 while (File.Exists(filePath))
                 {
-                    var splitted = originalFilePath.Split('.');
-                    filePath = splitted[0] + counter.ToString() + "." + splitted[1];
+                    filePath = Path.Combine(dir, Path.GetFileNameWithoutExtension(originalFilePath) + counter.ToString() + Path.GetExtension(originalFilePath));
                     counter++;
                 }
 
@@ -261,6 +258,7 @@ namespace DordeRo.Domain.Helpers
             catch (Exception ex)
             {
                 if (doc != null) doc.Close();
+                settings.Log.AppendError(ex.ToString());
             }
 
         }
@@ -429,9 +427,8 @@ namespace DordeRo.Domain.Helpers
             var parent = block.GetFirstChild<SdtContentBlock>();
             var parentContainer = block.Parent;
 
-            // The new paragraph is added at the end of the block's parent, not where the block
-            // was, so it can move below content that followed the block.
-            parentContainer.Append(para);
+            // The new paragraph is inserted in the block's parent where the block was.
+            parentContainer.InsertBefore(para, block);
             block.Remove();
         }
 
