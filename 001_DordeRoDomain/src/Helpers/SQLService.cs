@@ -1200,7 +1200,7 @@ namespace DordeRo.Domain.Helpers
             // The inner joins mean an investor with no linked strategy is not returned. Rows are
             // grouped by the joined "first last" text, so two investors with the same full name
             // merge into one.
-            string sql = @"SELECT Investors.Id as InvestorId, CAST(Investors.FirstName AS VARCHAR)+ ' ' +CAST(Investors.LastName AS VARCHAR) as FullName, Strategies.StrategyId as Strategy
+            string sql = @"SELECT Investors.Id as InvestorId, CAST(Investors.FirstName AS NVARCHAR(256))+ ' ' +CAST(Investors.LastName AS NVARCHAR(256)) as FullName, Strategies.StrategyId as Strategy
                             FROM InvestorStrategies
                                 INNER JOIN Investors
                                     ON InvestorStrategies.InvestorId = Investors.Id
@@ -1645,7 +1645,7 @@ namespace DordeRo.Domain.Helpers
                                                 QuoteName(tableName), currentBar.Date.ToString("yyyy-MM-dd HH-mm-ss"),
                                                 currentBar.Open, currentBar.High, currentBar.Low, currentBar.Close, currentBar.Volume);
 
-                    ExecNonQuery(sql, TextParameter("@Symbol", symbol), TextParameter("@Exchange", instrument.ContractInformation.Exchange), TextParameter("@Currency", instrument.ContractInformation.Currency));
+                    ExecNonQuery(sql, TextParameter("@Symbol", instrument.Symbol), TextParameter("@Exchange", instrument.ContractInformation.Exchange), TextParameter("@Currency", instrument.ContractInformation.Currency));
                 }
             }
 
@@ -2367,9 +2367,10 @@ namespace DordeRo.Domain.Helpers
                             BEGIN
                                 UPDATE TradeHistory
                                      SET Closed='true', ClosePrice='{6}', CloseDate='{7}', Note = ISNULL(Note, '') + @Note + '; '
-                                         WHERE ([Symbol] = @Symbol AND 
+                                         WHERE ([Symbol] = @Symbol AND ContractType = @ContractType AND 
                                          [Date] = (SELECT TOP 1 Date from TradeHistory 
                                                    WHERE SYMBOL = @Symbol 
+                                                   AND ContractType = @ContractType
                                                    AND Closed is NULL AND (Type = '{0}' OR Type = '{1}' OR Type = '{2}' OR Type = '{3}' OR Type = '{4}'OR Type = '{5}')
                                                    ORDER BY [Date] DESC))
                             END",
@@ -2646,15 +2647,21 @@ namespace DordeRo.Domain.Helpers
                     foreach (var column in createTableStatement.Definition.ColumnDefinitions)
                     {
                         var columnName = column.ColumnIdentifier.Value;
-                        // Only the type's base name is kept, so lengths and precision are dropped.
-                        // An int or float column is added as plain int or float.
+                        // Only the type's base name is kept, so lengths and precision are dropped
+                        // except for nvarchar below. An int or float column is added as plain int
+                        // or float.
                         var columnType = column.DataType.Name.BaseIdentifier.Value;
                         if (columnType == "nvarchar")
                         {
-                            // A missing nvarchar column is always added as nvarchar(128), whatever
-                            // length the script declares. A column that needs another length has
-                            // to be widened by a numbered step in UpgradeDBToVersion.
-                            columnType = "nvarchar(128)";
+                            // A missing nvarchar column is added with the length the script
+                            // declares, or as nvarchar(128) when none is given. An existing column
+                            // that needs another length has to be widened by a numbered step in
+                            // UpgradeDBToVersion.
+                            var sqlType = column.DataType as SqlDataTypeReference;
+                            var length = sqlType != null && sqlType.Parameters.Count > 0
+                                ? (sqlType.Parameters[0] is MaxLiteral ? "max" : sqlType.Parameters[0].Value)
+                                : "128";
+                            columnType = "nvarchar(" + length + ")";
                         }
                         var alterStatement = @"IF NOT EXISTS(
                                        SELECT *
