@@ -50,7 +50,14 @@ namespace DordeRo.Domain.Helpers.Websockets
                     foreach (var sub in typeSubscribers)
                     {
                         if (subsToIgnore != null && subsToIgnore.Contains(sub.GetType())) continue;
-                        sub.OnMessageReceived(msg);
+                        try
+                        {
+                            sub.OnMessageReceived(msg);
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
+                        }
                     }                    
                 }
             }
