@@ -469,7 +469,7 @@ namespace DordeRo.Domain.Helpers.Websockets
                     toSend = json;
                 }
 
-                byte[] msg = Encoding.ASCII.GetBytes(toSend);
+                byte[] msg = Encoding.UTF8.GetBytes(toSend);
                 int bytesSent = socket.Send(msg);
             }
             catch (Exception ex)
@@ -516,7 +516,7 @@ namespace DordeRo.Domain.Helpers.Websockets
         {
             try
             {
-                byte[] msg = Encoding.ASCII.GetBytes(json);
+                byte[] msg = Encoding.UTF8.GetBytes(json);
                 connection.Send(msg);
             }
             catch (Exception ex)
@@ -891,7 +891,7 @@ namespace DordeRo.Domain.Helpers.Websockets
                 count++;
             }
 
-            return Encoding.ASCII.GetString(buffer, dataIndex, dataLength);
+            return Encoding.UTF8.GetString(buffer, dataIndex, dataLength);
         }
 
         public static byte[] GetFrameFromString(string message, EOpcodeType Opcode = EOpcodeType.Text)
