@@ -225,10 +225,11 @@ namespace DordeRo.Domain.Inheritance
 
             DataLists = new List<OHLCDataList>();
             ContractInformation = instrument.ContractInformation;
+            BenchmarkInstrument = instrument.BenchmarkInstrument;
 
             // Each bar is rebuilt from its date and OHLCV values only, so indicators and BarIndex
-            // are not copied. AddOrUpdateDataList then re-indexes the bars and recomputes
-            // indicators.
+            // are not copied. AddOrUpdateDataList then re-indexes the bars, and the indicators
+            // found on the source's last bar are computed again.
             foreach(OHLCDataList dl in instrument.DataLists)
             {
                 List<OHLCEntry> wip = new List<OHLCEntry>();
@@ -243,6 +244,8 @@ namespace DordeRo.Domain.Inheritance
                 OHLCDataList wiplist = new OHLCDataList();
                 wiplist.Initialize(dl.Timeframe, wip, dl.Log);
                 AddOrUpdateDataList(wiplist);
+                CollectAvailableIndicators(dl);
+                CalculateIndicators(wiplist);
             }
         }
 
@@ -544,7 +547,7 @@ namespace DordeRo.Domain.Inheritance
                     IsFirstData = true;
 
                 }
-                else
+                else if (dataList.Data.Any())
                 {
                     var dlLast = dataList.Data.MaxBy(x => x.Date).First();
                     var mainLast = MainTFData.Data.MaxBy(x => x.Date).First();
