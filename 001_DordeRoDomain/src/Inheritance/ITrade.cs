@@ -219,10 +219,8 @@ namespace DordeRo.Domain.Inheritance
                 {
                     targetOrders = new List<LimitClose>();
                 }
-                // The lock is on the list instance, not on targetLock, so it does not exclude
-                // AddTarget or RemoveTarget. Replacing the list via the setter also changes which
-                // object is locked.
-                lock (targetOrders)
+                // The lock is on targetLock, so it also excludes AddTarget and RemoveTarget.
+                lock (targetLock)
                 {
                     // Returns a new list with nulls dropped and only the first entry per Id kept.
                     // Changes to the returned list never reach the stored orders.
@@ -239,7 +237,7 @@ namespace DordeRo.Domain.Inheritance
                 {
                     stopOrders = new List<LimitClose>();
                 }
-                lock (stopOrders)
+                lock (stopLock)
                 {
                     return stopOrders.Where(x => x != null).DistinctBy(x => x.Id).ToList();
                 }
@@ -320,10 +318,9 @@ namespace DordeRo.Domain.Inheritance
             lock (targetLock)
             {
                 // The search runs on the deduplicated copy, but the removal is from the stored
-                // list. Duplicate Ids in the stored list leave later copies behind. Compared with
-                // ==, object Ids match only by reference, so boxed numbers with equal values do
-                // not match.
-                LimitClose item = TargetOrders.SingleOrDefault(x => x.Id == target.Id);
+                // list. Duplicate Ids in the stored list leave later copies behind. Ids are
+                // compared with Equals, so boxed numbers with equal values match.
+                LimitClose item = TargetOrders.SingleOrDefault(x => Equals(x.Id, target.Id));
                 if (item != null)
                 {
                     targetOrders.Remove(item);
@@ -334,7 +331,7 @@ namespace DordeRo.Domain.Inheritance
         {
             lock (stopLock)
             {
-                LimitClose item = StopOrders.SingleOrDefault(x => x.Id == stop.Id);
+                LimitClose item = StopOrders.SingleOrDefault(x => Equals(x.Id, stop.Id));
                 if (item != null)
                 {
                     stopOrders.Remove(item);
