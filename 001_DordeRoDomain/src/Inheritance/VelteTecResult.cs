@@ -37,11 +37,12 @@ namespace DordeRo.Domain.Inheritance
 
         internal bool IsExecuted = false;
         /// <summary>
-        /// ExecutionTf is accepted but never stored in ExecutionTf.
+        /// The executionTf argument is stored in ExecutionTf.
         /// </summary>
         protected VelteTecResult(string log, Timeframes executionTf, VelteTec triggerStrategy, IInstrument instrument, int barIndex, params object[] optionalArgs)
         {
             Log = log;
+            ExecutionTf = executionTf;
             Instrument = instrument;
             BarIndex = barIndex;
             TriggerStrategy = triggerStrategy;
@@ -56,6 +57,7 @@ namespace DordeRo.Domain.Inheritance
         protected VelteTecResult(string log, Timeframes executionTf, VelteTec triggerStrategy, IInstrument instrument, int barIndex)
         {
             Log = log;
+            ExecutionTf = executionTf;
             Instrument = instrument;
             BarIndex = barIndex;
             TriggerStrategy = triggerStrategy;
@@ -102,7 +104,7 @@ namespace DordeRo.Domain.Inheritance
                     strOutput.AppendLine(item.Name + ": " + (val != null ? val.ToString() : null));
                     if (val is IEnumerable<LimitClose>)
                     {
-                        foreach (var limit in (val as IEnumerable<LimitClose>))
+                        foreach (var limit in (val as IEnumerable<LimitClose>).Where(x => x != null))
                         {
                             PropertyInfo[] myLimitPropertyInfo = limit.GetType().GetProperties();
                             foreach (var prop in myLimitPropertyInfo)
