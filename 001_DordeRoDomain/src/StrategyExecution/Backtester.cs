@@ -768,7 +768,6 @@ namespace DordeRo.Domain.StrategyExecution
                                     DordeRo.Domain.StrategyExecution.Results
                                         .DiamondResultErrorNonFatal;
                             messages.AppendError(errorResult.Message);
-                            settings.AccountSize = -1;
                             break;
                         case VelteTecExecResultType.ERRORFATAL:
                             var errorFatalResult =
