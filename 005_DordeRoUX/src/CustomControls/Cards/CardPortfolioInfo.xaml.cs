@@ -92,6 +92,7 @@ namespace DordeRo.UX.CustomControls.Cards
         /// </summary>
         private void ListDatasets_OnDrop(object sender, DragEventArgs e)
         {
+            if (!(e.Data.GetData(typeof(Instrument)) is Instrument)) return;
             var port = windowManipulator.GetPortfolioById(Portfolio.Id);
             if (port.PortfolioBacktester)
             {
