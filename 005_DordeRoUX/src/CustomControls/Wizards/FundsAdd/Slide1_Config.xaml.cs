@@ -34,7 +34,11 @@ namespace DordeRo.UX.CustomControls.Wizards.FundsAdd
             // Next is enabled only while a date is selected, so SelectedDate has a value here.
             var date = Date.SelectedDate.Value;
 
-            var amount = double.Parse(TbxAmount.Text, CultureInfo.InvariantCulture);
+            double amount;
+            if (!double.TryParse(TbxAmount.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out amount))
+            {
+                return;
+            }
 
             ParentWizard.Investor.AddFunds(amount, date);
         }
