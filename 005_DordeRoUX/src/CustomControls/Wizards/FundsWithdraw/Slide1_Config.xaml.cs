@@ -39,7 +39,12 @@ namespace DordeRo.UX.CustomControls.Wizards.FundsWithdraw
 
             string message;
 
-            var amount = double.Parse(TbxAmount.Text, CultureInfo.InvariantCulture);
+            double amount;
+            if (!double.TryParse(TbxAmount.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out amount))
+            {
+                LblError.Text = "Please enter a valid amount";
+                return;
+            }
             
             ParentWizard.Investor.Withdraw(amount, out message);
 
