@@ -159,9 +159,10 @@ namespace DordeRo.UX.CustomControls.Cards
         {
             var instrument = this.windowManipulator.GetInstrumentById(this.Instrument.Id);
             // InvariantCulture makes '.' the decimal separator on any locale, matching the input
-            // filter. Text such as "-", "1.2.3" or an empty box passes the filter but throws
-            // FormatException here.
-            instrument.PricePerPoint = double.Parse(this.TbxPricePerPoint.Text, CultureInfo.InvariantCulture);
+            // filter. Text such as "-", "1.2.3" or an empty box passes the filter and is not saved.
+            double pricePerPoint;
+            if (!double.TryParse(this.TbxPricePerPoint.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out pricePerPoint)) return;
+            instrument.PricePerPoint = pricePerPoint;
             // Listeners are notified before the database write, so they see the new value even if
             // UpdateInstrument fails.
             this.windowManipulator.GetMainData().Notify();
@@ -193,10 +194,12 @@ namespace DordeRo.UX.CustomControls.Cards
         private void BtnSaveLeverage_OnClick(object sender, RoutedEventArgs e)
         {
             var instrument = this.windowManipulator.GetInstrumentById(this.Instrument.Id);
-            // Whole numbers only. "2.5" passes the input filter but makes int.Parse throw
-            // FormatException. One value sets both buy and sell leverage.
-            instrument.MaxBuyLeverage = int.Parse(this.TbxLeverage.Text, CultureInfo.InvariantCulture);
-            instrument.MaxSellLeverage = int.Parse(this.TbxLeverage.Text, CultureInfo.InvariantCulture);
+            // Whole numbers only. "2.5" passes the input filter and is not saved. One value sets
+            // both buy and sell leverage.
+            int leverage;
+            if (!int.TryParse(this.TbxLeverage.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out leverage)) return;
+            instrument.MaxBuyLeverage = leverage;
+            instrument.MaxSellLeverage = leverage;
             this.windowManipulator.GetMainData().Notify();
             this.windowManipulator.GetDatabase().UpdateInstrument(instrument);
 
@@ -231,7 +234,9 @@ namespace DordeRo.UX.CustomControls.Cards
             var instrument = this.windowManipulator.GetInstrumentById(this.Instrument.Id);
             // Parsed as decimal, unlike the double and int fields, so point sizes such as 0.0001
             // are kept exactly.
-            instrument.PointSize = decimal.Parse(this.TbxPointSize.Text, CultureInfo.InvariantCulture);
+            decimal pointSize;
+            if (!decimal.TryParse(this.TbxPointSize.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out pointSize)) return;
+            instrument.PointSize = pointSize;
             this.windowManipulator.GetMainData().Notify();
             this.windowManipulator.GetDatabase().UpdateInstrument(instrument);
 
@@ -282,7 +287,9 @@ namespace DordeRo.UX.CustomControls.Cards
         {
             var instrument = this.windowManipulator.GetInstrumentById(this.Instrument.Id);
             // Parsed with the current culture and as a whole number.
-            instrument.FullLotSize = int.Parse(this.TbxLotSize.Text);
+            int fullLotSize;
+            if (!int.TryParse(this.TbxLotSize.Text, out fullLotSize)) return;
+            instrument.FullLotSize = fullLotSize;
             this.windowManipulator.GetMainData().Notify();
             this.windowManipulator.GetDatabase().UpdateInstrument(instrument);
             this.LblLotSize.Text = this.TbxLotSize.Text;

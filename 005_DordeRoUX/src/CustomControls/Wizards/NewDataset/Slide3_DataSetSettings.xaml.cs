@@ -70,15 +70,15 @@ namespace DordeRo.UX.CustomControls.Wizards.NewDataset
 
         private void TryEnableNext()
         {
-            // Only emptiness is checked here. Text such as "-" passes and then makes the parses in
-            // BtnNext_OnClick throw.
+            // The numeric fields must parse the same way as in BtnNext_OnClick, so text such as
+            // "-" keeps Next disabled.
             if (!string.IsNullOrEmpty(TbxSymbol.Text) &&
                 CbxTimeframe.SelectedIndex > -1 &&
-                !string.IsNullOrEmpty(TbxFullLotSize.Text) &&
+                int.TryParse(TbxFullLotSize.Text, out _) &&
                 CbxBaseCurrency.SelectedIndex > -1 &&
-                !string.IsNullOrEmpty(TbxPointSize.Text) &&
-                !string.IsNullOrEmpty(TbxPricePerPoint.Text) &&
-                !string.IsNullOrEmpty(TbxLeverage.Text))
+                decimal.TryParse(TbxPointSize.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out _) &&
+                double.TryParse(TbxPricePerPoint.Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _) &&
+                int.TryParse(TbxLeverage.Text, out _))
             {
                 BtnNext.IsEnabled = true;
             }
