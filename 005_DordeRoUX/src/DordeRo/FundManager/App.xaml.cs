@@ -31,6 +31,7 @@ namespace DordeRo.FundManager
         private ManualResetEvent ResetSplashCreated;
         private Thread SplashThread;
         string Version;
+        private bool ShutdownRequested;
 
         private void OnStartUp(object sender, StartupEventArgs e)
         {
@@ -53,6 +54,7 @@ namespace DordeRo.FundManager
             var args = Environment.GetCommandLineArgs();
             var existFlag = args.SingleOrDefault(x => x.ToLower().Contains("noupdate"));
             if (string.IsNullOrEmpty(existFlag)) CheckForUpdates();
+            if (ShutdownRequested) return;
 
 
             // The login dialog is the only window until the main window opens, so closing it must
@@ -143,6 +145,7 @@ namespace DordeRo.FundManager
                     process.StartInfo.FileName = filepath;
                     process.StartInfo.Arguments = "/SILENT /update=true";
                     process.Start();
+                    ShutdownRequested = true;
                     Application.Current.Shutdown();
                 }
                 catch (Exception x)
@@ -151,6 +154,7 @@ namespace DordeRo.FundManager
                     Log.AppendError(x.Message.ToString());
                     SplashScreen.AddMessage("Error occured while updating DordeRo");
                     Thread.Sleep(3000);
+                    ShutdownRequested = true;
                     Application.Current.Shutdown();
                 }
             }
