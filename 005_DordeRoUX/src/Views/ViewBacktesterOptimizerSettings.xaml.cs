@@ -111,10 +111,10 @@ namespace DordeRo.UX.Views
             this.TbxOutputLocation.Text = settings.OutputDir;
             this.TglEnableSusipiciousTrades.IsChecked = settings.IncludeSuspiciousTrades;
             this.TglDatesEqualize.IsChecked = settings.EqualizeDates;
-            this.TbxSpread.Text = settings.Spread.ToString();
-            this.TbxSlippage.Text = settings.Slippage.ToString();
-            this.TbxAccSize.Text = settings.InitialAccountSize.ToString();
-            this.TbxMarginMaintenanceBalance.Text = settings.MarginMaintenanceBalance.ToString();
+            this.TbxSpread.Text = settings.Spread.ToString(CultureInfo.InvariantCulture);
+            this.TbxSlippage.Text = settings.Slippage.ToString(CultureInfo.InvariantCulture);
+            this.TbxAccSize.Text = settings.InitialAccountSize.ToString(CultureInfo.InvariantCulture);
+            this.TbxMarginMaintenanceBalance.Text = settings.MarginMaintenanceBalance.ToString(CultureInfo.InvariantCulture);
             this.DateFrom.SelectedDate = settings.StartDate;
             this.DateTo.SelectedDate = settings.EndDate;
         }
@@ -243,7 +243,7 @@ namespace DordeRo.UX.Views
         /// <summary>
         /// Runs on a worker thread, so every control access goes through the dispatcher.
         /// </summary>
-        private async void BacktesterWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
+        private void BacktesterWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
             Application.Current.Dispatcher.Invoke((System.Action)(() =>
             {
@@ -262,10 +262,16 @@ namespace DordeRo.UX.Views
                 }));
 
                 // Polls once a second and shows the elapsed count. The wait continues until
-                // IsConnected returns true.
+                // IsConnected returns true or the run is stopped.
                 int second = 1;
                 while (!api.IsConnected())
                 {
+                    if (((BackgroundWorker)sender).CancellationPending)
+                    {
+                        doWorkEventArgs.Cancel = true;
+                        return;
+                    }
+
                     Application.Current.Dispatcher.Invoke((System.Action)(() =>
                     {
                         this.LblMessage.Text = $"Waiting for Interactive Brokers connection {second}";
@@ -278,7 +284,7 @@ namespace DordeRo.UX.Views
 
             // A null result means the run was canceled by the user. An empty list means it
             // finished without results.
-            List<BacktesterOptimizerResults> results = await this.ParentView.BacktesterOptimizer.ExecuteOptimizer(this.windowManipulator, this, settings, settings.Log);
+            List<BacktesterOptimizerResults> results = this.ParentView.BacktesterOptimizer.ExecuteOptimizer(this.windowManipulator, this, settings, settings.Log).GetAwaiter().GetResult();
 
             Application.Current.Dispatcher.Invoke((System.Action)(() =>
             {
@@ -338,9 +344,9 @@ namespace DordeRo.UX.Views
 
         private void ExecutorWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
-            // Only a cancelled completion resets the buttons here. Normal completion is handled at
-            // the end of DoWork.
-            if (runWorkerCompletedEventArgs.Cancelled)
+            // Only a cancelled or failed completion resets the buttons here. Normal completion is
+            // handled at the end of DoWork.
+            if (runWorkerCompletedEventArgs.Cancelled || runWorkerCompletedEventArgs.Error != null)
             {
                 this.BtnStop.Visibility = Visibility.Hidden;
                 this.BtnStart.Visibility = Visibility.Visible;
@@ -554,6 +560,7 @@ namespace DordeRo.UX.Views
                 // Blacks out every day up to and including the start date, so the end date must
                 // fall strictly after it.
                 CalendarDateRange blacked = new CalendarDateRange(DateTime.MinValue, (DateTime)this.DateFrom.SelectedDate);
+                this.DateTo.BlackoutDates.Clear();
                 this.DateTo.BlackoutDates.Add(blacked);
             }
             else
@@ -579,7 +586,7 @@ namespace DordeRo.UX.Views
             {
                 if (item.IsSelected)
                 {
-                    VelteTec strategy = this.SupportedStrategies.SingleOrDefault(x => x.Id == item.IdString);
+                    VelteTec strategy = this.SupportedStrategies.FirstOrDefault(x => x.Id == item.IdString);
                     // Only public double properties of a strategy's settings object can be
                     // optimized. The group label is the last segment of the declaring type's full
                     // name.

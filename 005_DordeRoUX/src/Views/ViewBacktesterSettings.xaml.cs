@@ -183,7 +183,7 @@ namespace DordeRo.UX.Views
         /// The connection wait and Backtester.Execute both happen here, which keeps the window
         /// responsive while the test runs.
         /// </summary>
-        private async void BacktesterWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
+        private void BacktesterWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
@@ -219,7 +219,7 @@ namespace DordeRo.UX.Views
 
             // The result is null when the run is canceled. Both Invoke blocks below branch on that
             // to choose between the result tabs and the canceled message.
-            var results = await ParentView.Backtester.Execute(windowManipulator, this, settings, settings.Log);
+            var results = ParentView.Backtester.Execute(windowManipulator, this, settings, settings.Log).GetAwaiter().GetResult();
 
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
@@ -331,12 +331,12 @@ namespace DordeRo.UX.Views
         }
 
         /// <summary>
-        /// Only the canceled case is handled here. On normal completion, DoWork has already
-        /// restored the buttons and indicator through the dispatcher.
+        /// Only the canceled or failed case is handled here. On normal completion, DoWork has
+        /// already restored the buttons and indicator through the dispatcher.
         /// </summary>
         private void ExecutorWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
-            if (runWorkerCompletedEventArgs.Cancelled)
+            if (runWorkerCompletedEventArgs.Cancelled || runWorkerCompletedEventArgs.Error != null)
             {
                 BtnStop.Visibility = Visibility.Collapsed;
                 BtnStart.Visibility = Visibility.Visible;
@@ -564,6 +564,7 @@ namespace DordeRo.UX.Views
 
                 // Blacks out every day up to and including the start date in the end-date picker.
                 // Clearing the start removes all blackouts.
+                DateTo.BlackoutDates.Clear();
                 DateTo.BlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, DateFrom.SelectedDate.Value));
             }
             else

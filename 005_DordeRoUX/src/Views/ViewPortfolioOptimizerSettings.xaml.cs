@@ -120,7 +120,7 @@ namespace DordeRo.UX.Views
         /// <summary>
         /// Runs off the UI thread, so every control access goes through Dispatcher.Invoke.
         /// </summary>
-        private async void BacktesterWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
+        private void BacktesterWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -129,7 +129,7 @@ namespace DordeRo.UX.Views
 
             var settings = doWorkEventArgs.Argument as BacktesterSettings;
             // A null result is treated as a user cancellation in the branches below.
-            var results = await ParentView.Backtester.Execute(windowManipulator, this, settings, settings.Log);
+            var results = ParentView.Backtester.Execute(windowManipulator, this, settings, settings.Log).GetAwaiter().GetResult();
 
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -172,7 +172,7 @@ namespace DordeRo.UX.Views
                 }
 
                 // Restores the Start/Stop buttons for both outcomes, because the completed handler
-                // only handles the Cancelled case.
+                // only handles cancelled and failed runs.
                 BtnStop.Visibility = Visibility.Hidden;
                 BtnStart.Visibility = Visibility.Visible;
 
@@ -181,13 +181,13 @@ namespace DordeRo.UX.Views
         }
 
         /// <summary>
-        /// Only acts on cancellation. Successful runs reset the buttons and indicator at the end of
-        /// DoWork.
+        /// Only acts on cancellation or failure. Successful runs reset the buttons and indicator at
+        /// the end of DoWork.
         /// </summary>
         private void ExecutorWorkerOnRunWorkerCompleted(object sender,
             RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
-            if (runWorkerCompletedEventArgs.Cancelled)
+            if (runWorkerCompletedEventArgs.Cancelled || runWorkerCompletedEventArgs.Error != null)
             {
                 BtnStop.Visibility = Visibility.Hidden;
                 BtnStart.Visibility = Visibility.Visible;
