@@ -65,6 +65,7 @@ namespace DordeRo.UX.Views {
 
            MainWindowManipulator handler = new MainWindowManipulator();
            DataList = new List<IInstrument>(handler.GetInstruments());
+           InitialDataList = new List<IInstrument>(DataList);
             LBDatasets.DisplayMemberPath = "DisplayName";
             LBDatasets.SelectedValuePath = "Symbol";
             LBDatasets.ItemsSource = DataList;
