@@ -91,7 +91,7 @@ namespace DordeRo.UX.Views
             this.TbxAPIKey.Text = s.APIKey;
             this.TbxAPISecret.Text = s.APISecret;
             this.CbxKrakenBaseCurrency.SelectedValue = s.KrakenBaseCurrency;
-            this.TbxMarginMaintenanceBalance.Text = s.MarginMaintenanceBalance.ToString();
+            this.TbxMarginMaintenanceBalance.Text = s.MarginMaintenanceBalance.ToString(CultureInfo.InvariantCulture);
             this.CkbReexecute.IsChecked = s.ReexecuteAfterFullClose;
             this.RbExecOnNewBar.IsChecked = s.ExecuteOnNewBar;
             this.RbExecOnFirstData.IsChecked = s.ExecuteOnNewData;
@@ -198,6 +198,14 @@ namespace DordeRo.UX.Views
         #region Event Handlers
         private void BtnStart_OnClick(object sender, RoutedEventArgs e)
         {
+            int everySecs;
+            if (!int.TryParse(this.TbxExecuteEveryXSecs.Text, out everySecs))
+            {
+                CardConfirmation secsCard = new CardConfirmation("Invalid execution interval.",
+                    "Enter a whole number of seconds and try again.", true);
+                DialogHost.Show(secsCard, "RootDialog");
+                return;
+            }
             LogMessenger log = new LogMessenger("Executor");
             ExecutorSettings executorSettings = this.CollectSettings(log);
             // Null means a vendor or strategy found its settings incomplete and has already
@@ -335,6 +343,7 @@ namespace DordeRo.UX.Views
                 // Index 0 selects the first portfolio. An empty list leaves SelectedIndex at -1,
                 // which keeps Start disabled.
                 this.CbxPortfolio.SelectedIndex = 0;
+                TryEnableStartButton();
             }
         }
         #endregion
