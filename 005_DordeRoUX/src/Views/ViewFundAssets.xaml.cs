@@ -121,8 +121,8 @@ namespace DordeRo.UX.Views
             }
 
             var content = new ViewBacktesterResults();
-            // totalAmount is now the closing size after every closed trade, not the starting size.
-            content.Initialize(totalAmount, SupportedStrategies, results, results.SettingsUsed.Portfolio, results.SettingsUsed.Log);
+            // The starting size is passed; totalAmount is now the closing size after every closed trade.
+            content.Initialize(accountSize > 0 ? (decimal)accountSize : 1, SupportedStrategies, results, results.SettingsUsed.Portfolio, results.SettingsUsed.Log);
 
             var header = "EXEUTOR PERFORMANCE";
             var EAPerformance = new TabItem() { Header = header, Content = content };
