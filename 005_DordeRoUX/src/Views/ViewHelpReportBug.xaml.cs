@@ -46,6 +46,10 @@ namespace DordeRo.UX.Views
             {
                 return false;
             }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
     }
 }
