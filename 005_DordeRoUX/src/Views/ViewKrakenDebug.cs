@@ -115,32 +115,42 @@ namespace DordeRo.UX.Views
             InitializeBroker();
 
             Instrument instrument = (Instrument) CbxSymbols.SelectedItem;
-            // double.Parse throws on empty or non-numeric text, so every price and volume box,
-            // including the hidden limit price for market orders, must hold a number before an
-            // order can be placed.
-            double volume = double.Parse(TbxNewOrderVolume.Text.ToString());
-            double price = double.Parse(TbxLimitPrice.Text.ToString());
+            // Every visible price and volume box must hold a number before an order can be placed;
+            // otherwise an error message is shown. The hidden limit price for market orders is not read.
+            double volume;
+            double price;
             List<LimitClose> stop1 = new List<LimitClose>();
             List<LimitClose> target1 = new List<LimitClose>();
 
-            // A stop or target price of 0 means none, and an empty array is passed; the volume box
-            // for it is read only when its price is non-zero.
-            if (double.Parse(TbxNewOrderStop1Price.Text.ToString()) != 0)
+            try
             {
-                LimitClose limitClose = new LimitClose();
-                limitClose.ClosePrice = double.Parse(TbxNewOrderStop1Price.Text.ToString());
-                limitClose.CloseVolume = double.Parse(TbxNewOrderStop1Volume.Text.ToString());
+                volume = double.Parse(TbxNewOrderVolume.Text.ToString());
+                price = TbxLimitPrice.Visibility == Visibility.Visible ? double.Parse(TbxLimitPrice.Text.ToString()) : 0;
 
-                stop1.Add(limitClose);
+                // A stop or target price of 0 means none, and an empty array is passed; the volume box
+                // for it is read only when its price is non-zero.
+                if (double.Parse(TbxNewOrderStop1Price.Text.ToString()) != 0)
+                {
+                    LimitClose limitClose = new LimitClose();
+                    limitClose.ClosePrice = double.Parse(TbxNewOrderStop1Price.Text.ToString());
+                    limitClose.CloseVolume = double.Parse(TbxNewOrderStop1Volume.Text.ToString());
+
+                    stop1.Add(limitClose);
+                }
+
+                if (double.Parse(TbxNewOrderTargetPrice.Text.ToString()) != 0)
+                {
+                    LimitClose limitClose = new LimitClose();
+                    limitClose.ClosePrice = double.Parse(TbxNewOrderTargetPrice.Text.ToString());
+                    limitClose.CloseVolume = double.Parse(TbxNewOrderTargetVolume.Text.ToString());
+
+                    target1.Add(limitClose);
+                }
             }
-
-            if (double.Parse(TbxNewOrderTargetPrice.Text.ToString()) != 0)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
-                LimitClose limitClose = new LimitClose();
-                limitClose.ClosePrice = double.Parse(TbxNewOrderTargetPrice.Text.ToString());
-                limitClose.CloseVolume = double.Parse(TbxNewOrderTargetVolume.Text.ToString());
-
-                target1.Add(limitClose);
+                ErrorMsg.Text = "Price and volume fields must hold valid numbers.";
+                return;
             }
 
             LimitClose[] stopsFinal = stop1.ToArray();
