@@ -578,8 +578,8 @@ namespace DordeRo.UX.Views
 
         /// <summary>
         /// Removes the portfolio both from the in-memory set and from the database. After deletion
-        /// no portfolio is selected, so every Add button is disabled. SelectedPortfolio itself is
-        /// not cleared here.
+        /// no portfolio is selected, so every Add button is disabled and SelectedPortfolio is
+        /// cleared.
         /// </summary>
         private void ItemDeletePortfolioOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
@@ -591,6 +591,7 @@ namespace DordeRo.UX.Views
                 {
                     windowManipulator.RemovePortfolioById(portfolio.Id);
                     windowManipulator.GetDatabase().RemovePortfolio(portfolio);
+                    SelectedPortfolio = null;
                     PanelInfo.Content = null;
                     foreach (var item in LbSymbols.Items)
                     {
