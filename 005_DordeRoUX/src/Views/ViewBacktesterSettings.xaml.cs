@@ -74,6 +74,14 @@ namespace DordeRo.UX.Views
 
         private async void BtnStart_OnClick(object sender, RoutedEventArgs e)
         {
+            int edgeAtrLength;
+            if (int.TryParse(TbxEdgeATR.Text, out edgeAtrLength) == false)
+            {
+                LblMessage.Text = "Edge ATR length must be a whole number";
+                LblMessage.Visibility = Visibility.Visible;
+                return;
+            }
+
             var settings = CollectSettings();
 
             // The instrument limit comes from the account configuration and is checked before any
@@ -531,8 +539,8 @@ namespace DordeRo.UX.Views
                         LblMarginBalance.Foreground = new SolidColorBrush(Colors.LightGreyFontColor);
                         LblMessage.Text = string.Empty;
                         LblMessage.Visibility = Visibility.Collapsed;
-                        // The edge ATR field is not checked here, so an empty value is only caught
-                        // when CollectSettings parses it.
+                        // The edge ATR field is not checked here; BtnStart_OnClick rejects a
+                        // non-integer value before CollectSettings parses it.
                         if (!string.IsNullOrEmpty(TbxSpread.Text) && !string.IsNullOrEmpty(TbxSlippage.Text) && !string.IsNullOrEmpty(TbxAccSize.Text))
                         {
                             BtnStart.IsEnabled = true;

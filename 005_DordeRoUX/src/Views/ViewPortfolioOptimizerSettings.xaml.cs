@@ -36,6 +36,8 @@ namespace DordeRo.UX.Views
 
         private MainWindowManipulator windowManipulator;
 
+        private readonly Dictionary<string, VelteTec> displayedStrategies = new Dictionary<string, VelteTec>();
+
         public ViewPortfolioOptimizerSettings()
         {
             InitializeComponent();
@@ -86,6 +88,14 @@ namespace DordeRo.UX.Views
 
         private async void BtnStart_OnClick(object sender, RoutedEventArgs e)
         {
+            int edgeAtrLength;
+            if (int.TryParse(TbxEdgeATR.Text, out edgeAtrLength) == false)
+            {
+                LblMessage.Text = "Edge ATR length must be a whole number";
+                LblMessage.Visibility = Visibility.Visible;
+                return;
+            }
+
             // Stop disables itself on click, so it has to be re-enabled for every new run.
             BtnStop.IsEnabled = true;
 
@@ -233,11 +243,12 @@ namespace DordeRo.UX.Views
             foreach (SelectableViewModel item in ListStrategies.Items)
                 if (item.IsSelected)
                 {
-                    // Matched by Id against SupportedStrategies. The same strategy objects are
-                    // reused across runs, so their collected settings and vendor are overwritten
-                    // each time.
-                    var strategy =
-                        SupportedStrategies.SingleOrDefault(x => x.Id == item.IdString);
+                    // Taken from the displayed clone (matched by Id), whose settings control the user
+                    // edited; SupportedStrategies is only a fallback. Their collected settings and
+                    // vendor are overwritten on each run.
+                    VelteTec strategy;
+                    if (displayedStrategies.TryGetValue(item.IdString, out strategy) == false || strategy == null)
+                        strategy = SupportedStrategies.SingleOrDefault(x => x.Id == item.IdString);
                     strategy.CollectSettings();
                     strategy.StrategyVendor = strategyVendor;
                     strategies.Add(strategy);
@@ -437,6 +448,7 @@ namespace DordeRo.UX.Views
              * All strategy types are copies of *first* initialized strategy vendors in the base backtester view model.
              */
             StrategySettings.Items.Clear();
+            displayedStrategies.Clear();
 
             // Rebuilds every settings control on each toggle, using fresh clones of the selected
             // strategies.
@@ -446,6 +458,7 @@ namespace DordeRo.UX.Views
                     var allStrategiesAvailable =
                         SupportedStrategies.SingleOrDefault(x => x.Id == item.IdString).Clone();
                     StrategySettings.Items.Add(allStrategiesAvailable.StrategySettingsControl);
+                    displayedStrategies[item.IdString] = allStrategiesAvailable as VelteTec;
                 }
         }
 
