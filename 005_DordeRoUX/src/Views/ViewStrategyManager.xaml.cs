@@ -86,7 +86,11 @@ namespace DordeRo.UX.Views
             if (VendorToDelete != null)
             {
                 windowManipulator.DeleteVendorById(VendorToDelete.Id);
-                File.Delete(VendorToDelete.DllPath);
+                if (!windowManipulator.GetStrategyVendors().Any(x => x.Id != VendorToDelete.Id &&
+                    string.Equals(x.DllPath, VendorToDelete.DllPath, StringComparison.OrdinalIgnoreCase)))
+                {
+                    File.Delete(VendorToDelete.DllPath);
+                }
 
                 // Clear the info panel only when it is showing the vendor being deleted; another
                 // vendor's details stay visible.
@@ -151,6 +155,20 @@ namespace DordeRo.UX.Views
                     // which leads to the "Could not import" card.
                     bool newVendorAdded = false;
 
+                    string src = TbxDllPath.Text;
+                    string trg = Path.Combine(Constants.Paths.CustomVendorsDir, Path.GetFileName(src));
+                    if (File.Exists(trg) && !string.Equals(Path.GetFullPath(src), Path.GetFullPath(trg), StringComparison.OrdinalIgnoreCase)
+                        && !windowManipulator.GetStrategyVendors().Any(x => string.Equals(x.DllPath, trg, StringComparison.OrdinalIgnoreCase)
+                            && foundTypes.Any(t => t.FullName == x.GetType().FullName)))
+                    {
+                        string name = Path.GetFileNameWithoutExtension(src);
+                        string ext = Path.GetExtension(src);
+                        for (int n = 1; File.Exists(trg); n++)
+                        {
+                            trg = Path.Combine(Constants.Paths.CustomVendorsDir, name + "_" + n + ext);
+                        }
+                    }
+
                     foreach (var type in foundTypes)
                     {
                         Application.Current.Dispatcher.Invoke(delegate
@@ -163,10 +181,8 @@ namespace DordeRo.UX.Views
                             // Duplicates are detected by Id alone, whatever file they came from.
                             if (currentVendors.Any(x => x.Id == vendor.Id) == false)
                             {
-                                string src = TbxDllPath.Text;
-                                // The copy keeps the source file name, so overwrite lets a second
+                                // The target is chosen once per import, so overwrite lets a second
                                 // vendor type from the same file copy again without throwing.
-                                string trg = Path.Combine(Constants.Paths.CustomVendorsDir, Path.GetFileName(src));
 
                                 File.Copy(src, trg, true);
 
