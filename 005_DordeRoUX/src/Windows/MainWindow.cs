@@ -72,6 +72,7 @@ namespace DordeRo.UX.Windows
 				{
 					MessageBox.Show("Another instance of the application is already already running", "DORDERO ALREADY RUNNING", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
 					Application.Current.Shutdown();
+					return;
 				};
 
 				// Being offline only produces a warning, and startup carries on.
