@@ -141,10 +141,10 @@ namespace NCSIndicator.Indicator
             var avgVolume20 = EvvaVex.BB.TA.Indicator.SMAvg(volume, 20);
             var avgVolume50 = EvvaVex.BB.TA.Indicator.SMAvg(volume, 50);
 
-            // These fast and slow averages are taken over the volume series. Their crossing and
+            // These fast and slow averages are taken over the close price series. Their crossing and
             // slope define upTrend and downTrend below.
-            var trendFast = EvvaVex.BB.TA.Indicator.SMAvg(volume, this.trendFast);
-            var trendSlow = EvvaVex.BB.TA.Indicator.SMAvg(volume, this.trendSlow);
+            var trendFast = EvvaVex.BB.TA.Indicator.SMAvg(close, this.trendFast);
+            var trendSlow = EvvaVex.BB.TA.Indicator.SMAvg(close, this.trendSlow);
 
             var atr = DordeRo.TechnicalAnalysis.Indicators.AverageTrueRange.Simple(ohlcData, 14);
             var atrLong = DordeRo.TechnicalAnalysis.Indicators.AverageTrueRange.Simple(ohlcData, 34);
@@ -276,14 +276,14 @@ namespace NCSIndicator.Indicator
                     currentOHLC.Open <= prevCurrentOHLC.Close + gapping &&
                     currentOHLC.Close >= (prevCurrentOHLC.Open + prevCurrentOHLC.Close) / 2 &&
                     currentOHLC.Close < prevCurrentOHLC.Open)
-                    if (filter_Piercing == NCSEnums.FilterType.Yes || (currentOHLC.Close < prevCurrentOHLC.Low && currentOHLC.Close >= (prevCurrentOHLC.High + prevCurrentOHLC.Low) / 2 && currentOHLC.Close < prevCurrentOHLC.High))
+                    if (filter_Piercing == NCSEnums.FilterType.Yes || (currentOHLC.Open < prevCurrentOHLC.Low && currentOHLC.Close >= (prevCurrentOHLC.High + prevCurrentOHLC.Low) / 2 && currentOHLC.Close < prevCurrentOHLC.High))
                         Signal("P", "Piercing", global::Indicator.NCS.NCSEnums.CandleSignal.Piercing, false, filter_Piercing);
 
             #endregion
 
             #region Dark Cloud Cover
             if ((prevUpTrend || upTrend) && !prevIsLongCandle && isLongCandle && prevBody >= 0.9 * avgBody && currentOHLC.Open >= prevCurrentOHLC.Close - gapping && currentOHLC.Close <= (prevCurrentOHLC.Open + prevCurrentOHLC.Close) / 2 && currentOHLC.Close > prevCurrentOHLC.Open)
-                if (filter_DarkCloudCover == NCSEnums.FilterType.Yes || (currentOHLC.Close > prevCurrentOHLC.High))
+                if (filter_DarkCloudCover == NCSEnums.FilterType.Yes || (currentOHLC.Open > prevCurrentOHLC.High))
                     Signal("DC", "Dark Cloud Cover", global::Indicator.NCS.NCSEnums.CandleSignal.DarkCloudCover, true, filter_DarkCloudCover);
             #endregion
 
