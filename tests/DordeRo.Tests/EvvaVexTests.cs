@@ -77,5 +77,21 @@ namespace DordeRo.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => series[-1]);
             Assert.Throws<ArgumentOutOfRangeException>(() => new TimeSeries(3).DateTimes[0]);
         }
+
+        [Fact]
+        public void TrenderTurnsDownWhenTheCloseFallsUnderARisingBand()
+        {
+            // A steady climb, then a bar that spikes to 140 but closes at its low 120: the up band
+            // rises to about 120.9, above the previous close 120.5, and the close ends under it.
+            double[] high = Enumerable.Range(0, 20).Select(i => 102.0 + i).Concat(new[] { 140.0 }).ToArray();
+            double[] low = Enumerable.Range(0, 20).Select(i => 100.0 + i).Concat(new[] { 120.0 }).ToArray();
+            double[] close = Enumerable.Range(0, 20).Select(i => 101.5 + i).Concat(new[] { 120.0 }).ToArray();
+
+            var trender = TA.Trender(Series(high), Series(low), Series(close), 0, true);
+
+            Assert.False(double.IsNaN(trender.TrenderUp[19]));
+            Assert.True(double.IsNaN(trender.TrenderUp[20]));
+            Assert.False(double.IsNaN(trender.TrenderDown[20]));
+        }
     }
 }

@@ -148,7 +148,7 @@ namespace EvvaVex.BB.TA
 				}
 				if (trend[1] == Trend.Up)
 				{
-					if ((!changeTrendOnClose && lo[1] < upperBand[1]) || (changeTrendOnClose && cl[0] >= upperBand[1] && cl[1] < upperBand[1]))
+					if ((!changeTrendOnClose && lo[1] < upperBand[1]) || (changeTrendOnClose && cl[0] >= upperBand[0] && cl[1] < upperBand[1]))
 					{
 						trend[1] = Trend.Down;
 					}
