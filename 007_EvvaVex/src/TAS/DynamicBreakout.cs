@@ -254,6 +254,8 @@ namespace EvvaVex.TAS
                     of4 = ch1[i];
                 }
 
+                signal1.Add(of5);
+
                 int leng = 2;
                 int mult = 1;
 
@@ -349,12 +351,13 @@ namespace EvvaVex.TAS
                 if(of6 >= signalStrength)
                 {
                     var end = i;
-                    var start = end - (LookBack.Value + 1);
+                    var start = Math.Max(0, end - (LookBack.Value + 1));
                     int rows = 10;
                     double high1 = 0;
                     double low1 = double.MaxValue;
 
                     of7 = false;
+                    of8 = false;
                     volmaList.Clear();
                     for(int ii = start; ii <= end; ii++)
                     {
