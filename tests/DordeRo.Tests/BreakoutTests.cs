@@ -43,6 +43,7 @@ namespace DordeRo.Tests
 
             Assert.Equal(66, data.outputTopGlobal.Count);
             Assert.Equal(66, data.outputBreakoutSignalsGlobal.Count);
+            Assert.Equal(66, data.outputSignals.Count);
             Assert.True(double.IsNaN(data.outputMidGlobal[53]));
             // The first swing (bar 54) profiles bars 46..54 on ten levels: top at the window high 111,
             // levels of (111 - 89.8) / 10, the point of control and bottom on that grid.
@@ -60,6 +61,29 @@ namespace DordeRo.Tests
             Assert.Equal("Short", data.outputBreakoutSignalsGlobal[55].Key);
             Assert.True(bars[64].Close > data.outputTopGlobal[64]);
             Assert.Equal("Long", data.outputBreakoutSignalsGlobal[64].Key);
+        }
+
+        [Fact]
+        public void BothEnginesCutALongLookBackAtTheFirstBar()
+        {
+            List<IBar> bars = Enumerable.Range(0, 66).Select(i => (IBar)new Bar
+            {
+                Open = Wave(i - 1), Close = Wave(i), High = Math.Max(Wave(i - 1), Wave(i)) + 1,
+                Low = Math.Min(Wave(i - 1), Wave(i)) - 1, Volume = 1000 + i, Time = new DateTime(2020, 1, 1).AddDays(i)
+            }).ToList();
+            var simpleEngine = new SimpleBreakout();
+            simpleEngine.LookBack.Value = 60;
+            var dynamicEngine = new DynamicBreakout();
+            dynamicEngine.LookBack.Value = 60;
+
+            simpleEngine.Calculate(bars);
+            dynamicEngine.Calculate(bars);
+
+            // The first swing (bar 54) profiles bars 0..54 instead of reaching below bar 0.
+            Assert.Equal(bars.Take(55).Max(b => b.High), simpleEngine.barData.outputTopGlobal[54], 9);
+            Assert.Equal(66, dynamicEngine.barData.outputTopGlobal.Count);
+            Assert.False(double.IsNaN(dynamicEngine.barData.outputTopGlobal[54]));
+            Assert.Equal(66, dynamicEngine.barData.outputSignals.Count);
         }
     }
 }

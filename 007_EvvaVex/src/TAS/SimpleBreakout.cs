@@ -218,6 +218,8 @@ namespace EvvaVex.TAS
                     MomentumRSILow = RSIMa[i];
                 }
 
+                outputSignals.Add(signal);
+
                 //TrueRange Trailing Stop Claculation
                 int Coefficient = 2;
                 int Percent = 1;//The Percentage Based stop : 0 for Percentage, 1 for multiple of TrueRangeAvgerage
@@ -292,12 +294,13 @@ namespace EvvaVex.TAS
                 {
                     int sampleExtern = i;
                     // The window covers LookBack + 2 bars ending at i, e.g. LookBack 7 at bar 60
-                    // gives bars 52..60. It needs i >= LookBack + 1 or the index goes below zero.
-                    int sampleIn = (sampleExtern - (LookBack.Value + 1));
+                    // gives bars 52..60. Near the start of the data the window is cut at bar 0.
+                    int sampleIn = Math.Max(0, sampleExtern - (LookBack.Value + 1));
                     int num = 10;
                     double maxClose = 0.0;
                     double minLow = double.MaxValue;
                     foundSignal = false;
+                    foundVol = false;
                     ISignals.Clear();
                     for (int ix = sampleIn; ix <= sampleExtern; ix++)
                     {
