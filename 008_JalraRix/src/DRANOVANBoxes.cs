@@ -248,6 +248,7 @@ namespace JalraRix
                     double minima = double.MaxValue;
 
                     hasNull = false;
+                    notOnlyNulls = false;
                     savedVolume.Clear();
 
                     for (int c = start; c <= current; c++)
