@@ -1,6 +1,6 @@
 /*
  * Stands in for the licensed native JalraRix.dll (TAS indicator library) that
- * 009_JalraRixNET calls through References/JalraRix.dll. The real library checks
+ * JalraRix.NET calls through References/JalraRix.dll. The real library checks
  * its licence through a separate launcher (TAS LaunchPad); that check cannot be
  * had here, so this stand-in always refuses authentication: TAS_IndicatorInit
  * answers -3 (E_NO_AUT) and no indicator ever exists, so the other entry points

@@ -36,7 +36,7 @@ namespace DordeRo.Tests
         [Fact]
         public void NativeTasBoxesReportTheRefusedAuthentication()
         {
-            // The native library (here its stand-in) refuses authentication with -3; 009 logs that
+            // The native library (here its stand-in) refuses authentication with -3; JalraRix.NET logs that
             // status as the indicator id and hands out empty boxes.
             var log = new MemoryAppender();
             BasicConfigurator.Configure(log4net.LogManager.GetRepository(typeof(JalraRix.NET.JalraRix).Assembly), log);
