@@ -172,8 +172,8 @@ namespace DordeRo.Domain.Helpers
                 var objNullPasswordDocument = System.Type.Missing;
                 var objNullPasswordTemplate = System.Type.Missing;
                 var objNullRevert = System.Type.Missing;
-                var objWNullritePasswordDocument = System.Type.Missing;
-                var objWNullritePasswordTemplate = System.Type.Missing;
+                var objNullWritePasswordDocument = System.Type.Missing;
+                var objNullWritePasswordTemplate = System.Type.Missing;
                 var objNullIsInternetDocument = System.Type.Missing;
                 var objNullAddtoRecentFiles = System.Type.Missing;
                 var objNullRepairLoad = System.Type.Missing;
@@ -183,7 +183,7 @@ namespace DordeRo.Domain.Helpers
                 // optional argument by ref, so each one is passed as Type.Missing.
                 var document = objects.Open(ref objDoc, ref objNullSortKey, ref objNullreadOnly, ref objNullFormat, ref objNullPasswordDocument,
                                         ref objNullPasswordTemplate, ref objNullLoadAutomacros, ref objNullLoadEncoding, ref objNullIsInternetDocument,
-                                        ref objNullRevert, ref objWNullritePasswordDocument, ref objWNullritePasswordTemplate,
+                                        ref objNullRevert, ref objNullWritePasswordDocument, ref objNullWritePasswordTemplate,
                                         ref objNullRepairLoad, ref objNullAddtoRecentFiles, ref objNullOpenAndRepair, ref objNullxmlTransformVarar);
 
                 // List to hold one single Content Control
@@ -461,11 +461,11 @@ namespace DordeRo.Domain.Helpers
                     UseISO19005_1: false);
 
                 objNullSortKey = System.Type.Missing;
-                objWNullritePasswordDocument = System.Type.Missing;
-                objWNullritePasswordTemplate = System.Type.Missing;
+                objNullWritePasswordDocument = System.Type.Missing;
+                objNullWritePasswordTemplate = System.Type.Missing;
 
                 // close the document
-                document.Close(ref objNullSortKey, ref objWNullritePasswordDocument, ref objWNullritePasswordTemplate);
+                document.Close(ref objNullSortKey, ref objNullWritePasswordDocument, ref objNullWritePasswordTemplate);
                 }
                 finally
                 {
