@@ -115,122 +115,132 @@ namespace DordeRo.Domain.StrategyExecution
                 Thread optimizationThread = new Thread(new ParameterizedThreadStart(async (object args) =>
                 {
                     #region Thread
-                    object[] threadParams = (object[])args;
-                    double propValInThread = (double)threadParams[0];
-                    List<Instrument> dataSetsInThread = (List<Instrument>)threadParams[1];
-
-                    Application.Current.Dispatcher.Invoke(new Action(() => { MainWindowManipulator.GetLog().AppendSilentError(dataSetsInThread.Sum(x => x.DataLists.Sum(y => y.Data.Count())).ToString()); }));
-
-                    List<DateTime> datesListToProcess = new List<DateTime>(datesListToProcessGlobal);
-
-                    BacktesterOptimizerSettings settingsClone = null;
-                    // Each run changes only its own clone, so the shared settings keep their
-                    // original values.
-                    Application.Current.Dispatcher.Invoke(new Action(() => { settingsClone = settings.Clone(); }));
-                    // Every run starts from the same initial balance.
-                    settingsClone.AccountSize = settingsClone.InitialAccountSize;
-                    Backtester threadBacktester = new Backtester(Log);
-                    threadBacktester.Settings = settingsClone;
-                    ConcurrentDictionary<string, ITrade> allTrades = new ConcurrentDictionary<string, ITrade>();
-                    // "Vendor" targets the vendor's global settings, and any other id targets the
-                    // strategy with that Id. The property must exist and accept a double, and a
-                    // missing strategy or property throws here.
-                    if (settingsClone.PropertyToOptimize.StrategyId == "Vendor")
+                    try
                     {
-                        settingsClone.StrategyVendor.GlobalStrategySettings.GetType().GetProperty(settingsClone.PropertyToOptimize.PropertyName).SetValue(settingsClone.StrategyVendor.GlobalStrategySettings, propValInThread);
-                    }
-                    else
-                    {
-                        VelteTec strategyToOptimize = settingsClone.Strategies.SingleOrDefault(x => x.Id == settingsClone.PropertyToOptimize.StrategyId);
-                        strategyToOptimize.StrategySettings.GetType().GetProperty(settingsClone.PropertyToOptimize.PropertyName).SetValue(strategyToOptimize.StrategySettings, propValInThread);
-                    }
+                        object[] threadParams = (object[])args;
+                        double propValInThread = (double)threadParams[0];
+                        List<Instrument> dataSetsInThread = (List<Instrument>)threadParams[1];
 
-                    // Initialization comes after the property is set, so the strategies start with
-                    // the value under test.
-                    foreach (VelteTec strategy in settingsClone.Strategies)
-                    {
-                        strategy.Initialize();
-                        strategy.StrategyVendor = settingsClone.StrategyVendor;
-                    }
+                        Application.Current.Dispatcher.Invoke(new Action(() => { MainWindowManipulator.GetLog().AppendSilentError(dataSetsInThread.Sum(x => x.DataLists.Sum(y => y.Data.Count())).ToString()); }));
 
-                    settingsClone.AllTrades = allTrades;
-                    settingsClone.Backtester = threadBacktester;
+                        List<DateTime> datesListToProcess = new List<DateTime>(datesListToProcessGlobal);
 
-                    // Dates run in ascending order, and a run stops early once the account is at
-                    // or below zero.
-                    while (datesListToProcess.Any() && settingsClone.AccountSize > 0)
-                    {
-                        DateTime date = datesListToProcess.First();
-                        settingsClone.CurrentBarDate = date;
-
-                        // A cancelled run returns without adding a result, so the waiting loops
-                        // exit through their own cancellation checks.
-                        if (ParentView.BacktesterWorker.CancellationPending)
-                            return;
-
-                        List<VelteTecResult> signals = new List<VelteTecResult>();
-
-                        signals.AddRange(await settingsClone.StrategyVendor.IntradayMonitorSignals(threadBacktester, settingsClone));
-                        threadBacktester.ExecuteTrades(signals, settingsClone, messages);
-
-                        foreach (BacktesterTrade activeTrade in threadBacktester.ActiveTrades)
+                        BacktesterOptimizerSettings settingsClone = null;
+                        // Each run changes only its own clone, so the shared settings keep their
+                        // original values.
+                        Application.Current.Dispatcher.Invoke(new Action(() => { settingsClone = settings.Clone(); }));
+                        // Every run starts from the same initial balance.
+                        settingsClone.AccountSize = settingsClone.InitialAccountSize;
+                        Backtester threadBacktester = new Backtester(Log);
+                        threadBacktester.Settings = settingsClone;
+                        ConcurrentDictionary<string, ITrade> allTrades = new ConcurrentDictionary<string, ITrade>();
+                        // "Vendor" targets the vendor's global settings, and any other id targets the
+                        // strategy with that Id. The property must exist and accept a double, and a
+                        // missing strategy or property throws here.
+                        if (settingsClone.PropertyToOptimize.StrategyId == "Vendor")
                         {
-                            // One dataset per instrument is expected. Duplicates are logged and
-                            // the first one is used.
-                            List<Instrument> sets = dataSetsInThread.Where(x => x.Id == activeTrade.Instrument.Id).ToList();
-                            if (sets.Count > 1)
-                            {
-                                Log.AppendError("More than one dataset found for instrument " + activeTrade.Instrument.Id);
-                            }
-
-                            Instrument dataSet = sets.FirstOrDefault();
-                            OHLCEntry entry = dataSet.GetExactBarByDate(date, dataSet.MainTFData);
-
-                            if (entry != null)
-                            {
-                                settingsClone.AllTrades = threadBacktester.AllTrades;
-                                activeTrade.TryExecute(entry.BarIndex, settingsClone);
-                            }
+                            settingsClone.StrategyVendor.GlobalStrategySettings.GetType().GetProperty(settingsClone.PropertyToOptimize.PropertyName).SetValue(settingsClone.StrategyVendor.GlobalStrategySettings, propValInThread);
+                        }
+                        else
+                        {
+                            VelteTec strategyToOptimize = settingsClone.Strategies.SingleOrDefault(x => x.Id == settingsClone.PropertyToOptimize.StrategyId);
+                            strategyToOptimize.StrategySettings.GetType().GetProperty(settingsClone.PropertyToOptimize.PropertyName).SetValue(strategyToOptimize.StrategySettings, propValInThread);
                         }
 
-                        signals = new List<VelteTecResult>();
-                        foreach (Instrument dataSet in dataSetsInThread)
+                        // Initialization comes after the property is set, so the strategies start with
+                        // the value under test.
+                        foreach (VelteTec strategy in settingsClone.Strategies)
                         {
-                            OHLCEntry entry = dataSet.GetExactBarByDate(date, dataSet.MainTFData);
-                            if (entry != null)
-                            {
-                                var dateToDebug = new DateTime(2016, 5, 26, 21, 30, 0);
-                                var symbolToDebug = "CGC";
-                                List<VelteTecResult> symbolSignals = threadBacktester.GetSignals(entry, dataSet, settingsClone);
-                                signals.AddRange(symbolSignals);
-                            }
+                            strategy.Initialize();
+                            strategy.StrategyVendor = settingsClone.StrategyVendor;
                         }
 
-                        // Result blocks this thread until the vendor signals are ready.
-                        List<VelteTecResult> vendorSignals = settingsClone.StrategyVendor.VendorExecute(threadBacktester, settingsClone, date).Result;
-                        signals.AddRange(vendorSignals);
+                        settingsClone.AllTrades = allTrades;
+                        settingsClone.Backtester = threadBacktester;
 
-                        List<VelteTecResult> processedSignals = settingsClone.StrategyVendor.ProcessSignals(signals, settingsClone);
+                        // Dates run in ascending order, and a run stops early once the account is at
+                        // or below zero.
+                        while (datesListToProcess.Any() && settingsClone.AccountSize > 0)
+                        {
+                            DateTime date = datesListToProcess.First();
+                            settingsClone.CurrentBarDate = date;
 
-                        threadBacktester.ExecuteTrades(processedSignals, settingsClone, messages);
+                            // A cancelled run returns without adding a result, so the waiting loops
+                            // exit through their own cancellation checks.
+                            if (ParentView.BacktesterWorker.CancellationPending)
+                                return;
 
-                        // The timeline holds distinct dates, so removing this one leaves the next
-                        // date first.
-                        datesListToProcess.Remove(date);
-                        double barsLeft = datesListToProcess.Count;
-                        barsToTest--;
+                            List<VelteTecResult> signals = new List<VelteTecResult>();
+
+                            signals.AddRange(await settingsClone.StrategyVendor.IntradayMonitorSignals(threadBacktester, settingsClone));
+                            threadBacktester.ExecuteTrades(signals, settingsClone, messages);
+
+                            foreach (BacktesterTrade activeTrade in threadBacktester.ActiveTrades)
+                            {
+                                // One dataset per instrument is expected. Duplicates are logged and
+                                // the first one is used.
+                                List<Instrument> sets = dataSetsInThread.Where(x => x.Id == activeTrade.Instrument.Id).ToList();
+                                if (sets.Count > 1)
+                                {
+                                    Log.AppendError("More than one dataset found for instrument " + activeTrade.Instrument.Id);
+                                }
+
+                                Instrument dataSet = sets.FirstOrDefault();
+                                OHLCEntry entry = dataSet.GetExactBarByDate(date, dataSet.MainTFData);
+
+                                if (entry != null)
+                                {
+                                    settingsClone.AllTrades = threadBacktester.AllTrades;
+                                    activeTrade.TryExecute(entry.BarIndex, settingsClone);
+                                }
+                            }
+
+                            signals = new List<VelteTecResult>();
+                            foreach (Instrument dataSet in dataSetsInThread)
+                            {
+                                OHLCEntry entry = dataSet.GetExactBarByDate(date, dataSet.MainTFData);
+                                if (entry != null)
+                                {
+                                    var dateToDebug = new DateTime(2016, 5, 26, 21, 30, 0);
+                                    var symbolToDebug = "CGC";
+                                    List<VelteTecResult> symbolSignals = threadBacktester.GetSignals(entry, dataSet, settingsClone);
+                                    signals.AddRange(symbolSignals);
+                                }
+                            }
+
+                            // Result blocks this thread until the vendor signals are ready.
+                            List<VelteTecResult> vendorSignals = settingsClone.StrategyVendor.VendorExecute(threadBacktester, settingsClone, date).Result;
+                            signals.AddRange(vendorSignals);
+
+                            List<VelteTecResult> processedSignals = settingsClone.StrategyVendor.ProcessSignals(signals, settingsClone);
+
+                            threadBacktester.ExecuteTrades(processedSignals, settingsClone, messages);
+
+                            // The timeline holds distinct dates, so removing this one leaves the next
+                            // date first.
+                            datesListToProcess.Remove(date);
+                            double barsLeft = datesListToProcess.Count;
+                            barsToTest--;
+                        }
+
+                        // Every stored trade must be a BacktesterTrade, or the cast throws.
+                        List<BacktesterTrade> resultTrades = threadBacktester.AllTrades.Select(x => x.Value).Cast<BacktesterTrade>().ToList();
+                        if (!settingsClone.IncludeSuspiciousTrades)
+                        {
+                            resultTrades = resultTrades.Where(x => x.SuspiciousTrade == false).ToList();
+                        }
+                        // Results are added only on the dispatcher thread, so the list is never
+                        // written concurrently. Its count against threadStarted is what the waiting
+                        // loops treat as completion.
+                        Application.Current.Dispatcher.Invoke(new Action(() => { resultsList.Add(new BacktesterOptimizerResults(Log, settingsClone.PropertyToOptimize.DisplayName, propValInThread, resultTrades, settingsClone)); }));
                     }
-
-                    // Every stored trade must be a BacktesterTrade, or the cast throws.
-                    List<BacktesterTrade> resultTrades = threadBacktester.AllTrades.Select(x => x.Value).Cast<BacktesterTrade>().ToList();
-                    if (!settingsClone.IncludeSuspiciousTrades)
+                    catch (Exception x)
                     {
-                        resultTrades = resultTrades.Where(x => x.SuspiciousTrade == false).ToList();
+                        // A failed run ends the whole optimization as a cancel does, so the
+                        // waiting loops stop; the cause goes to the log.
+                        Log.AppendError(x.Message);
+                        ParentView.BacktesterWorker.CancelAsync();
                     }
-                    // Results are added only on the dispatcher thread, so the list is never
-                    // written concurrently. Its count against threadStarted is what the waiting
-                    // loops treat as completion.
-                    Application.Current.Dispatcher.Invoke(new Action(() => { resultsList.Add(new BacktesterOptimizerResults(Log, settingsClone.PropertyToOptimize.DisplayName, propValInThread, resultTrades, settingsClone)); }));
                     #endregion Thread
                 }));
 
