@@ -60,15 +60,17 @@ namespace DordeRo.Domain.Data
             {
                 Transactions.Remove(tr);
 
-                // Reverses the transaction's effect on TotalInvestment only; DisposableInvestment
-                // and InvestmentPL are left as they are.
+                // Reverses the transaction's effect on TotalInvestment and DisposableInvestment;
+                // InvestmentPL is left as it is.
                 if (tr.Type == TransactionTypes.Deposit)
                 {
                     TotalInvestment -= tr.Amount;
+                    DisposableInvestment -= tr.Amount;
                 }
                 else if (tr.Type == TransactionTypes.Withdrawal)
                 {
                     TotalInvestment += tr.Amount;
+                    DisposableInvestment += tr.Amount;
                 }
 
                 // The database row is removed only when an in-memory match was found.
@@ -104,6 +106,13 @@ namespace DordeRo.Domain.Data
             // DisposableInvestment is allowed.
             if (this.DisposableInvestment >= amount)
             {  
+                // The fund's own withdrawal is tried first, so a refusal leaves the investor's
+                // figures, ledger and database as they were.
+                if (!WindowManipulator.GetFundAssets().Withdraw(amount, out message))
+                {
+                    return false;
+                }
+
                 // Fraction of the stake being withdrawn, used to shrink total and P/L
                 // proportionally. Example: 1000 invested, P/L 200, withdraw 250 gives factor 0.25,
                 // so total 750 and P/L 150. A zero TotalInvestment makes the factor infinite or
@@ -112,21 +121,13 @@ namespace DordeRo.Domain.Data
                 this.TotalInvestment -= this.TotalInvestment * factor;
                 this.InvestmentPL -= this.InvestmentPL * factor;
                 this.DisposableInvestment -= amount;
-                // Dated now, because this overload stamps DateTime.Now.
+                // Dated now, because this overload stamps DateTime.Now. The database row takes the
+                // same date, so deleting the transaction later finds its row.
                 Transactions.Add(new Transaction(TransactionTypes.Withdrawal, amount));
-                WindowManipulator.GetDatabase().Withdraw(this, amount, DateTime.Now);
+                WindowManipulator.GetDatabase().Withdraw(this, amount, Transactions.Last().Date);
                 Notify();
 
-                // The investor's figures and the database are already changed before the fund's
-                // own withdrawal is tried, so a false result here leaves them changed.
-                if (WindowManipulator.GetFundAssets().Withdraw(amount, out message))
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
-                }
+                return true;
             }
             else
             {

@@ -397,8 +397,8 @@ namespace DordeRo.Domain.Helpers
         }
 
         /// <summary>
-        /// Replaces the tagged block with a plain paragraph that carries the block's style element.
-        /// The block must exist and every block must have a Tag, otherwise this throws.
+        /// Replaces the tagged block with a plain paragraph that carries a copy of the block's style
+        /// element. The block must exist and every block must have a Tag, otherwise this throws.
         /// </summary>
         private void InsertMultilineText(MainDocumentPart mainDocumentPart, string sdtBlockTag, string txt)
         {
@@ -422,7 +422,7 @@ namespace DordeRo.Domain.Helpers
             ParseTextToRun(run, txt);
 
             para.Append(run);
-            para.Append(blockStyle);
+            para.Append(blockStyle?.CloneNode(true));
 
             var parent = block.GetFirstChild<SdtContentBlock>();
             var parentContainer = block.Parent;

@@ -59,6 +59,10 @@ namespace DordeRo.UX.Views
             settings.Log = log;
             ParentView.TabLog.IsEnabled = true;
             ParentView.TabLog.Content = cardLog;
+
+            this.BtnStop.IsEnabled = true;
+            this.BtnStop.Visibility = Visibility.Visible;
+            this.BtnStart.Visibility = Visibility.Hidden;
             
            // A null result is treated below as a user cancel, not as a failure.
            P2PLoanAnalysisResult results = ParentView.Analyzer.Execute(settings);
@@ -85,10 +89,6 @@ namespace DordeRo.UX.Views
                 BtnStop.Visibility = Visibility.Hidden;
                 BtnStart.Visibility = Visibility.Visible;
             }));
-           
-            this.BtnStop.IsEnabled = true;
-            this.BtnStop.Visibility = Visibility.Visible;
-            this.BtnStart.Visibility = Visibility.Hidden;
         }
         
         private P2PLoanAnalyzerSettings CollectSettings()

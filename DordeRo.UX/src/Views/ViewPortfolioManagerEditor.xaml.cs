@@ -550,8 +550,9 @@ namespace DordeRo.UX.Views
 
         /// <summary>
         /// The remove action is only taken when the clicked node has a TreeViewItem parent, which
-        /// is the portfolio node whose Tag is the Guid. The child tag, whether Id or Symbol, is
-        /// passed on as the ticker. Notify then triggers Update, which rebuilds the tree.
+        /// is the portfolio node whose Tag is the Guid. The child tag is the Id in backtester
+        /// portfolios and the Symbol otherwise, so the instrument is removed by either, from the
+        /// portfolio and from the database. Notify then triggers Update, which rebuilds the tree.
         /// </summary>
         private void ItemRemoveInstrumentOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
@@ -569,7 +570,10 @@ namespace DordeRo.UX.Views
                         Portfolio portfolio = windowManipulator.GetPortfolioById(portfolioId);
 
                         var instrumentId = (string)treeViewItem.Tag;
+                        Instrument instrument = portfolio.Instruments.First(x => x.Id == instrumentId || x.Symbol == instrumentId);
                         portfolio.RemoveInstrumentByTicker(instrumentId);
+                        portfolio.RemoveInstrumentById(instrumentId);
+                        windowManipulator.GetDatabase().RemoveInstrumentFromPortfolio(portfolio, instrument);
                         windowManipulator.GetMainData().Notify();
                     }
                 }

@@ -269,8 +269,8 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
             public static void TASBreadthFromServers(OHLCDataList data, MarketIndex marketIndex)
             {
                 CookieContainer cookieContainer = new CookieContainer();
-                string urlAPIGetData = "http://tasprofilescanner.com/api/v2.1/esignal.php?t={0}&user_id={1}&token={2}&source=tasprofilescannerplus";
-                string urlAPILogin = "http://tasprofilescanner.com/api/v2.1/auth.php?username={0}&password={1}&source=tasprofilescannerplus&return=str";
+                string urlAPIGetData = "https://tasprofilescanner.com/api/v2.1/esignal.php?t={0}&user_id={1}&token={2}&source=tasprofilescannerplus";
+                string urlAPILogin = "https://tasprofilescanner.com/api/v2.1/auth.php?username={0}&password={1}&source=tasprofilescannerplus&return=str";
                 string username = "user@mail.example";
                 string password = "<password>";
                 string urlLogin = string.Format(urlAPILogin, username, password);

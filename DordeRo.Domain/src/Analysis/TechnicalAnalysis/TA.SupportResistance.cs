@@ -409,9 +409,10 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                 PriceChartSettings settings = new PriceChartSettings();
                 foreach (decimal d in data)
                 {
-                    // Unlike Exponential, there are no zero placeholders. The first element is
-                    // seeded from a partial average over just itself. Example: with data [10, …]
-                    // and length 4, the first value is 2.5, and the EMA runs from there.
+                    // Unlike Exponential, there are no zero placeholders. The seed is the average
+                    // of the elements summed, so the first value is the first element itself.
+                    // Example: with data [10, …] and length 4, the first value is 10, and the EMA
+                    // runs from there.
                     if (prevEMA == 0)
                     {
                         //CALC SIMPLE MA
@@ -429,7 +430,7 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                             }
                             day++;
                         }
-                        var ma = average / length;
+                        var ma = average / Math.Min(length, dat + 1);
                         prevEMA = ma;
                         returnMA.Add(ma);
                     }

@@ -402,9 +402,9 @@ namespace DordeRo.Domain.Analysis.TechnicalAnalysis
                                 var prevBarAtIndex = Common.GetBarAtIndex(data, (entry.BarIndex - 1 - barDelay));
 
                                 var truerange = (new List<double>() {
-                                        (entry.High - entry.Low),
-                                        Math.Abs(entry.High - prevBarAtIndex.Close),
-                                        Math.Abs(entry.Low - prevBarAtIndex.Close)
+                                        (dataBar.High - dataBar.Low),
+                                        Math.Abs(dataBar.High - prevBarAtIndex.Close),
+                                        Math.Abs(dataBar.Low - prevBarAtIndex.Close)
                                     }).Max();
 
 

@@ -101,6 +101,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 				error = Common.JSONSafeJToken(json, "error") as JArray;
 				var results = Common.JSONSafeJToken(json, "result") as JObject;
 				if(error.Count > 0 ||results==null) {
+					OpenTrades.Clear(account.ExecutorId);
 					if (error.Count > 0)
 					{
 						this.LogMessenger.AppendError(error.ToString());
@@ -187,6 +188,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 				var trades = Common.JSONSafeJToken(tradesResult, "open") as JObject;
 
 				if (error.Count > 0) {
+					OpenTrades.Clear(account.ExecutorId);
 					this.LogMessenger.AppendError(error.ToString());
 					return error.ToString();
 				}

@@ -82,9 +82,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                             if (localTrade.State == TradeStates.Open)
                             {
                                 TradeSides tradeSide = position.Position < 0 ? TradeSides.Short : TradeSides.Long;
-                                // If the volume already matches the broker's absolute size, the
+                                // If the side and volume already match the broker's position, the
                                 // trade counts as reconciled and nothing changes.
-                                if (localTrade.Volume == Math.Abs(position.Position))
+                                if (localTrade.Volume == Math.Abs(position.Position) && localTrade.Side == tradeSide)
                                     tradeAdded = true;
                                 else
                                 {

@@ -119,10 +119,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                             orders.Add(orderStop);
                             msg = msg + $"Partial Close: adjusting stop order id {orderStop.OrderId.ToString()} volume to {orderStop.TotalQuantity }\r\n";
                             stopsVolumeClosed += orderStop.TotalQuantity;
-                            // This subtracts the whole stop volume, not only the 10 used, so the
-                            // remaining amount goes negative (10 - 50 = -40) and the loop ends on
-                            // the next pass.
-                            volumeToCloseLeft -= stop.CloseVolume;
+                            // The reduced stop takes up all that was left, so the loop ends on the
+                            // next pass and later stops are left untouched.
+                            volumeToCloseLeft = 0;
                         }
                     }
                 }
@@ -164,7 +163,7 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                             orders.Add(orderTarget);
                             msg = msg + $"Partial Close: adjusting target order id {orderTarget.OrderId.ToString()} volume to {orderTarget.TotalQuantity}\r\n";
                             targetsVolumeClosed += orderTarget.TotalQuantity;
-                            volumeToCloseLeft -= target.CloseVolume;
+                            volumeToCloseLeft = 0;
                         }
                     }
                 }

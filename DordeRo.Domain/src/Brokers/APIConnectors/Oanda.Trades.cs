@@ -33,30 +33,31 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                 string api = string.Format("accounts/{0}/trades/{1}/orders", account.AccId, trade.Id);
                 string requestUrl = string.Format("{0}/{1}", APIRoot, api);
                 var orderVal = new Dictionary<Object, Object>();
-                // When closeOrdersIfNull is true the body stays an empty object, so no stopLoss or
-                // takeProfit is sent.
-                if (closeOrdersIfNull)
+                // A null stop or target leaves that key out of the body, unless closeOrdersIfNull
+                // is true: then it is sent as null, which cancels that order.
+                if (newStop != null)
                 {
+                    // The price is rounded to the instrument's PairDecimals before sending,
+                    // and the rounded value is written back onto the caller's LimitClose. With
+                    // 5 decimals, 1.234567 becomes 1.23457.
+                    newStop.ClosePrice = Math.Round(newStop.ClosePrice.Value, trade.Instrument.PairDecimals);
+                    // The "R" round-trip format keeps every significant digit of the rounded
+                    // price when it is turned into text. GTC keeps the order open until it is
+                    // cancelled.
+                    orderVal.Add("stopLoss", new { price = newStop.ClosePrice.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), timeInForce = "GTC" });
                 }
-                else
+                else if (closeOrdersIfNull)
                 {
-                    // A null stop or target leaves that key out of the body.
-                    if (newStop != null)
-                    {
-                        // The price is rounded to the instrument's PairDecimals before sending,
-                        // and the rounded value is written back onto the caller's LimitClose. With
-                        // 5 decimals, 1.234567 becomes 1.23457.
-                        newStop.ClosePrice = Math.Round(newStop.ClosePrice.Value, trade.Instrument.PairDecimals);
-                        // The "R" round-trip format keeps every significant digit of the rounded
-                        // price when it is turned into text. GTC keeps the order open until it is
-                        // cancelled.
-                        orderVal.Add("stopLoss", new { price = newStop.ClosePrice.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), timeInForce = "GTC" });
-                    }
-                    if (newTarget != null)
-                    {
-                        newTarget.ClosePrice = Math.Round(newTarget.ClosePrice.Value, trade.Instrument.PairDecimals);
-                        orderVal.Add("takeProfit", new { price = newTarget.ClosePrice.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), timeInForce = "GTC" });
-                    }
+                    orderVal.Add("stopLoss", null);
+                }
+                if (newTarget != null)
+                {
+                    newTarget.ClosePrice = Math.Round(newTarget.ClosePrice.Value, trade.Instrument.PairDecimals);
+                    orderVal.Add("takeProfit", new { price = newTarget.ClosePrice.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), timeInForce = "GTC" });
+                }
+                else if (closeOrdersIfNull)
+                {
+                    orderVal.Add("takeProfit", null);
                 }
                 var serializer = new JavaScriptSerializer();
                 var data = serializer.Serialize(orderVal);

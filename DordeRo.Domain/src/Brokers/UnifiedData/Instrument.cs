@@ -305,7 +305,7 @@ namespace DordeRo.Domain.Brokers.UnifiedData
         #region Internal methods
         /// <summary>
         /// A call made while reinitingIndis is set skips the base calculation. The flag is cleared
-        /// on every normal exit.
+        /// when the base calculation ends, so a nested call leaves it set.
         /// </summary>
         internal override void CalculateIndicators(OHLCDataList data)
         {
@@ -313,8 +313,8 @@ namespace DordeRo.Domain.Brokers.UnifiedData
             {
                 this.reinitingIndis = true;
                 base.CalculateIndicators(data);
+                reinitingIndis = false;
             }
-            reinitingIndis = false;
         }
         #endregion
 

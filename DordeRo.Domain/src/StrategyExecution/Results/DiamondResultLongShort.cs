@@ -121,6 +121,7 @@ namespace DordeRo.Domain.StrategyExecution.Results
 
                     Volume = resGoLongMarket.Volume;
                     UseTrailingStop = resGoLongMarket.UseTrailingStop;
+                    ParentTrade = resGoLongMarket.ParentTrade;
                     TriggerStrategy = resGoLongMarket.TriggerStrategy;
                     TriggerSubStrategy = resGoLongMarket.TriggerSubStrategy;
                     ExecutionTf = resGoLongMarket.ExecutionTf;
@@ -209,6 +210,7 @@ namespace DordeRo.Domain.StrategyExecution.Results
 
                     Volume = resGoShortMarket.Volume;
                     UseTrailingStop = resGoShortMarket.UseTrailingStop;
+                    ParentTrade = resGoShortMarket.ParentTrade;
 
                     TriggerStrategy = resGoShortMarket.TriggerStrategy;
                     TriggerSubStrategy = resGoShortMarket.TriggerSubStrategy;

@@ -1,6 +1,9 @@
 using DordeRo.Domain.Brokers.UnifiedData;
 using DordeRo.Domain.Enums;
+using DordeRo.Domain.Helpers;
 using DordeRo.Domain.Inheritance;
+using DordeRo.UX.Helpers;
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
@@ -42,13 +45,22 @@ namespace DordeRo.UX.CustomControls.Cards
             if (trade != null)
             {
                 // The broker calls run off the UI thread. Open trades are fully closed and pending
-                // trades are cancelled. A trade in any other state gets no call.
+                // trades are cancelled. A trade in any other state gets no call. A failed call is
+                // logged, as nothing else would catch it on this thread.
+                LogMessenger log = new MainWindowManipulator().GetLog();
                 Thread t = new Thread(async () =>
                 {
-                    if (trade.State == TradeStates.Open)
-                        await BrokerAPI.APIInterface.FullClose(Account, trade);
-                    if (trade.State == TradeStates.PendingExecution)
-                        await BrokerAPI.APIInterface.CancelLimitOrder(Account, trade);
+                    try
+                    {
+                        if (trade.State == TradeStates.Open)
+                            await BrokerAPI.APIInterface.FullClose(Account, trade);
+                        if (trade.State == TradeStates.PendingExecution)
+                            await BrokerAPI.APIInterface.CancelLimitOrder(Account, trade);
+                    }
+                    catch (Exception x)
+                    {
+                        log.AppendError(x.Message);
+                    }
                 });
                 t.Start();
             }
