@@ -1042,6 +1042,14 @@ namespace DordeRo.Domain.Helpers
             string sql = $@"Delete from PortfolioInstruments where
                             PortfolioId = (Select Id from Portfolios where PortfolioName = @PortfolioName and Broker = '{portfolio.Broker}')
                             And InstrumentId = (Select Id from Instruments where Symbol = @Symbol and Broker = '{portfolio.Broker}')";
+            if (portfolio.PortfolioBacktester)
+            {
+                // A backtester portfolio and its data set are found as AddInstrumentToPortfolio
+                // finds them.
+                sql = @"Delete from PortfolioInstruments where
+                            PortfolioId = (Select Id from Portfolios where PortfolioName = @PortfolioName AND IsBacktester = 'true')
+                            And InstrumentId = (Select Id from Instruments where Symbol = @Symbol and IsDataSet = 'true')";
+            }
 
             ExecNonQuery(sql, TextParameter("@PortfolioName", portfolio.Name), TextParameter("@Symbol", instrument.Symbol));
         }
@@ -1265,6 +1273,8 @@ namespace DordeRo.Domain.Helpers
                                     break;
                             }
                         }
+                        // Deposits and withdrawals move the disposable money as they move the total.
+                        investor.DisposableInvestment = investor.TotalInvestment;
 
                         investors.Add(investor);
                     }

@@ -267,7 +267,7 @@ namespace DordeRo.Domain.StrategyExecution
                 Application.Current.Dispatcher.Invoke(new Action(() => { ParentView.Progress.Value = 50 + (totalBarsTested - barsToTest) * progressBarStep; }));
             });
 
-            // Cancellation returns null, as a failed data load does.
+            // Cancellation returns null, as a failed data load or a failed run does.
             if (ParentView.BacktesterWorker.CancellationPending)
             {
                 return null;

@@ -282,8 +282,8 @@ namespace DordeRo.UX.Views
                 }
             }
 
-            // A null result means the run was canceled by the user. An empty list means it
-            // finished without results.
+            // A null result means the run was canceled by the user or failed. An empty list means
+            // it finished without results.
             List<BacktesterOptimizerResults> results = this.ParentView.BacktesterOptimizer.ExecuteOptimizer(this.windowManipulator, this, settings, settings.Log).GetAwaiter().GetResult();
 
             Application.Current.Dispatcher.Invoke((System.Action)(() =>
