@@ -173,6 +173,21 @@ namespace DordeRo.Tests
         }
 
         [Fact]
+        public void AWebsocketFrameIsDecodedOnlyOnceItIsWhole()
+        {
+            // A masked text frame with a 16-bit length over 32767, as a client sends a large message.
+            string message = "{\"a\":\"" + new string('x', 40000) + "\"}";
+            byte[] payload = Encoding.UTF8.GetBytes(message);
+            byte[] mask = { 1, 2, 3, 4 };
+            byte[] frame = new byte[] { 0x81, 0x80 + 126, (byte)(payload.Length >> 8), (byte)payload.Length }
+                .Concat(mask).Concat(payload.Select((b, i) => (byte)(b ^ mask[i % 4]))).ToArray();
+
+            Assert.Null(WSCommon.GetStringFromFrame((byte[])frame.Clone(), frame.Length - 1, out int cut));
+            Assert.Equal(message, WSCommon.GetStringFromFrame(frame, frame.Length, out int frameLength));
+            Assert.Equal(frame.Length, frameLength);
+        }
+
+        [Fact]
         public void LoginIsRefusedWhenNoLicenceServerAnswers()
         {
             // No server address stored: refused without a request.

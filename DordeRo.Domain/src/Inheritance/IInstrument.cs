@@ -315,15 +315,16 @@ namespace DordeRo.Domain.Inheritance
         {
             if (data != null)
             {
-                // The anchor is GetLastBar(), which always reads the main timeframe or the
-                // backtester index. It never reads the list passed in, so barsBack counts from
-                // that anchor's BarIndex even when data is another timeframe.
-                OHLCEntry last = GetLastBar();
+                // The anchor is GetLastBar(), which reads the main timeframe or the backtester
+                // index. The list passed in is aligned to it by date, as the strategies do, so
+                // barsBack counts from the last bar of data dated at or before the anchor.
+                OHLCEntry anchor = GetLastBar();
+                OHLCEntry last = anchor == null ? null : data.Data.LastOrDefault(x => x.Date <= anchor.Date);
 
                 if (last != null)
                 {
                     // A negative result means the request reaches before the first bar, and the
-                    // method returns null. An index past the end of data still throws.
+                    // method returns null.
                     if (last.BarIndex - barsBack >= 0)
                     {
                         return data.Data[last.BarIndex - barsBack];

@@ -54,7 +54,7 @@ namespace DordeRo.Domain.StrategyExecution
 
             // Number of tested values, both ends included. For example, min 1, max 2 and step 0.25
             // give 4 + 1 = 5.
-            int iterationsNeeded = Convert.ToInt32(Common.RoundDown((settings.PopertyMaxVal - settings.PopertyMinVal) / settings.PopertyStepVal + 1, 0));
+            int iterationsNeeded = Convert.ToInt32(Common.RoundDown(Math.Round((settings.PopertyMaxVal - settings.PopertyMinVal) / settings.PopertyStepVal, 10) + 1, 0));
 
             // Instruments without main timeframe bars are dropped. The sorted union of the
             // remaining dates becomes the timeline shared by all runs.
@@ -96,7 +96,9 @@ namespace DordeRo.Domain.StrategyExecution
                 Application.Current.Dispatcher.Invoke(new Action(() => { ParentView.Progress.Value = 50 + (totalBarsTested - barsToTest) * progressBarStep; }));
             });
 
-            for (double propVal = settings.PopertyMinVal; propVal <= settings.PopertyMaxVal; propVal += settings.PopertyStepVal)
+            // Each value is rounded as it is stepped, so a step such as 0.1 does not drift past
+            // the maximum and skip the last value.
+            for (double propVal = settings.PopertyMinVal; propVal <= settings.PopertyMaxVal; propVal = Math.Round(propVal + settings.PopertyStepVal, 10))
             {
                 threadStarted++;
 

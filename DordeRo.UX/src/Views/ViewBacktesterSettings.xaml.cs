@@ -786,7 +786,7 @@ namespace DordeRo.UX.Views
                     case Timeframes.m1:
                         // m1 moves the start to 14 days back and m5 to two years back. Setting
                         // DisplayDateStart also keeps the calendar from showing earlier days.
-                        // Other timeframes leave the dates unchanged.
+                        // Other timeframes lift that limit and leave the dates unchanged.
                         DateFrom.DisplayDateStart = DateTime.Today.AddDays(-14);
                         DateFrom.SelectedDate = DateTime.Today.AddDays(-14);
                         break;
@@ -795,6 +795,7 @@ namespace DordeRo.UX.Views
                         DateFrom.SelectedDate = DateTime.Today.AddYears(-2);
                         break;
                     default:
+                        DateFrom.DisplayDateStart = null;
                         break;
                 }
             }

@@ -80,6 +80,12 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 							// The instrument is chosen before the DB props load because Symbol is
 							// replaced by the instrument's symbol.
 							trade.Instrument = GetInstrumentForNonMarginTrade(trade);
+							// A balance with no pair against the base currency is left out, as a
+							// position with no single instrument is below.
+							if (trade.Instrument == null) {
+								LogMessenger.AppendSilentWarning("Found no instrument for " + trade.Symbol);
+								continue;
+							}
 							trade.Symbol = trade.Instrument.Symbol;
 
 							trade = LoadTradePropsFromDB(trade);
@@ -254,12 +260,17 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 					newTrade.Side = side == "buy" ? TradeSides.Long : side == "sell" ? TradeSides.Short : TradeSides.Undefined;
 
 					// SingleOrDefault throws when two assets share an InnerSymbol. When none
-					// matches, the null fallback runs before Instrument.Symbol is read.
+					// matches, a margin order tries the fallback, and an order still without an
+					// instrument is left out, as a position with no single instrument is above.
 					newTrade.Instrument= Assets.SingleOrDefault(x => x.InnerSymbol == symbol);
 					newTrade.State = TradeStates.PendingExecution;
 					newTrade.IsMargin = marginTrade;
 					if (newTrade.Instrument == null && newTrade.IsMargin) {
 						newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
+					}
+					if (newTrade.Instrument == null) {
+						LogMessenger.AppendSilentWarning("Found no instrument for " + symbol);
+						continue;
 					}
 					newTrade.Symbol = newTrade.Instrument.Symbol;
 					newTrade.AccountId = account.AccId;
@@ -395,6 +406,10 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 						if (newTrade.Instrument == null && newTrade.IsMargin) {
 							newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
 						}
+						if (newTrade.Instrument == null) {
+							LogMessenger.AppendSilentWarning("Found no instrument for " + symbol);
+							continue;
+						}
 						newTrade.Symbol = newTrade.Instrument.Symbol;
 						newTrade.AccountId = account.AccId;
 						newTrade = LoadTradePropsFromDB(newTrade);
@@ -488,6 +503,10 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
 							newTrade.IsMargin = marginTrade;
 							if (newTrade.Instrument == null && newTrade.IsMargin) {
 								newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
+							}
+							if (newTrade.Instrument == null) {
+								LogMessenger.AppendSilentWarning("Found no instrument for " + symbol);
+								continue;
 							}
 							newTrade.Symbol = newTrade.Instrument.Symbol;
 							newTrade.AccountId = account.AccId;

@@ -280,10 +280,10 @@ namespace DordeRo.Domain.Brokers.APIConnectors
 
             private void SetAllTrades(ExecutorAccount account)
             {
-                // Open trades are grouped by symbol and contract type so each pair keeps only one
-                // entry.
+                // Open trades are grouped by symbol, contract type and account so each keeps only
+                // one entry.
                 var openTradeGroups = trades.Where(x => x.Value.State == TradeStates.Open).GroupBy(
-                    x => new { x.Value.Symbol, x.Value.Instrument.ContractInformation.Type });
+                    x => new { x.Value.Symbol, x.Value.Instrument.ContractInformation.Type, x.Value.AccountId });
                     
 
                 var possibleDoubles = openTradeGroups.Where(x => x.Count() > 0);

@@ -58,9 +58,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     processingPosition = false;
                     return;
                 }
-                // Local trades are matched on both symbol and security type, so a stock and an
-                // option on the same symbol stay separate.
-                List<ExecutorTrade> localTrades = trades.Where(x => x.Value.Symbol == position.Contract.Symbol && x.Value.Instrument.ContractInformation.Type == position.Contract.SecType).Select(x => x.Value).ToList();
+                // Local trades are matched on symbol, security type and account, so a stock and an
+                // option on the same symbol, or two accounts holding it, stay separate.
+                List<ExecutorTrade> localTrades = trades.Where(x => x.Value.Symbol == position.Contract.Symbol && x.Value.Instrument.ContractInformation.Type == position.Contract.SecType && x.Value.AccountId == position.Account).Select(x => x.Value).ToList();
                 bool tradeAdded = false;
                 bool newPosition = false;
                 // This log line records every message that reaches this point, including ones that
@@ -208,9 +208,9 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     if(newPosition)
                     {
                         ExecutorTrade localTrade = new ExecutorTrade();
-                        // The Id is built from contract fields. For example, STK, XYZ, USD and
-                        // SMART give "STK_XYZ_USD_SMART".
-                        localTrade.Id = position.Contract.SecType + "_" + position.Contract.Symbol + "_" + position.Contract.Currency + "_" + position.Contract.Exchange;
+                        // The Id is built from contract fields and the account. For example, STK,
+                        // XYZ, USD and SMART on account U1 give "STK_XYZ_USD_SMART_U1".
+                        localTrade.Id = position.Contract.SecType + "_" + position.Contract.Symbol + "_" + position.Contract.Currency + "_" + position.Contract.Exchange + "_" + position.Account;
                         localTrade.Symbol = position.Contract.Symbol;
                         localTrade.ExecutionPrice = position.AverageCost;
                         localTrade.InitialTradeSize = Math.Abs(position.Position);

@@ -213,13 +213,13 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                                                                     newBar.Low = value;
                                                                     newBar.LastUpdated = now;
                                                                     newBar.Date = now;
-                                                                    // Seconds are stripped first, then the start is
+                                                                    // Seconds and their fractions are stripped first,
+                                                                    // which gives the m1 start, then the start is
                                                                     // floored to the timeframe boundary. For example,
-                                                                    // 10:07:42 on m5 becomes 10:05:00. Milliseconds are
-                                                                    // not removed.
-                                                                    if (newBar.Date.Second != 0)
+                                                                    // 10:07:42.5 on m5 becomes 10:05:00.
+                                                                    if (newBar.Date.Ticks % TimeSpan.TicksPerMinute != 0)
                                                                     {
-                                                                        newBar.Date -= new TimeSpan(0, 0, newBar.Date.Second);
+                                                                        newBar.Date -= new TimeSpan(newBar.Date.Ticks % TimeSpan.TicksPerMinute);
                                                                     }
                                                                     List<int> bid;
                                                                     switch (currentRequest.Timeframe)
@@ -251,7 +251,13 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                                                                         case Timeframes.h4:
                                                                             // The four-hour bars start at these hours. The
                                                                             // current hour is floored to the nearest one below
-                                                                            // it, so 14 becomes 12 and 23 becomes 20.
+                                                                            // it, so 14 becomes 12 and 23 becomes 20. The
+                                                                            // minutes are cleared as for h1, so 12:37 becomes
+                                                                            // 12:00.
+                                                                            if (newBar.Date.Minute != 0)
+                                                                            {
+                                                                                newBar.Date -= new TimeSpan(0, 0, newBar.Date.Minute, 0);
+                                                                            }
                                                                             bid = new List<int>()
                                                                             {
                                                                                 0, 4, 8, 12, 16,20

@@ -561,12 +561,15 @@ namespace DordeRo.Domain.Brokers.APIConnectors {
                             break;
                     }
 
+                    // An update that continues the last bar replaces it. One dated before it, as
+                    // when a tick has already opened the next bar, replaces the bar of its own
+                    // date and leaves the last bar in place.
                     if (!isNew) {
-                        var existingOld = currentReq.Candles.Keys.Where(x => x == lastBar.Date).ToList();
+                        var existingOld = currentReq.Candles.Keys.Where(x => x == lastBar.Date && x <= entry.Date).ToList();
                         existingOld.ForEach(x => currentReq.Candles.TryRemove(x, out var d));
                         currentReq.Candles.OrderBy(x => x.Key);
                     }
-                    currentReq.Candles.TryAdd(entry.Date, entry);
+                    currentReq.Candles[entry.Date] = entry;
 
                 }
                 else LogMessenger.AppendError($"Request with ID: {historicalDataMessage.RequestId} became null");

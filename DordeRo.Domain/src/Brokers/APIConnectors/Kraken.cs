@@ -807,6 +807,11 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     {
                         newTrade.Instrument = GetInstrumentForNonMarginTrade(newTrade);
                     }
+                    if (newTrade.Instrument == null)
+                    {
+                        LogMessenger.AppendSilentWarning("Found no instrument for " + symbol);
+                        continue;
+                    }
                     newTrade.Symbol = newTrade.Instrument.Symbol;
                     newTrade.AccountId = account.AccId;
                     newTrade.InitialOrderId = "";

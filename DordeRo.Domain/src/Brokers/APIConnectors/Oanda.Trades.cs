@@ -123,10 +123,10 @@ namespace DordeRo.Domain.Brokers.APIConnectors
                     trades.Add(new ExecutorTrade(trade, Instruments));
                 }
                 var openTrades = GetAllOpenTrades(account.AccId);
-                trades.AddRange(openTrades);
-                // DistinctBy keeps the first item for each Id. Because the state=ALL list was
-                // added first, its copy wins over the open-trades copy, which carries the extra
-                // fields loaded from the database.
+                trades.InsertRange(0, openTrades);
+                // DistinctBy keeps the first item for each Id. Because the open trades are put
+                // first, their copy, which carries the extra fields loaded from the database,
+                // wins over the state=ALL copy.
                 trades = trades.DistinctBy(x => x.Id).ToList();
                 foreach (var trade in trades)
                 {

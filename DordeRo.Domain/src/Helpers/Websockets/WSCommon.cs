@@ -1,4 +1,5 @@
 using Fleck;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -186,6 +187,9 @@ namespace DordeRo.Domain.Helpers.Websockets
             public byte[] buffer = new byte[BufferSize];
 
             public StringBuilder sb = new StringBuilder();
+
+            // Bytes read but not yet parsed: a message or frame that one read cut short.
+            public List<byte> received = new List<byte>();
 
         }
 
@@ -587,7 +591,8 @@ namespace DordeRo.Domain.Helpers.Websockets
 
                 if (bytesRead > 0)
                 {
-                    var readBuffer = state.buffer.Take(bytesRead).ToArray();
+                    state.received.AddRange(state.buffer.Take(bytesRead));
+                    var readBuffer = state.received.ToArray();
 
                     var jsonString = Encoding.UTF8.GetString(readBuffer);
 
@@ -614,6 +619,7 @@ namespace DordeRo.Domain.Helpers.Websockets
                         }
                     }
 
+                    state.received.Clear();
                     MsgHandler.NotifySubscribers(dataObjs);
                 }
 
@@ -653,12 +659,28 @@ namespace DordeRo.Domain.Helpers.Websockets
             {
 
             }
+            catch (JsonReaderException ex) when (EndsCutShort(Encoding.UTF8.GetString(state.received.ToArray()), ex))
+            {
+                // The last message was cut short by the read: it is kept and the rest is read.
+                socket.BeginReceive(state.buffer, 0, bufferSize, 0, new AsyncCallback(ReceiveCallbackJSON), state);
+            }
             catch (Exception ex)
             {
+                state.received.Clear();
                 Log.AppendError(ex.ToString());
                 System.Console.WriteLine(ex.ToString());
                 socket.BeginReceive(state.buffer, 0, bufferSize, 0, new AsyncCallback(ReceiveCallbackJSON), state);
             }
+        }
+
+        /// <summary>
+        /// True when the parse failed at the very end of the last message, as it does when a read
+        /// ends inside that message.
+        /// </summary>
+        private static bool EndsCutShort(string text, JsonReaderException ex)
+        {
+            var lines = text.Substring(text.LastIndexOf("}{") + 1).Split('\n');
+            return ex.LineNumber == lines.Length && ex.LinePosition == lines.Last().Length;
         }
 
         private void ReceiveCallbackJSONWS(IAsyncResult ar)
@@ -678,10 +700,22 @@ namespace DordeRo.Domain.Helpers.Websockets
 
                 if (bytesRead > 0)
                 {
-                    var readBuffer = state.buffer.Take(bytesRead).ToArray();
+                    state.received.AddRange(state.buffer.Take(bytesRead));
+                    // Padded so that a header cut short reads zeros instead of past the end.
+                    var readBuffer = state.received.Concat(new byte[10]).ToArray();
 
-
-                    var jsonString = GetStringFromFrame(readBuffer, readBuffer.Length);
+                    // Every whole frame read so far is decoded, one after another; a frame cut
+                    // short by the read stays for the next read.
+                    var jsonString = string.Empty;
+                    int used = 0;
+                    int frameLength;
+                    string frameText;
+                    while (state.received.Count - used > 1 && (frameText = GetStringFromFrame(readBuffer.Skip(used).ToArray(), state.received.Count - used, out frameLength)) != null)
+                    {
+                        jsonString += frameText;
+                        used += frameLength;
+                    }
+                    state.received.RemoveRange(0, used);
 
                     object jSonObject = null;
 
@@ -847,8 +881,9 @@ namespace DordeRo.Domain.Helpers.Websockets
             }
         }
 
-        public static string GetStringFromFrame(byte[] buffer, int length)
+        public static string GetStringFromFrame(byte[] buffer, int length, out int frameLength)
         {
+            frameLength = 0;
             byte secondByte = buffer[1];
 
             int dataLength = 0;
@@ -864,7 +899,7 @@ namespace DordeRo.Domain.Helpers.Websockets
 
             if (secondByte - 128 == 126)
             {
-                dataLength = BitConverter.ToInt16(new byte[] { buffer[3], buffer[2] }, 0);
+                dataLength = BitConverter.ToUInt16(new byte[] { buffer[3], buffer[2] }, 0);
                 keyIndex = 4;
                 totalLength = dataLength + 8;
             }
@@ -876,9 +911,10 @@ namespace DordeRo.Domain.Helpers.Websockets
                 totalLength = dataLength + 14;
             }
 
+            // A frame longer than what was read so far is decoded once the rest is read.
             if (totalLength > length)
             {
-                throw new Exception("The buffer length is small than the data length");
+                return null;
             }
 
             byte[] key = new byte[] { buffer[keyIndex], buffer[keyIndex + 1], buffer[keyIndex + 2], buffer[keyIndex + 3] };
@@ -891,6 +927,7 @@ namespace DordeRo.Domain.Helpers.Websockets
                 count++;
             }
 
+            frameLength = totalLength;
             return Encoding.UTF8.GetString(buffer, dataIndex, dataLength);
         }
 
