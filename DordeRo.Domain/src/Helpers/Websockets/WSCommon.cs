@@ -679,7 +679,7 @@ namespace DordeRo.Domain.Helpers.Websockets
         /// </summary>
         private static bool EndsCutShort(string text, JsonReaderException ex)
         {
-            var lines = text.Substring(text.LastIndexOf("}{") + 1).Split('\n');
+            var lines = text.Substring(text.LastIndexOf("}{") + 1).Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
             return ex.LineNumber == lines.Length && ex.LinePosition == lines.Last().Length;
         }
 
@@ -701,47 +701,42 @@ namespace DordeRo.Domain.Helpers.Websockets
                 if (bytesRead > 0)
                 {
                     state.received.AddRange(state.buffer.Take(bytesRead));
-                    // Padded so that a header cut short reads zeros instead of past the end.
-                    var readBuffer = state.received.Concat(new byte[10]).ToArray();
-
-                    // Every whole frame read so far is decoded, one after another; a frame cut
-                    // short by the read stays for the next read.
-                    var jsonString = string.Empty;
-                    int used = 0;
-                    int frameLength;
-                    string frameText;
-                    while (state.received.Count - used > 1 && (frameText = GetStringFromFrame(readBuffer.Skip(used).ToArray(), state.received.Count - used, out frameLength)) != null)
-                    {
-                        jsonString += frameText;
-                        used += frameLength;
-                    }
-                    state.received.RemoveRange(0, used);
 
                     object jSonObject = null;
 
                     var dataObjs = new List<object>();
 
-                    if (jsonString.StartsWith("["))
+                    // Every whole frame read so far is decoded and parsed in turn; a frame cut
+                    // short by the read stays for the next read. The bytes are padded so that a
+                    // header cut short reads zeros instead of past the end.
+                    string jsonString;
+                    int frameLength;
+                    while (state.received.Count > 1 && (jsonString = GetStringFromFrame(state.received.Concat(new byte[10]).ToArray(), state.received.Count, out frameLength)) != null)
                     {
-                        jSonObject = JArray.Parse(jsonString);
+                        state.received.RemoveRange(0, frameLength);
 
-                        dataObjs.Add(new Domain.Data.ConnectionMessagePair() { ConnectionTCP = socket, Message = jSonObject });
-                    }
-                    else
-                    {
-                        var jsonStringReplace = jsonString.Replace("}{", "}<newObjSym>{");
-                        var jsons = jsonStringReplace.Split(new string[] { "<newObjSym>" }, StringSplitOptions.None);
-
-                        foreach (string j in jsons)
+                        if (jsonString.StartsWith("["))
                         {
-                            try
-                            {
-                                jSonObject = JObject.Parse(j);
+                            jSonObject = JArray.Parse(jsonString);
 
-                                dataObjs.Add(new Domain.Data.ConnectionMessagePair() { ConnectionTCP = socket, Message = jSonObject });
-                            }
-                            catch (Exception ex)
+                            dataObjs.Add(new Domain.Data.ConnectionMessagePair() { ConnectionTCP = socket, Message = jSonObject });
+                        }
+                        else
+                        {
+                            var jsonStringReplace = jsonString.Replace("}{", "}<newObjSym>{");
+                            var jsons = jsonStringReplace.Split(new string[] { "<newObjSym>" }, StringSplitOptions.None);
+
+                            foreach (string j in jsons)
                             {
+                                try
+                                {
+                                    jSonObject = JObject.Parse(j);
+
+                                    dataObjs.Add(new Domain.Data.ConnectionMessagePair() { ConnectionTCP = socket, Message = jSonObject });
+                                }
+                                catch (Exception ex)
+                                {
+                                }
                             }
                         }
                     }
@@ -784,6 +779,9 @@ namespace DordeRo.Domain.Helpers.Websockets
             }
             catch (Exception ex)
             {
+                // A frame that can't be decoded is dropped with what follows it; a frame whose
+                // text isn't JSON is already taken off, and the frames after it stay.
+                if (!(ex is JsonReaderException)) state.received.Clear();
                 Log.AppendError(ex.ToString());
                 System.Console.WriteLine(ex.ToString());
                 socket.BeginReceive(state.buffer, 0, bufferSize, 0, new AsyncCallback(ReceiveCallbackJSONWS), state);
